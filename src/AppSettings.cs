@@ -166,7 +166,7 @@ namespace RennoTo
         /// Each setting lives in its own file named by the MD5 of its key. If the hash is empty,
         /// the file is missing or empty, or any read or decode fails, defaultValue is returned.
         /// </summary>
-        public static T get<T>(string key, T defaultValue)
+        public static T get<T>(string key, T defaultValue = default)
         {
             try
             {
@@ -740,7 +740,7 @@ namespace RennoTo
         /// is stored, cancellation was requested, or nothing qualifies, alerts are switched off on
         /// both hosts instead. ret then holds only the answer from the second host.
         /// </summary>
-        public async static Task<bool> SwitchPushRemote(List<TrackerViewObject> Objs)
+        public async static Task<bool> SwitchPushRemote(List<TrackerViewObject> Objs = null)
         {
             var IgnoreCorreiosCheck = AppSettings.get<bool>("IgnoreCorreiosCheck", false);
 
@@ -1122,9 +1122,9 @@ namespace RennoTo
 
         /// <summary>
         /// The status overload checks one folder only. A call with no second argument resolves to
-        /// the bool overload, because both have defaults.
+        /// the bool overload, the only one with a default.
         /// </summary>
-        public static bool EncomendaExists(string codigo, int status = 0)
+        public static bool EncomendaExists(string codigo, int status)
         {
             try
             {

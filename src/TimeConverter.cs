@@ -45,12 +45,12 @@ namespace RennoTo
                     {
                         case "UPDATECOLOR":
                             if (input){
-                                return AppTheme.CurrentTheme == Theme.Dark ? "#FF166a16" : "#FFc0f2c0";
+                                return AppTheme.CurrentTheme == Theme.DARK ? "#FF166a16" : "#FFc0f2c0";
                             }else
                                 return AppTheme.LookupColor("BGCircleColor");
                         case "UPDATECOLORB":
                             if (input){
-                                return AppTheme.CurrentTheme == Theme.Dark ? "#FF166a16" : "#FFc0f2c0";
+                                return AppTheme.CurrentTheme == Theme.DARK ? "#FF166a16" : "#FFc0f2c0";
                             }else
                                 return "#46999999";
                         case "SHOWSTATUSICON":

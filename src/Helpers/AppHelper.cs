@@ -18,7 +18,6 @@ using System.Net;
 using System.IO;
 using Android.Runtime;
 using RennoTo.Droid;
-using AndroidX.Work;
 using MarcTron.Plugin;
 
 namespace RennoTo.Helpers
@@ -216,7 +215,7 @@ namespace RennoTo.Helpers
                     await AskSaveOneDrive(3, page); // Todas
 
                     if (encType == 1) //Entregues
-                        await RemoteItemsPage.ReloadItems(useCache: true, CheckNotifications: false);
+                        await RemoteItemsPage.ReloadItems(force: true, update: false);
                     else if ((ItemsEntreguePage.GetItems() != null && ItemsEntreguePage.GetItems().Any()))
                         await ItemsEntreguePage.ReloadItems();
                 }
@@ -288,7 +287,7 @@ namespace RennoTo.Helpers
                                         };
                                         await AppSettings.AddEncomenda(0, o, false);
                                         _ = AppHelper.ShowSnackBar(page, "Encomenda \"" + nome + "\" adicionada", IconFont.InfoCircle);
-                                        await RemoteItemsPage.ReloadItems(useCache: true, CheckNotifications: true);
+                                        await RemoteItemsPage.ReloadItems(force: true, update: true);
                                     }
                                     else
                                         await ShowSnackBar(page, "Encomenda já cadastrada", IconFont.InfoCircle);
@@ -676,7 +675,7 @@ namespace RennoTo.Helpers
                         await AppSettings.AddEncomenda((o.type < 15000 ? 0 : 2), o, false);
                         await AskSaveOneDrive((o.type < 15000 ? 0 : 2), page);
                         if (o.type < 15000)
-                            _ = RemoteItemsPage.ReloadItems(useCache: true, CheckNotifications: false);
+                            _ = RemoteItemsPage.ReloadItems(force: true, update: false);
                     }
                     else
                     {
@@ -704,7 +703,7 @@ namespace RennoTo.Helpers
                         new FormatObject().loadEmptyPackage(o, false);
                         await AppSettings.AddEncomenda(0, o, false);
                         await AskSaveOneDrive(0, page);
-                        _ = RemoteItemsPage.ReloadItems(useCache: true, CheckNotifications: false);
+                        _ = RemoteItemsPage.ReloadItems(force: true, update: false);
                         _ = AppHelper.ShowSnackBar(page, "Encomenda adicionada com sucesso", IconFont.InfoCircle);
                         return 0;
                     }
@@ -759,7 +758,7 @@ namespace RennoTo.Helpers
             switch (updatestatus)
             {
                 case 1: //Success update
-                    await RemoteItemsPage.ReloadItems(useCache: true, CheckNotifications: false);
+                    await RemoteItemsPage.ReloadItems(force: true, update: false);
                     await page.Hide();
                     await AppHelper.AskSaveOneDrive(page.ToString().Contains("WebTracking") ? 2 : 0, page);
                     await page.Hide();

@@ -4,11 +4,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using RennoTo.Models;
 using Rg.Plugins.Popup.Extensions;
-using RennoTo.BLL;
 using ZXing.Net.Mobile.Forms;
 using System.Windows.Input;
-using RennoTo.Popups;
-using RennoTo.Servicos;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;
 
@@ -22,11 +19,6 @@ namespace RennoTo.Views
         private CollectionView listViewEncomendas;
         private Grid adMob;
         private Grid adMob2;
-
-        public AutoPage()
-        {
-            InitializeComponent();
-        }
 
         private void InitializeComponent()
         {
@@ -149,104 +141,17 @@ namespace RennoTo.Views
             Content = mainGrid;
         }
 
-        #region "Events listening"
         /// <summary>
-        /// Runs on every keystroke, branching on the code's length. Above 3 characters it looks up
-        /// a carrier, at 0 it restores the full list, and at 1 to 3 it filters the saved list
-        /// locally.
+        /// Builds one result row from the ItemTemplate of the CollectionView in AutoPage.xaml, an
+        /// embedded resource without x:Class.
         /// </summary>
-        async void codView_TextChanged(System.Object sender, TextChangedEventArgs e)
+        private object LoadDataTemplate()
         {
-            if(codView.Text.Length > 3)
+            using (var reader = new System.IO.StreamReader(typeof(AutoPage).Assembly.GetManifestResourceStream("RennoTo.Views.AutoPage.xaml")))
             {
-                try
-                {
-                    var result = await ApiBLL.SearchTransportadoraPorCodigoRastreio(codView.Text);
-
-                    if (result != null)
-                    {
-                        var listaEncomenda = Encomenda.ListaEncomendaViewModel;
-                        Encomenda.ListaEncomendaViewModel = listaEncomenda;
-                        // Contains relies on how CaEncomendas defines equality. A parcel judged
-                        // new goes to the top of the shared list, the view list is rebuilt from
-                        // it, and the box is cleared.
-                        if (!Encomenda.ListaCollectionEncomenda.Contains(result))
-                        {
-                            Encomenda.ListaCollectionEncomenda.Insert(0, result);
-                            Encomenda.ListaEncomendaViewModel = Encomenda.ListaCollectionEncomenda.ToList();
-                            listViewEncomendas.ItemsSource = new ObservableCollection<CaEncomendas>(Encomenda.ListaEncomendaViewModel);
-                            listViewEncomendas.ScrollTo(result, null, ScrollToPosition.Start, true);
-                            // Clearing the text raises TextChanged again with length 0, which
-                            // resets ItemsSource to the full list.
-                            codView.Text = string.Empty;
-                            // Only a signed-in user gets the parcel added to the account. A guest
-                            // keeps it in the local list only.
-                            if (!(AppConfiguration.UsuarioLogado is null)) await AppConfiguration.AdicionarRastreioAUsuarioComUltimaAtt(result);
-                        }
-                        else
-                        {
-                            listViewEncomendas.ScrollTo(Encomenda.ListaEncomendaViewModel.Find(p => p.IdEncomenda == result.IdEncomenda), null, ScrollToPosition.Start, true);
-                            codView.Text = string.Empty;
-                        }
-                        // Saves the list whether the parcel was added or was already present.
-                        AppConfiguration.SalvarItems();
-                    }
-                    else
-                    {
-                        listViewEncomendas.ScrollTo(Encomenda.ListaEncomendaViewModel.FirstOrDefault(), null, ScrollToPosition.Start, true);
-                        // Shorter partial codes fail the lookup silently. The alert appears only
-                        // once the input reaches 13 characters.
-                        if(codView.Text.Length >= 13) 
-                            await DisplayAlert("Dropti", AppConfiguration.MsgConsultarApenasTransportadora, "Ok");
-                    }
-                }
-                catch (Exception)
-                {
-                }
-            }
-            else if(codView.Text.Length == 0)
-            {
-                listViewEncomendas.ItemsSource = new System.Collections.ObjectModel.ObservableCollection<CaEncomendas>(Encomenda.ListaEncomendaViewModel);
-                listViewEncomendas.ScrollTo(Encomenda.ListaEncomendaViewModel.FirstOrDefault(), null, ScrollToPosition.Start, true);
-            }
-            else
-            {
-                // Tracking codes are matched against the upper-cased input without upper-casing
-                // the stored code, while title and description are upper-cased on both sides. A
-                // null description counts as no match.
-                var lista = Encomenda.ListaEncomendaViewModel.FindAll(p => p.CodRastreio.Contains(codView.Text.ToUpper()) || p.Titulo.ToUpper().Contains(codView.Text.ToUpper()) || (p.Descricao is null?false:p.Descricao.ToUpper().Contains(codView.Text.ToUpper()))).ToList();
-                listViewEncomendas.ItemsSource = new System.Collections.ObjectModel.ObservableCollection<CaEncomendas>(lista);
-                if (lista is null || lista.Count == 0)
-                {
-                    listViewEncomendas.ScrollTo(Encomenda.ListaEncomendaViewModel.FirstOrDefault(), null, ScrollToPosition.Start, true);
-                }
+                var page = new ContentPage().LoadFromXaml(reader.ReadToEnd());
+                return ((CollectionView)page.Content).ItemTemplate.CreateContent();
             }
         }
-
-        private void Handle_Clicked(object sender, System.EventArgs e)
-        {
-            Navigation.PushAsync(new ZXingScannerPage(new ZXing.Mobile.MobileBarcodeScanningOptions { UseNativeScanning = true, TryInverted = true }) { Title = "Ler código de rastreio" });
-        }
-
-        private async void Handle_ItemSelected(object sender, SelectionChangedEventArgs e)
-        {
-            // Clearing SelectedItem below raises this event again with an empty selection. This
-            // check skips that second call.
-            if (e.CurrentSelection.Count > 0)
-            {
-                var encomenda = e.CurrentSelection.FirstOrDefault() as CaEncomendas;
-
-                var route = $"DetalheEncomenda?CodRastreio={encomenda.CodRastreio}";
-                await Shell.Current.GoToAsync(route);
-                (sender as CollectionView).SelectedItem = null;
-            }
-        }
-
-        private void Handle_AllClicked(object sender, EventArgs e)
-        {
-            var route = $"AllPage";
-            Shell.Current.GoToAsync(route, true);
-        }
-        #endregion
     }
 }

@@ -36,7 +36,7 @@ namespace RennoTo.Views
                 // First-use notice, shown while the flag defaults to true; declining clears the
                 // selection and the result list and leaves the flag set, so the notice reappears
                 // next time.
-                if (AppSettings.Get("RastreiosV13", true))
+                if (AppSettings.get("RastreiosV13", true))
                 {
                     await Hide();
                     if (!await AppHelper.ShowDialog(this, "Informações", "Caso tenha algum problema ou dúvida sobre o uso do App ou sobre o rastreio em alguma das diversas transportadoras, use a opção \"Reportar problemas\" disponível no menu lateral e informe em detalhes o que está ocorrendo, juntamente com os dados de rastreio.\n\nEstamos sempre aprimorando as opções de rastreio e transportadoras do App, mas todas elas dependem exclusivamente de sites e serviços externos que podem apresentar falhas ou instabilidades, por isso, tente sempre conversar conosco pelo menu Reportar antes de fazer uma avaliação negativa do App na Loja sem ao menos buscar ajuda.\n\nEstamos à disposição!\n\nObrigado pela compreensão!", "Concordo", "Não concordo"))
@@ -47,7 +47,7 @@ namespace RennoTo.Views
                         return;
                     }
 
-                    AppSettings.Set("RastreiosV13", false);
+                    AppSettings.set("RastreiosV13", false);
                 }
 
                 // Shown again because the notice path hid the overlay.

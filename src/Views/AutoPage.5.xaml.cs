@@ -1,4 +1,3 @@
-using Plugin.MtAdmob;
 using RennoTo.Helpers;
 using RennoTo.Models;
 using RennoTo.Services;
@@ -10,7 +9,6 @@ using Xamarin.Forms.Xaml;
     
 namespace RennoTo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AutoPage : BasePage
     {
         /// <summary>

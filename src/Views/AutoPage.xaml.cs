@@ -3,12 +3,8 @@ using System.Linq;
 using System.Windows.Input;
 using Android.Content.PM;
 using Android.OS;
-using Rastreador;
-using Rastreador.Interafce;
-using Rastreador.Models;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
-using Cabrito.Views;
 using RennoTo.Models;
 using RennoTo.Droid;
 using RennoTo.Helpers;
@@ -67,63 +63,11 @@ namespace RennoTo.Views
 		}
         async void Handle_SearchClicked(object sender, System.EventArgs e)
         {
-            string cod = codView.Text;
-            lista.Clear();
-            AppHelper.ShowLoading();
-            // Blocks the UI thread until CheckCode finishes, so the loading indicator shown just
-            // before may not repaint until the search is done.
-            var res = ce.CheckCode(cod,false).Result;
-            // A null result means the code was rejected; the list stays empty because it was
-            // cleared above.
-            if (res == null)
-            {
-                AppHelper.HideLoading();
-                AppHelper.ShowToast("Code not Valid");
-            }
-            else
-            {
-                foreach (Code cdd in res.TODOS)
-                {
-                    var TEs = DBOps.GetCodeTrackers(cdd.CMD);
-                    if (TEs.Count == 0)
-                    {
-                        RennoTo.Helpers.HelperClass.Log("AUTO RESULTS AUTOPAGE ZERO CODE: " + cdd.CMD);
-
-                    }
-                    else
-                    {
-                        foreach (TE TE1 in TEs) {
-                            var trackr = AppHelper.ListTrackerInfo(TE1);
-
-                            // Trackers with an empty Local are left out of the list, so a code can
-                            // yield no rows even when TEs is not empty.
-                            if (!string.IsNullOrEmpty(trackr.Local))
-                            {
-                                lista.Add(trackr);
-                                // Remembers the tracker flagged for automatic update; selecting
-                                // any item clears it again.
-                                if (TE1.About == RennoTo.Helpers.AppStrings.ATUALIZA_AUTO) { i_atualizacao= trackr; }
-                                RennoTo.Helpers.HelperClass.Log("AUTO RESULTS AUTOPAGE: " + cdd.CMD + " " + cdd.Descricao + " " + trackr.Local + " " + trackr.Date + " " + trackr.Status);
-                            }
-                        }
-                    }
-                }
-
-                AppHelper.HideLoading();
-            }
+            Search(sender, e);
         }
         async void Handle_ItemSelected(object sender, SelectionChangedEventArgs e)
 		{
-			var sel = e.CurrentSelection.FirstOrDefault();
-            if (sel != null)
-            {
-				i_atualizacao = null;
-                TrackerViewObject item = (TrackerViewObject)sel;
-                await Navigation.PushAsync(new InfoPage(item));
-
-				// Clearing the selection lets the same item be tapped again after returning.
-				listViewEncomendas.SelectedItem = null;
-			}
+			ItemSelected(sender, e);
 		}
 		protected override async void OnAppearing()
         {
@@ -169,11 +113,7 @@ namespace RennoTo.Views
 		}
 		async void codView_TextChanged(object sender, TextChangedEventArgs e)
 		{
-					// Every edit discards the previous results before the manual check runs.
-					lista.Clear();
-			        AppHelper.ShowLoading();
-			        await ce.CheckManual(e.OldTextValue, e.NewTextValue);
-			        AppHelper.HideLoading();
+			OnClearFields(sender, e);
 		}
     }
 }

@@ -537,7 +537,7 @@ namespace RennoTo.Views
 
         private async void Button_CHECKClicked(object sender, EventArgs e)
         {
-            await CheckAutoStartAndroid(this, true);
+            await CheckAutoStart(this, true);
         }
 
         private async void Button_CHECK_BAT_Clicked(object sender, EventArgs e)

@@ -1,6 +1,3 @@
-#if ENCOMENDAS
-using CorreiosLog.Models;
-#endif
 using RennoTo.Models;
 using RennoTo.Services;
 using Xamarin.Essentials;
@@ -10,11 +7,10 @@ using Xamarin.Forms.Xaml;
 namespace RennoTo.Views {
     [XamlCompilation (XamlCompilationOptions.Compile)]
     public partial class EncomendaDetailsPage : BasePage {
-        public EncomendaDetailsPage () {
-            InitializeComponent ();
-        }
+        private sealed partial class ObjetoTemplateLoader {
+            internal object[] parentValues;
+            internal object root;
 
-        private sealed partial class vt {
             internal object LoadDataTemplate () {
                 var row = new Grid {
                     Padding = (Thickness)FindResource ("ListDetailMargin"),

@@ -10,7 +10,6 @@ using RennoTo.Helpers;
 
 namespace RennoTo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EncomendaDetailsPage : BasePage
     {
         int status = -1;
@@ -67,7 +66,7 @@ namespace RennoTo.Views
                 {
                     updating = oo.Updating;
                 }
-                TrackerViewObject st = await AppSettings.GetUpdateStatus(status, obj.codigo);
+                TrackerViewObject st = await AppSettings.GetEncomenda(status, obj.codigo);
                 await HelperClass.Sleep(50);
                 // A refresh runs if an update is already going on, or if the saved copy has more
                 // entries than the one shown and the same type. For example, five saved entries
@@ -75,12 +74,22 @@ namespace RennoTo.Views
                 if (updating || (st.objetos != null && st.objetos.Count() > obj.objetos.Count() && st.type == obj.type))
                 {
                     Refresh();
-                    return;
                 }
             }
             catch { }
-            // This runs when no refresh starts, including after an exception in the check above.
+            // This runs whether or not a refresh started, including after an exception above.
             RefreshEnter();
+        }
+
+        /// <summary>
+        /// Shows the page: it is pushed onto the current navigation on the first call, while
+        /// refreshView is still hidden, and refreshView is faded in.
+        /// </summary>
+        async void RefreshEnter()
+        {
+            if (refreshView.Opacity == 0)
+                await Shell.Current.Navigation.PushAsync(this, AppHelper.PushAnimate);
+            await refreshView.FadeTo(1, 300, Easing.Linear);
         }
 
         public override void Destroy()

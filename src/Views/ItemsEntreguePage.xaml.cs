@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Plugin.Share;
 using Plugin.Share.Abstractions;
-using RennoTo.Business;
 using RennoTo.Helpers;
 using RennoTo.Models;
 using RennoTo.Services;

@@ -3,11 +3,8 @@ namespace RennoTo.Views
     using Google.Apis.Drive.v3;
     using Newtonsoft.Json.Linq;
     using RennoTo.Models;
-    using RennoTo.Resources;
     using RennoTo.ViewModels;
     using Rg.Plugins.Popup.Pages;
-    using SharpCompress.Archives;
-    using SharpCompress.Common;
     using System;
     using System.Threading.Tasks;
     using Xamarin.Forms;
@@ -39,11 +36,6 @@ namespace RennoTo.Views
 		ListView listViewEncomendas;
 		Label infoLabel;
 		Grid adMob;
-
-		public NewAddPage(bool firstTime = false)
-		{
-			InitializeComponent();
-		}
 
 		void InitializeComponent()
 		{
@@ -254,45 +246,6 @@ namespace RennoTo.Views
 
 			MainScroll.Content = gridDefault;
 			Content = MainScroll;
-		}
-
-		void Handle_Clicked(object sender, System.EventArgs e)
-		{
-			gridDefault.Padding = 0;
-
-			DependencyService.Get<IToqueDetection>().OpenScanner("");
-
-			// Padding is restored five seconds later on the main thread, whether or not the
-			// scanner has closed by then.
-			Device.InvokeOnMainThreadAsync(async () => {
-				await Task.Delay(TimeSpan.FromSeconds(5));
-				gridDefault.Padding = new Thickness(10, 40);
-			});
-		}
-
-		void Handle_SearchClicked(object sender, System.EventArgs e)
-		{
-			string codigo, docID, desc;
-			// Spaces are stripped and letters upper-cased before searching, so " ab 12 " is
-			// searched as "AB12"; an empty code field yields null Text and throws here.
-			codView.Text = codView.Text.Replace(" ", "");
-			codView.Text = codView.Text.ToUpper();
-			codigo = codView.Text;
-
-			docID = docView.Text;
-			desc = descView.Text;
-
-			SearchResult(codigo, docID, desc);
-
-		}
-
-		void Handle_CloseClicked(object sender, System.EventArgs e)
-		{
-			// Cancel hides the form and the extra fields but leaves the page open.
-			gridDefault.IsVisible = false;
-			gridAsk2.IsVisible = false;
-			gridAsk3.IsVisible = false;
-			gridInfo.IsVisible = false;
 		}
 	}
 }

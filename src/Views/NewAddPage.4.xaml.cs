@@ -4,8 +4,11 @@ namespace RennoTo.Views
 {
 	public partial class NewAddPage : BasePage
 	{
-		private sealed partial class xj
+		private sealed partial class ItemTemplateLoader
 		{
+			internal object root;
+			internal object[] parentValues;
+
 			/// <summary>
 			/// Builds one package-list row in code; every call returns a new ViewCell with its own
 			/// view tree, so no control is shared between rows.

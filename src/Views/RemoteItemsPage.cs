@@ -453,15 +453,15 @@ namespace RennoTo.Views
                                     await ConfigPage.CheckBatteryAndroid(remoteItemsPage, false);
                                 }
 
-                                await ConfigPage.CheckAutoStartAndroid(remoteItemsPage, false);
+                                await ConfigPage.CheckAutoStart(remoteItemsPage, false);
                             }
                         }
 
                         try
                         {
-                            // Only a deferred purchase is rechecked, and only after the saved
+                            // Only a pending purchase is rechecked, and only after the saved
                             // LastCheckBuy time has passed.
-                            if (AppSettings.get("BUY-STATE", PurchaseState.FreeTrial) == PurchaseState.Deferred)
+                            if (AppSettings.get("BUY-STATE", PurchaseState.FreeTrial) == PurchaseState.PaymentPending)
                             {
                                 if (DateTime.Now > AppSettings.get<DateTime>("LastCheckBuy"))
                                 {

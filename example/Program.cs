@@ -1,0 +1,612 @@
+// The phone's part: starts the app as Android starts it (the launcher activity's OnCreate), shows
+// the current screen as text and turns each input line into a touch. No app logic goes in here.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using ZXing.Net.Mobile.Forms;
+
+namespace RennoTo.Example
+{
+    /// <summary>
+    /// The phone's UI thread: what the app posts to it (the rest of its awaits, the exceptions of
+    /// its async void handlers) runs one at a time on the launcher's thread.
+    /// </summary>
+    class UiThread : SynchronizationContext
+    {
+        public static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            Work.Add(() => d(state));
+        }
+
+        public override SynchronizationContext CreateCopy()
+        {
+            return this;
+        }
+
+        public static void RunFor(int milliseconds)
+        {
+            var end = DateTime.Now.AddMilliseconds(milliseconds);
+            Action action;
+            while (DateTime.Now < end && Work.TryTake(out action, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
+            {
+                Run(action);
+            }
+        }
+
+        public static void Run(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("! " + ex.GetType().Name + ": " + ex.Message + " " + ex.StackTrace?.Split('\n')[0].Trim());
+            }
+        }
+    }
+
+    static class Program
+    {
+        static readonly Queue<string> lines = new Queue<string>();
+
+        static readonly Dictionary<object, string> names = new Dictionary<object, string>(ReferenceEqualityComparer.Instance);
+
+        static void Main()
+        {
+            if (Environment.GetEnvironmentVariable("RENNOTO_NET") == null)
+            {
+                var url = Servers.ReplacementServers.StartAsync(0).GetAwaiter().GetResult();
+                Environment.SetEnvironmentVariable("RENNOTO_NET", url);
+            }
+            SynchronizationContext.SetSynchronizationContext(new UiThread());
+            UiThread.Run(() => new Android.App.Instrumentation().CallActivityOnCreate(new Droid.MainActivity(), null));
+            Show(1000);
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null)
+                {
+                    var command = line;
+                    UiThread.Work.Add(() => lines.Enqueue(command));
+                }
+                UiThread.Work.Add(() => lines.Enqueue("quit"));
+            }) { IsBackground = true }.Start();
+            while (true)
+            {
+                while (lines.Count == 0)
+                {
+                    UiThread.Run(UiThread.Work.Take());
+                }
+                var line = lines.Dequeue().Trim();
+                if (Console.IsInputRedirected)
+                {
+                    Console.WriteLine("> " + line);
+                }
+                UiThread.Run(() => Command(line));
+                Show(0);
+            }
+        }
+
+        /// <summary>
+        /// Lets the app work until its screen has not changed for 300 ms (10 s at most) and prints it.
+        /// </summary>
+        static void Show(int first)
+        {
+            UiThread.RunFor(first);
+            string screen = null, last = null;
+            var stable = 0;
+            for (var waited = 0; waited < 10000 && stable < 300; waited += 100)
+            {
+                UiThread.RunFor(100);
+                screen = Screen();
+                stable = screen == last ? stable + 100 : 0;
+                last = screen;
+            }
+            Console.Write(screen);
+        }
+
+        static string Screen()
+        {
+            var text = new List<string>();
+            try
+            {
+                Names();
+                lock (Dialogs.Answers)
+                {
+                    foreach (var dialog in Dialogs.Pending)
+                    {
+                        text.Add("[dialog] " + dialog.Title);
+                        if (!string.IsNullOrEmpty(dialog.Message))
+                        {
+                            text.Add("  " + Flat(dialog.Message));
+                        }
+                        text.Add("  buttons: " + string.Join(" | ", dialog.Buttons));
+                    }
+                }
+                var popup = TopPopup();
+                if (popup != null)
+                {
+                    text.Add("[popup] " + Title(popup));
+                    Describe(popup, text, "  ");
+                }
+                var page = CurrentPage();
+                if (page != null)
+                {
+                    text.Add("[page] " + Title(page));
+                    if (Shell.Current?.CurrentItem is IShellItemController tabs && tabs.GetItems().Count > 1)
+                    {
+                        text.Add("  tabs: " + string.Join(" | ", tabs.GetItems().Select(s => s == Shell.Current.CurrentItem.CurrentItem ? "[" + s.Title + "]" : s.Title)));
+                    }
+                    if (page.ToolbarItems.Count > 0)
+                    {
+                        text.Add("  toolbar: " + string.Join(" | ", page.ToolbarItems.Select(t => string.IsNullOrEmpty(t.Text) ? Icon(t.IconImageSource) : t.Text)));
+                    }
+                    Describe(page, text, "  ");
+                }
+            }
+            catch (Exception ex)
+            {
+                text.Add("(screen changing: " + ex.Message + ")");
+            }
+            return string.Join("\n", text) + "\n";
+        }
+
+        static string Title(Page page)
+        {
+            return (string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ") + "(" + page.GetType().Name + ")";
+        }
+
+        static string Flat(string text)
+        {
+            return text?.Replace("\r", "").Replace("\n", " / ");
+        }
+
+        static string Icon(ImageSource source)
+        {
+            return typeof(IconFont).GetFields(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(f => f.GetValue(null) == source)?.Name ?? (source as FontImageSource)?.Glyph;
+        }
+
+        static string LabelText(Label label)
+        {
+            return Flat(label.FormattedText != null ? label.FormattedText.ToString() : label.Text);
+        }
+
+        /// <summary>The x:Name of the element (the field of the page or popup holding it), or else its StyleId.</summary>
+        static string Name(Element element)
+        {
+            return names.TryGetValue(element, out var name) ? name : element.StyleId;
+        }
+
+        static void Names()
+        {
+            names.Clear();
+            foreach (var owner in new object[] { CurrentPage(), TopPopup() })
+            {
+                for (var type = owner?.GetType(); type != null && type.Assembly != typeof(Element).Assembly; type = type.BaseType)
+                {
+                    foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (typeof(Element).IsAssignableFrom(field.FieldType) && field.GetValue(owner) is Element element && !names.ContainsKey(element))
+                        {
+                            names[element] = field.Name;
+                        }
+                    }
+                }
+            }
+        }
+
+        static PopupPage TopPopup()
+        {
+            var stack = PopupNavigation.Instance.PopupStack;
+            return stack.Count > 0 ? stack[stack.Count - 1] : null;
+        }
+
+        /// <summary>
+        /// The page on the screen. A shell tab's page is made when it is first shown, as the
+        /// platform's shell renderer does.
+        /// </summary>
+        static Page CurrentPage()
+        {
+            var page = Application.Current?.MainPage;
+            var modal = page?.Navigation.ModalStack;
+            if (modal?.Count > 0)
+            {
+                page = modal[modal.Count - 1];
+            }
+            while (true)
+            {
+                if (page is Shell shell)
+                {
+                    page = shell.CurrentPage ?? (shell.CurrentItem?.CurrentItem?.CurrentItem as IShellContentController)?.GetOrCreateContent();
+                }
+                else if (page is NavigationPage navigation)
+                {
+                    page = navigation.CurrentPage;
+                }
+                else if (page is TabbedPage tabbed)
+                {
+                    page = tabbed.CurrentPage;
+                }
+                else if (page is FlyoutPage flyout)
+                {
+                    page = flyout.Detail;
+                }
+                else
+                {
+                    return page;
+                }
+            }
+        }
+
+        /// <summary>The visible elements under this one, in order; lists are not entered.</summary>
+        static IEnumerable<Element> Visible(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+            {
+                yield break;
+            }
+            yield return element;
+            if (element is ItemsView || element is ListView)
+            {
+                yield break;
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+            {
+                foreach (var inner in Visible(child))
+                {
+                    yield return inner;
+                }
+            }
+        }
+
+        static void Describe(Element root, List<string> text, string indent)
+        {
+            foreach (var element in Visible(root))
+            {
+                var line = Line(element);
+                if (!string.IsNullOrEmpty(line))
+                {
+                    text.Add(indent + line);
+                }
+                if (element is ItemsView || element is ListView)
+                {
+                    Rows(element, text, indent);
+                }
+            }
+        }
+
+        static string Line(Element element)
+        {
+            switch (element)
+            {
+                case Label label:
+                    return LabelText(label);
+                case Button button:
+                    return "[" + button.Text + "]" + (button.IsEnabled ? "" : " (disabled)");
+                case InputView input:
+                    return input.GetType().Name + " " + Name(input) + " \"" + input.Placeholder + "\": " + Flat(input.Text);
+                case Switch toggle:
+                    return "Switch " + Name(toggle) + ": " + (toggle.IsToggled ? "on" : "off");
+                case Picker picker:
+                    return "Picker " + Name(picker) + " \"" + picker.Title + "\": " + picker.SelectedItem
+                        + " (" + string.Join(" | ", picker.Items.Select((item, i) => i + " " + item)) + ")";
+                case TextCell cell:
+                    return cell.Text + " " + cell.Detail;
+                default:
+                    return null;
+            }
+        }
+
+        static List<object> Items(Element list)
+        {
+            var source = list is ItemsView view ? view.ItemsSource : ((ListView)list).ItemsSource;
+            return source?.Cast<object>().ToList() ?? new List<object>();
+        }
+
+        /// <summary>Each row built from the list's ItemTemplate for its item, on one line.</summary>
+        static void Rows(Element list, List<string> text, string indent)
+        {
+            var items = Items(list);
+            var template = list is ItemsView view ? view.ItemTemplate : ((ListView)list).ItemTemplate;
+            for (var i = 0; i < items.Count; i++)
+            {
+                var cells = new List<string>();
+                var chosen = template is DataTemplateSelector selector ? selector.SelectTemplate(items[i], list) : template;
+                if (chosen == null)
+                {
+                    cells.Add(items[i]?.ToString());
+                }
+                else
+                {
+                    var row = (BindableObject)chosen.CreateContent();
+                    row.BindingContext = items[i];
+                    Describe(row is ViewCell cell ? cell.View : (Element)row, cells, "");
+                    row.BindingContext = null;
+                }
+                var selected = list is SelectableItemsView selectable && (selectable.SelectedItem == items[i] || selectable.SelectedItems?.Contains(items[i]) == true)
+                    || list is ListView listView && listView.SelectedItem == items[i];
+                text.Add(indent + (selected ? "*" : "") + (i + 1) + ". " + string.Join(" · ", cells));
+            }
+            if (items.Count == 0 && list is ItemsView empty)
+            {
+                if (empty.EmptyView is string message)
+                {
+                    text.Add(indent + message);
+                }
+                else if (empty.EmptyView is View emptyView)
+                {
+                    Describe(emptyView, text, indent);
+                }
+            }
+        }
+
+        /// <summary>What a finger can reach: the top popup, or else the page and its toolbar.</summary>
+        static IEnumerable<Element> Touchable()
+        {
+            var popup = TopPopup();
+            if (popup != null)
+            {
+                return Visible(popup);
+            }
+            var page = CurrentPage();
+            return page == null ? Enumerable.Empty<Element>() : page.ToolbarItems.Cast<Element>().Concat(Visible(page));
+        }
+
+        static IEnumerable<string> Keys(Element element)
+        {
+            yield return Name(element);
+            switch (element)
+            {
+                case Label label:
+                    yield return LabelText(label);
+                    break;
+                case Button button:
+                    yield return button.Text;
+                    break;
+                case MenuItem item:
+                    yield return item.Text;
+                    yield return Icon(item.IconImageSource);
+                    break;
+                case InputView input:
+                    yield return input.Placeholder;
+                    break;
+                case Picker picker:
+                    yield return picker.Title;
+                    break;
+            }
+        }
+
+        static Element Find(string key, Func<Element, bool> kind)
+        {
+            return Touchable().Where(kind).OrderBy(e => e is Label ? 1 : 0)
+                .FirstOrDefault(e => Keys(e).Any(k => string.Equals(k, key, StringComparison.OrdinalIgnoreCase)));
+        }
+
+        /// <summary>The element named by the first words of the text, and the words after its name.</summary>
+        static Element Find(string text, Func<Element, bool> kind, out string rest)
+        {
+            var words = text.Split(' ');
+            for (var n = 1; n <= words.Length; n++)
+            {
+                var element = Find(string.Join(" ", words.Take(n)), kind);
+                if (element != null)
+                {
+                    rest = string.Join(" ", words.Skip(n));
+                    return element;
+                }
+            }
+            rest = null;
+            return null;
+        }
+
+        static void Command(string line)
+        {
+            var space = line.IndexOf(' ');
+            var verb = space < 0 ? line : line.Substring(0, space);
+            var arg = space < 0 ? "" : line.Substring(space + 1).Trim();
+            Names();
+            switch (verb)
+            {
+                case "":
+                    break;
+                case "tap":
+                    Tap(arg);
+                    break;
+                case "type":
+                    var input = (InputView)Find(arg, e => e is InputView, out var typed);
+                    if (input == null)
+                    {
+                        Console.WriteLine("no entry: " + arg);
+                    }
+                    else
+                    {
+                        input.Text = typed;
+                    }
+                    break;
+                case "enter":
+                    var entry = Find(arg, e => e is Entry || e is SearchBar);
+                    if (entry is Entry completed)
+                    {
+                        completed.SendCompleted();
+                    }
+                    else if (entry is SearchBar search)
+                    {
+                        search.OnSearchButtonPressed();
+                    }
+                    else
+                    {
+                        Console.WriteLine("no entry: " + arg);
+                    }
+                    break;
+                case "pick":
+                    var last = arg.LastIndexOf(' ');
+                    var picker = last < 0 ? null : (Picker)Find(arg.Substring(0, last), e => e is Picker);
+                    if (picker == null || !int.TryParse(arg.Substring(last + 1), out var index) || index < 0 || index >= picker.Items.Count)
+                    {
+                        Console.WriteLine("no picker or item: " + arg);
+                    }
+                    else
+                    {
+                        picker.SelectedIndex = index;
+                    }
+                    break;
+                case "row":
+                    Row(arg);
+                    break;
+                case "refresh":
+                    var refresh = Touchable().OfType<RefreshView>().FirstOrDefault(r => r.IsEnabled);
+                    if (refresh == null)
+                    {
+                        Console.WriteLine("nothing to refresh here");
+                    }
+                    else
+                    {
+                        refresh.IsRefreshing = true;
+                    }
+                    break;
+                case "back":
+                    if (TopPopup() != null)
+                    {
+                        Rg.Plugins.Popup.Popup.SendBackPressed();
+                    }
+                    else
+                    {
+                        Application.Current.MainPage.SendBackButtonPressed();
+                    }
+                    break;
+                case "tab":
+                    var tabs = Shell.Current?.CurrentItem as IShellItemController;
+                    var tab = tabs?.GetItems().FirstOrDefault(s => string.Equals(s.Title, arg, StringComparison.OrdinalIgnoreCase));
+                    if (tab == null)
+                    {
+                        Console.WriteLine("no tab: " + arg);
+                    }
+                    else
+                    {
+                        tabs.ProposeSection(tab, true);
+                    }
+                    break;
+                case "menu":
+                    Menu(arg);
+                    break;
+                case "scan":
+                    if (CurrentPage() is ZXingScannerPage scanner)
+                    {
+                        scanner.Deliver(arg);
+                    }
+                    else
+                    {
+                        Console.WriteLine("no scanner open");
+                    }
+                    break;
+                case "answer":
+                    if (!Dialogs.Answer(arg))
+                    {
+                        Console.WriteLine("no dialog open");
+                    }
+                    break;
+                case "quit":
+                    Environment.Exit(0);
+                    break;
+                default:
+                    Console.WriteLine("unknown command: " + verb + " (tap, type, enter, pick, row, refresh, back, tab, menu, scan, answer, quit)");
+                    break;
+            }
+        }
+
+        /// <summary>A button, toolbar item, switch, or a view under a tap gesture.</summary>
+        static void Tap(string key)
+        {
+            var element = Find(key, e => true);
+            if (element is VisualElement visual && !visual.IsEnabled || element is MenuItem disabled && !disabled.IsEnabled)
+            {
+                Console.WriteLine("disabled: " + key);
+            }
+            else if (element is Button button)
+            {
+                button.SendClicked();
+            }
+            else if (element is ImageButton image)
+            {
+                image.SendClicked();
+            }
+            else if (element is MenuItem item)
+            {
+                ((IMenuItemController)item).Activate();
+            }
+            else if (element is Switch toggle)
+            {
+                toggle.IsToggled = !toggle.IsToggled;
+            }
+            else
+            {
+                for (var e = element; e != null && !(e is Page); e = e.Parent)
+                {
+                    var gesture = (e as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+                    if (gesture != null)
+                    {
+                        gesture.SendTapped((View)e);
+                        return;
+                    }
+                }
+                Console.WriteLine((element == null ? "not found: " : "nothing to tap on: ") + key);
+            }
+        }
+
+        static void Row(string arg)
+        {
+            var list = Touchable().FirstOrDefault(e => e is ItemsView || e is ListView);
+            var items = list == null ? new List<object>() : Items(list);
+            if (!int.TryParse(arg, out var n) || n < 1 || n > items.Count)
+            {
+                Console.WriteLine("no row " + arg);
+            }
+            else if (list is ListView listView)
+            {
+                listView.NotifyRowTapped(n - 1, null);
+            }
+            else if (list is SelectableItemsView view && view.SelectionMode == SelectionMode.Single)
+            {
+                view.SelectedItem = items[n - 1];
+            }
+            else if (list is SelectableItemsView many && many.SelectionMode == SelectionMode.Multiple)
+            {
+                if (!many.SelectedItems.Remove(items[n - 1]))
+                {
+                    many.SelectedItems.Add(items[n - 1]);
+                }
+            }
+            else
+            {
+                Console.WriteLine("the rows cannot be selected");
+            }
+        }
+
+        /// <summary>The flyout: taps the entry with this text, or lists the entries.</summary>
+        static void Menu(string text)
+        {
+            var shell = (IShellController)Shell.Current;
+            var entries = shell?.GenerateFlyoutGrouping().SelectMany(g => g).ToList() ?? new List<Element>();
+            Func<Element, string> title = e => (e as MenuItem)?.Text ?? (e as BaseShellItem)?.Title;
+            var entry = entries.FirstOrDefault(e => string.Equals(title(e), text, StringComparison.OrdinalIgnoreCase));
+            if (entry == null)
+            {
+                Console.WriteLine("menu: " + string.Join(" | ", entries.Select(title)));
+            }
+            else
+            {
+                shell.OnFlyoutItemSelected(entry);
+            }
+        }
+    }
+}

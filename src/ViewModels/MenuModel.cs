@@ -1,0 +1,16 @@
+using System;
+using Xamarin.Forms;
+
+namespace RennoTo.ViewModels
+{
+    /// <summary>
+    /// One entry of MenuPage: a link (Url) or an AppHelper.OpenPage id (IDf).
+    /// </summary>
+    public class MenuModel
+    {
+        public string Title { get; set; }
+        public ImageSource IconSource { get; set; }
+        public string IDf { get; set; }
+        public Uri Url { get; set; }
+    }
+}
