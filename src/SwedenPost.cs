@@ -12,19 +12,7 @@ namespace RennoTo
     {
         public int Id => Constants.INTERNACIONAL;
         public string Name => "PostNord (Suécia)";
-        public string Icon => "";
-        public bool Enabled => true;
-        public bool PREMIUMONLY => false;
-        public int VERSION => 1;
-        public bool CanTranslate => true;
-        public string Ask => "Entre com o código de rastreio";
-        public string Ask2 => "";
-        public string Ask3 => "";
-        public string AskFormat => "T";
-        public string Ask2Format => "";
-        public string Ask3Format => "";
         public string Info => "Rastreio pela PostNord";
-        public Xamarin.Forms.Page UPage => null;
 
         /// <summary>
         /// Queries the tracking service for toall.codigo and writes the events, carrier fields and

@@ -24,8 +24,8 @@ namespace RennoTo.Tests
             Assert.Contains(menu, c => c.Id == Constants.INTERNACIONAL && c.IsLocal);
             Assert.True(App.PL.IsLoaded());
 
-            Assert.Equal(1, App.PL.GetStatus("Package under transportation"));
             await App.PL.MakeStatusList(0);
+            Assert.Contains("under transportation", AppSettings.get("LastStringStatus", ""));
             Assert.Equal(3, App.PL.GetStatus("Package under transportation"));
         }
 

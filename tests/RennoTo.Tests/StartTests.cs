@@ -12,8 +12,8 @@ namespace RennoTo.Tests
         {
             TestApp.Start().Wait();
             var shell = Assert.IsType<AppShell>(Application.Current.MainPage);
-            Assert.IsType<RemoteItemsPage>(shell.CurrentPage);
-            Assert.Equal("Em trânsito", shell.CurrentPage.Title);
+            Assert.IsType<RemoteItemsPage>(TestApp.FirstPage);
+            Assert.Equal("Em trânsito", TestApp.FirstPage.Title);
             Assert.NotNull(App.PL);
             Assert.NotNull(App.CE);
         }

@@ -19,7 +19,13 @@ namespace RennoTo.Tests
             Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("rennoto").FullName);
             Environment.SetEnvironmentVariable("RENNOTO_NET", await Servers.ReplacementServers.StartAsync(0));
             new Android.App.Instrumentation().CallActivityOnCreate(new Droid.MainActivity(), null);
+            FirstPage = Xamarin.Forms.Shell.Current?.CurrentPage;
         });
+
+        /// <summary>
+        /// The page shown right after the start, before any test moved on.
+        /// </summary>
+        public static Xamarin.Forms.Page FirstPage { get; private set; }
 
         public static Task Start()
         {
