@@ -47,8 +47,12 @@ namespace Android.App
 
     public class Instrumentation
     {
+        /// <summary>
+        /// The app's personal folder exists on a device before its first activity starts.
+        /// </summary>
         public void CallActivityOnCreate(Activity activity, Bundle icicle)
         {
+            System.IO.Directory.CreateDirectory(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal, System.Environment.SpecialFolderOption.DoNotVerify));
             activity.OnCreate(icicle);
         }
     }
