@@ -32,7 +32,7 @@ namespace RennoTo.Servers
         public static readonly JsonSerializerOptions Json = new JsonSerializerOptions { PropertyNameCaseInsensitive = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
         public static readonly string Dir = Path.Combine(Path.GetDirectoryName(typeof(Store).Assembly.Location), "data");
         public static readonly List<JsonObject> Carriers = Read<List<JsonObject>>("carriers.json");
-        public static readonly List<Shipment> Shipments = Read<List<Shipment>>("shipments.json");
+        public static readonly List<Shipment> Shipments = Recent(Read<List<Shipment>>("shipments.json"));
         public static readonly JsonObject AppVersion = Read<JsonObject>("appversion.json");
         public static readonly JsonObject Ads = Read<JsonObject>("ads.json");
         public static readonly JsonObject StatusLists = Read<JsonObject>("StatusLists.json");
@@ -46,6 +46,17 @@ namespace RennoTo.Servers
         static T Read<T>(string name)
         {
             return JsonSerializer.Deserialize<T>(File.ReadAllText(Path.Combine(Dir, name)), Json);
+        }
+
+        /// <summary>
+        /// The data file's dates are moved so that its newest event was yesterday, so the store
+        /// stays as recent on every day it runs.
+        /// </summary>
+        static List<Shipment> Recent(List<Shipment> shipments)
+        {
+            var shift = DateTime.Today.AddDays(-1) - shipments.SelectMany(s => s.Events).Max(e => e.Date).Date;
+            shipments.ForEach(s => s.Events.ForEach(e => e.Date += shift));
+            return shipments;
         }
 
         public static string Write(object value)
