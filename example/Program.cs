@@ -121,16 +121,18 @@ namespace RennoTo.Example
             try
             {
                 Names();
+                // The dialog that answer answers; the others wait behind it.
                 lock (Dialogs.Answers)
                 {
-                    foreach (var dialog in Dialogs.Pending)
+                    var dialog = Dialogs.Pending.FirstOrDefault();
+                    if (dialog != null)
                     {
                         text.Add("[dialog] " + dialog.Title);
                         if (!string.IsNullOrEmpty(dialog.Message))
                         {
                             text.Add("  " + Flat(dialog.Message));
                         }
-                        text.Add("  buttons: " + string.Join(" | ", dialog.Buttons));
+                        text.Add("  buttons: " + string.Join(" | ", dialog.Buttons) + (Dialogs.Pending.Count > 1 ? "  (" + (Dialogs.Pending.Count - 1) + " more dialog(s) waiting)" : ""));
                     }
                 }
                 var popup = TopPopup();
@@ -168,7 +170,7 @@ namespace RennoTo.Example
 
         static string Flat(string text)
         {
-            return text?.Replace("\r", "").Replace("\n", " / ");
+            return text == null ? null : string.Join(" / ", text.Split('\n').Select(l => l.Trim()).Where(l => l != ""));
         }
 
         static string Icon(ImageSource source)
@@ -274,7 +276,7 @@ namespace RennoTo.Example
             foreach (var element in Visible(root))
             {
                 var line = Line(element);
-                if (!string.IsNullOrEmpty(line))
+                if (!string.IsNullOrWhiteSpace(line))
                 {
                     text.Add(indent + line);
                 }
@@ -337,15 +339,21 @@ namespace RennoTo.Example
                     || list is ListView listView && listView.SelectedItem == items[i];
                 text.Add(indent + (selected ? "*" : "") + (i + 1) + ". " + string.Join(" · ", cells));
             }
-            if (items.Count == 0 && list is ItemsView empty)
+            if (items.Count == 0 && list is ItemsView empty && empty.EmptyView != null)
             {
-                if (empty.EmptyView is string message)
+                if (empty.EmptyViewTemplate != null)
                 {
-                    text.Add(indent + message);
+                    var content = (View)empty.EmptyViewTemplate.CreateContent();
+                    content.BindingContext = empty.EmptyView;
+                    Describe(content, text, indent);
                 }
                 else if (empty.EmptyView is View emptyView)
                 {
                     Describe(emptyView, text, indent);
+                }
+                else if (!string.IsNullOrWhiteSpace(empty.EmptyView.ToString()))
+                {
+                    text.Add(indent + empty.EmptyView);
                 }
             }
         }
@@ -415,6 +423,12 @@ namespace RennoTo.Example
             var verb = space < 0 ? line : line.Substring(0, space);
             var arg = space < 0 ? "" : line.Substring(space + 1).Trim();
             Names();
+            // An open dialog covers the screen: only its buttons can be touched.
+            if (Dialogs.Pending.Count > 0 && verb != "answer" && verb != "quit" && verb != "")
+            {
+                Console.WriteLine("a dialog is open: answer it first");
+                return;
+            }
             switch (verb)
             {
                 case "":
@@ -528,6 +542,10 @@ namespace RennoTo.Example
         static void Tap(string key)
         {
             var element = Find(key, e => true);
+            if (element == null && Outside())
+            {
+                return;
+            }
             if (element is VisualElement visual && !visual.IsEnabled || element is MenuItem disabled && !disabled.IsEnabled)
             {
                 Console.WriteLine("disabled: " + key);
@@ -563,11 +581,27 @@ namespace RennoTo.Example
             }
         }
 
+        /// <summary>A touch that misses the open popup lands on its background.</summary>
+        static bool Outside()
+        {
+            var popup = TopPopup();
+            if (popup == null)
+            {
+                return false;
+            }
+            Console.WriteLine("touched outside the popup");
+            _ = popup.SendBackgroundClick();
+            return true;
+        }
+
         static void Row(string arg)
         {
             var list = Touchable().FirstOrDefault(e => e is ItemsView || e is ListView);
             var items = list == null ? new List<object>() : Items(list);
-            if (!int.TryParse(arg, out var n) || n < 1 || n > items.Count)
+            if (list == null && Outside())
+            {
+            }
+            else if (!int.TryParse(arg, out var n) || n < 1 || n > items.Count)
             {
                 Console.WriteLine("no row " + arg);
             }
