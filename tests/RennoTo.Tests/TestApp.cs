@@ -18,8 +18,12 @@ namespace RennoTo.Tests
         {
             Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("rennoto").FullName);
             Environment.SetEnvironmentVariable("RENNOTO_NET", await Servers.ReplacementServers.StartAsync(0));
+            // A first start greets the user with three notices.
+            foreach (var answer in new[] { "ENTENDI", "OK", "ENTENDI" })
+                Dialogs.Answers.Enqueue(answer);
             new Android.App.Instrumentation().CallActivityOnCreate(new Droid.MainActivity(), null);
             FirstPage = Xamarin.Forms.Shell.Current?.CurrentPage;
+            await Until(() => Dialogs.Answers.Count == 0);
         });
 
         /// <summary>
