@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -22,18 +24,36 @@ namespace RennoTo.Tests
             foreach (var answer in new[] { "ENTENDI", "OK", "ENTENDI" })
                 Dialogs.Answers.Enqueue(answer);
             new Android.App.Instrumentation().CallActivityOnCreate(new Droid.MainActivity(), null);
-            FirstPage = Xamarin.Forms.Shell.Current?.CurrentPage;
+            FirstPage = Shell.Current?.CurrentPage;
             await Until(() => Dialogs.Answers.Count == 0);
         });
 
         /// <summary>
         /// The page shown right after the start, before any test moved on.
         /// </summary>
-        public static Xamarin.Forms.Page FirstPage { get; private set; }
+        public static Page FirstPage { get; private set; }
 
-        public static Task Start()
+        /// <summary>
+        /// Starts the app once; each test then begins on Em trânsito with no dialog, popup or
+        /// pushed page left by another.
+        /// </summary>
+        public static async Task Start()
         {
-            return started.Value;
+            await started.Value;
+            while (Dialogs.Pending.Any())
+                Dialogs.Answer(Dialogs.Pending[0].Buttons.LastOrDefault());
+            Dialogs.Answers.Clear();
+            if (PopupNavigation.Instance.PopupStack.Any())
+                await PopupNavigation.Instance.PopAllAsync(false);
+            var shell = Shell.Current;
+            foreach (var section in shell.Items.SelectMany(i => i.Items))
+            {
+                while (section.Navigation.ModalStack.Any())
+                    await section.Navigation.PopModalAsync(false);
+                if (section.Navigation.NavigationStack.Count > 1)
+                    await section.Navigation.PopToRootAsync(false);
+            }
+            await shell.GoToAsync("//Encomendas/Pendentes");
         }
 
         /// <summary>
