@@ -538,6 +538,17 @@ namespace RennoTo.Example
             }
         }
 
+        /// <summary>A disabled view, or one inside a disabled layout, takes no touch.</summary>
+        static bool Disabled(Element element)
+        {
+            for (var e = element; e != null; e = e.Parent)
+            {
+                if (e is VisualElement visual && !visual.IsEnabled || e is MenuItem item && !item.IsEnabled)
+                    return true;
+            }
+            return false;
+        }
+
         /// <summary>A button, toolbar item, switch, or a view under a tap gesture.</summary>
         static void Tap(string key)
         {
@@ -546,7 +557,7 @@ namespace RennoTo.Example
             {
                 return;
             }
-            if (element is VisualElement visual && !visual.IsEnabled || element is MenuItem disabled && !disabled.IsEnabled)
+            if (Disabled(element))
             {
                 Console.WriteLine("disabled: " + key);
             }

@@ -4,6 +4,7 @@ using Android.Gms.Ads;
 using RennoTo.Helpers;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(RennoTo.AdControlView), typeof(RennoTo.AdViewRenderer))]
 namespace RennoTo
 {
     /// <summary>

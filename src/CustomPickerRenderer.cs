@@ -1,6 +1,7 @@
 using Android.Content;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Picker), typeof(RennoTo.CustomPickerRenderer))]
 namespace RennoTo
 {
 	public class CustomPickerRenderer : PickerRenderer

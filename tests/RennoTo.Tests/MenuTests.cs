@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using MarcTron.Plugin;
+using Plugin.InAppBilling;
+using RennoTo.Helpers;
+using RennoTo.Views;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace RennoTo.Tests
+{
+    /// <summary>
+    /// The side menu's items, the ads of the trial and the new version notice, driven as a user does.
+    /// </summary>
+    public class MenuTests
+    {
+        static MsgPopup answered;
+
+        public MenuTests()
+        {
+            TestApp.Start().Wait();
+        }
+
+        private static void Menu(string text)
+        {
+            var shell = (IShellController)Shell.Current;
+            shell.OnFlyoutItemSelected(shell.GenerateFlyoutGrouping().SelectMany(g => g).OfType<BaseShellItem>().Single(m => m.Title == text));
+        }
+
+        /// <summary>Answers the next dialog, the app's own or the system's, with this button; returns its message.</summary>
+        private static async Task<string> Answer(string button)
+        {
+            Button tap = null;
+            await TestApp.Until(() =>
+            {
+                var own = (PopupNavigation.Instance.PopupStack.LastOrDefault() as InputAlertDialogBase<string>)?.Content as MsgPopup;
+                tap = own == null || own == answered ? null : new[] { "btnOk", "btnCancel" }.Select(n => own.FindByName<Button>(n)).FirstOrDefault(b => b.IsVisible && b.Text == button.ToUpper());
+                answered = tap == null ? answered : own;
+                return tap != null || Dialogs.Pending.FirstOrDefault()?.Buttons.Contains(button, StringComparer.OrdinalIgnoreCase) == true;
+            });
+            if (tap != null)
+            {
+                tap.SendClicked();
+                return answered.FindByName<Label>("txtMsg").Text;
+            }
+            var message = Dialogs.Pending.First().Message;
+            Dialogs.Answer(button);
+            return message;
+        }
+
+        private static async Task<T> Pushed<T>() where T : Page
+        {
+            await TestApp.Until(() => Shell.Current.CurrentPage is T);
+            return (T)Shell.Current.CurrentPage;
+        }
+
+        private static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
+
+        private static T Tab<T>(string title) where T : Page
+        {
+            var tabs = (IShellItemController)Shell.Current.CurrentItem;
+            var section = tabs.GetItems().First(s => s.Title == title);
+            tabs.ProposeSection(section, true);
+            return (T)((IShellContentController)section.CurrentItem).GetOrCreateContent();
+        }
+
+        /// <summary>
+        /// Pops the page, and the loading popup a web page leaves up while it waits, back to the
+        /// first tab.
+        /// </summary>
+        private static async Task Close(Page page)
+        {
+            await page.Navigation.PopAsync(false);
+            foreach (var popup in PopupNavigation.Instance.PopupStack.OfType<MyProgressBar>().ToList())
+                await PopupNavigation.Instance.RemovePageAsync(popup);
+            Tab<RemoteItemsPage>("Em trânsito");
+        }
+
+        /// <summary>The search page, from Finalizadas (from Em trânsito the search finds no Finalizadas page).</summary>
+        private static async Task<SearchPage> OpenSearch()
+        {
+            ((IMenuItemController)Tab<ItemsEntreguePage>("Finalizadas").ToolbarItems.First(t => t.Text == "Pesquisar")).Activate();
+            return await Pushed<SearchPage>();
+        }
+
+        /// <summary>Searches on the search page and waits until the search is over.</summary>
+        private static async Task Search(SearchPage page)
+        {
+            var bar = page.FindByName<SearchBar>("stackSearch");
+            bar.Text = "MNU-TESTE";
+            bar.OnSearchButtonPressed();
+            await TestApp.Until(() => !PopupNavigation.Instance.PopupStack.OfType<MyProgressBar>().Any());
+            await Task.Delay(300);
+        }
+
+        [Fact]
+        public async Task PremiumPurchaseFailsUnpaidAndAppStaysInTrial()
+        {
+            Menu("Premium");
+            await Answer("OK, DÊ MAIS DETALHES");
+            Assert.StartsWith("o Item Premium não foi localizado na Loja", await Answer("OK"));
+            Assert.True(AppHelper.IsTrial);
+        }
+
+        [Fact]
+        public async Task ReportSendsAnEmailToSupportWithTheAppLog()
+        {
+            var sent = Email.Composed.Count;
+            Menu("Reportar problemas no App");
+            await Answer("CONTINUAR");
+            await TestApp.Until(() => Email.Composed.Count > sent);
+            var mail = Email.Composed.Last();
+            Assert.Equal("suporte@app-suporte.example", mail.To.Single());
+            Assert.Equal(Path.Combine(AppSettings.settingsPath, "LOGSTR.log"), mail.Attachments.Single().FullPath);
+            Assert.Contains("Event: OPEN - URL - email", File.ReadAllText(mail.Attachments.Single().FullPath));
+        }
+
+        [Fact]
+        public async Task ReportCopiesTheInformationWhenEmailFails()
+        {
+            Email.AppInstalled = false;
+            try
+            {
+                Menu("Reportar problemas no App");
+                await Answer("CONTINUAR");
+                await Answer("SIM, COPIAR");
+                await TestApp.Until(() => Clipboard.GetTextAsync().Result?.Contains("Report e-mail error") == true);
+                Assert.StartsWith("E-mail do suporte: suporte@app-suporte.example", await Clipboard.GetTextAsync());
+            }
+            finally
+            {
+                Email.AppInstalled = true;
+            }
+        }
+
+        [Fact]
+        public async Task IndicarTransportadoraWarnsThenOpensTheLink()
+        {
+            Menu("Indicar Transportadora");
+            await Answer("CONTINUAR");
+            await Answer("CONTINUAR");
+            var page = await Pushed<ViewWebPage>();
+            var web = page.FindByName<WebView>("webView");
+            await TestApp.Until(() => WebViewRenderer.Get(web)?.Url == "https://app-suporte.example/indicar-transportadora/");
+            await Close(page);
+        }
+
+        [Fact]
+        public async Task AboutShowsTheVersionAndLoadsItsPage()
+        {
+            Menu("Sobre o App/Privacidade");
+            var page = await Pushed<AboutPage>();
+            Assert.Contains(All(page), e => e is Label l && l.Text == "v" + HelperClass.GetFullVersion());
+            var web = page.FindByName<WebView>("webView2");
+            await TestApp.Until(() => WebViewRenderer.Get(web)?.Url == "https://site.example/sobre/");
+            await Close(page);
+        }
+
+        [Fact]
+        public async Task ConfiguracoesOpensTheSettings()
+        {
+            Menu("Configurações");
+            await Close(await Pushed<ConfigPage>());
+        }
+
+        [Fact]
+        public async Task TrialShowsBannerOfTheBackendSizeAndInterstitialsAtMostEvery120s()
+        {
+            await TestApp.Until(() => AppSettings.get("AdSize", 5) == 0);
+            AppSettings.set("ShowInterAdLast", DateTime.Now.AddMinutes(-3));
+            var asked = CrossMTAdmob.Current.Requested.Count;
+            var page = await OpenSearch();
+            try
+            {
+                var ad = page.FindByName<Grid>("adMob").Children.OfType<AdControlView>().Single();
+                var banner = ((AdViewRenderer)ad._adView).Control;
+                Assert.Equal((320, 50), (banner.AdSize.Width, banner.AdSize.Height));
+                Assert.Equal(ad.adUnit, banner.AdUnitId);
+
+                await Search(page);
+                Assert.Equal(asked + 1, CrossMTAdmob.Current.Requested.Count);
+                await TestApp.Until(() => DateTime.Now - AppSettings.get<DateTime>("ShowInterAdLast") < TimeSpan.FromMinutes(1));
+                await Search(page);
+                Assert.Equal(asked + 1, CrossMTAdmob.Current.Requested.Count);
+            }
+            finally
+            {
+                await Close(page);
+            }
+        }
+
+        [Fact]
+        public async Task PurchaseRestoredShowsNoAds()
+        {
+            CrossInAppBilling.SetPurchaseForTest(new InAppBillingPurchase { ProductId = HelperClass.appProductId, State = PurchaseState.Purchased });
+            try
+            {
+                Menu("Premium");
+                Assert.StartsWith("A compra efetuada em", await Answer("OK"));
+                AppSettings.set("ShowInterAdLast", DateTime.Now.AddMinutes(-3));
+                var asked = CrossMTAdmob.Current.Requested.Count;
+                var page = await OpenSearch();
+                Assert.Empty(page.FindByName<Grid>("adMob").Children);
+                await Search(page);
+                Assert.Equal(asked, CrossMTAdmob.Current.Requested.Count);
+                await Close(page);
+            }
+            finally
+            {
+                CrossInAppBilling.SetPurchaseForTest(null);
+                AppSettings.set("BUY-STATE", PurchaseState.Unknown);
+            }
+        }
+
+        [Fact]
+        public async Task RefreshTellsOfANewerVersionTheBackendAnnounces()
+        {
+            Servers.ReplacementServers.PublishAppVersion(HelperClass.AppBuild + 1, "2.7.1");
+            try
+            {
+                RemoteItemsPage.remoteItemsPage.FindByName<RefreshView>("refreshView").IsRefreshing = true;
+                Assert.Contains("2.7.1", await Answer("OK"));
+            }
+            finally
+            {
+                Servers.ReplacementServers.PublishAppVersion(HelperClass.AppBuild, HelperClass.GetFullVersion());
+            }
+        }
+    }
+}
