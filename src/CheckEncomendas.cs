@@ -67,6 +67,7 @@ namespace RennoTo
                 obj.LastNetUpdate = DateTime.Now.AddMinutes(new Random().Next(40, 90));
                 return new List<TrackerViewObject> { obj };
             }
+            found.ForEach(f => f.objetos = f.objetos);
             obj.updatestatus = found.Any(f => f.updatestatus == 1) ? 1 : 2;
             return found;
         }

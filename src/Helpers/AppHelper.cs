@@ -781,6 +781,12 @@ namespace RennoTo.Helpers
                         case 0:
                             await Xamarin.Forms.Shell.Current.GoToAsync("//Encomendas/Pendentes");
                             break;
+                        case 1:
+                            await Xamarin.Forms.Shell.Current.GoToAsync("//Encomendas/WEB");
+                            break;
+                        case 2:
+                            await Xamarin.Forms.Shell.Current.GoToAsync("//Encomendas/Adicionar");
+                            break;
                         case 4:
                             await Xamarin.Forms.Shell.Current.GoToAsync("//Encomendas/Sincronizar");
                             if (OneDrivePage.oneDrivePage != null)

@@ -49,7 +49,7 @@ namespace RennoTo.Services
             var form = new Dictionary<string, string> { ["client_id"] = clientId, ["grant_type"] = grant };
             form[grant == "refresh_token" ? "refresh_token" : "code"] = value;
             if (redirectUri != null) form["redirect_uri"] = redirectUri;
-            var token = HelperClass.JsonDecode(await Send(HttpMethod.Post, tokenUrl, new FormUrlEncodedContent(form), false), new TokenObject());
+            var token = HelperClass.JsonDecode(await Send(HttpMethod.Post, tokenUrl, new FormUrlEncodedContent(form), false) ?? "", new TokenObject());
             if (string.IsNullOrEmpty(token?.access_token)) return false;
             AppSettings.set(key + "AccessToken", token.access_token);
             if (!string.IsNullOrEmpty(token.refresh_token)) AppSettings.set(key + "RefreshToken", token.refresh_token);

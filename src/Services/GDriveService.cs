@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 using Newtonsoft.Json.Linq;
-using RennoTo.Helpers;
 using RennoTo.Services;
 using Xamarin.Forms;
 

@@ -34,7 +34,7 @@ namespace RastreadorBasics.Shared.Plugins
         {
             if (AppSettings.get("MLRefreshDate", DateTime.MinValue) <= DateTime.Now)
             {
-                var token = HelperClass.JsonDecode(await new DownloadString().DownloadStringML(RefreshUrl + refresh), new TokenObject());
+                var token = HelperClass.JsonDecode(await new DownloadString().DownloadStringML(RefreshUrl + refresh) ?? "", new TokenObject());
                 if (string.IsNullOrEmpty(token?.access_token)) return false;
                 AppSettings.set("MLAccessToken", token.access_token);
                 AppSettings.set("MLRefreshToken", token.refresh_token);

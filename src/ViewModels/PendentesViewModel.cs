@@ -22,7 +22,7 @@ namespace RennoTo
         /// <summary>
         /// With update set, asks the carriers for every parcel whose next check is due (all of
         /// them with force), keeps and saves what changed and notifies new events. Returns false
-        /// when any carrier failed.
+        /// when any carrier failed (a code not found yet is no failure).
         /// </summary>
         public async Task<bool> LoadItems(ObservableRangeCollection<TrackerViewObject> items, bool force, bool update)
         {
@@ -49,7 +49,7 @@ namespace RennoTo
                 {
                     item.updatestatus = upd.updatestatus;
                     item.LastNetUpdate = upd.LastNetUpdate;
-                    ok &= upd.updatestatus == 1;
+                    ok &= upd.updatestatus == 1 || upd.updatestatus == 2;
                 }
                 await AppSettings.AddEncomenda(0, item, false);
             }

@@ -505,6 +505,11 @@ namespace RennoTo.Views
                                 url = HelperClass.GetLink(status.origem);
                             }
                             await HelperClass.Sleep(100);
+                            // Both selection properties are cleared before selection is turned
+                            // back on, so the same entry can be tapped again and turning it on
+                            // does not report the old selection a second time.
+                            ItemsListView.SelectedItems = null;
+                            ItemsListView.SelectedItem = null;
                             ItemsListView.SelectionMode = SelectionMode.Single;
                             if (!string.IsNullOrEmpty(url))
                             {
@@ -519,10 +524,6 @@ namespace RennoTo.Views
                                     await Navigation.PushAsync(new ViewWebPage(url) { Title = "WEB" }, AppHelper.PushAnimate);
                                 }
                             }
-                            // Both selection properties are cleared so the same entry can be
-                            // tapped again.
-                            ItemsListView.SelectedItems = null;
-                            ItemsListView.SelectedItem = null;
                         }
                     }
                 }

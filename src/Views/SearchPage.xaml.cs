@@ -209,11 +209,14 @@ namespace RennoTo.Views
                         selected.Count() == 1 ? $"Você selecionou uma encomenda. Deseja removê-la agora?" : $"Você selecionou {selected.Count()} encomendas. Deseja removê-las agora?",
                         "Cancelar", "Remover"))
                 {
-                    // Each code is removed from list 0 if it exists there, otherwise from list 1.
+                    // Each code is removed from its own list (0, 2, else 1) and from the list its
+                    // tab shows, which the search below reads again.
                     for (int i = 0; i < selected.Count; i++)
                     {
                         var obj = selected[i] as TrackerViewObject;
-                        await AppSettings.DelEncomenda(AppSettings.EncomendaExists(obj.codigo) ? 0 : 1, obj.codigo, true);
+                        var list = AppSettings.EncomendaExists(obj.codigo) ? 0 : AppSettings.EncomendaExists(obj.codigo, 2) ? 2 : 1;
+                        await AppSettings.DelEncomenda(list, obj.codigo, true);
+                        (list == 0 ? RemoteItemsPage.GetItems() : list == 2 ? WebTracking.result : ItemsEntreguePage.GetItems()).Remove(obj);
                     }
 
                     SearchList.SelectedItems = null;

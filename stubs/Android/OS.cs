@@ -1,6 +1,9 @@
 // Stands in for the Android binding's Android.OS, Android.Provider, Android.Net, Android.Media,
 // Android.Runtime and Android.Manifest: a device on Android 13 (API 33) whose maker is none of the
-// ones the app looks for, where the app is already exempt from battery optimisation.
+// ones the app looks for, where the app is already exempt from battery optimisation (the user can
+// take it off PowerManager.Exempt, as in the system's battery settings).
+using System.Collections.Generic;
+
 namespace Android
 {
     public class Manifest
@@ -43,9 +46,11 @@ namespace Android.OS
 
     public class PowerManager
     {
+        public static readonly List<string> Exempt = new List<string> { "com.rennoto.droid" };
+
         public bool IsIgnoringBatteryOptimizations(string packageName)
         {
-            return true;
+            return Exempt.Contains(packageName);
         }
     }
 }

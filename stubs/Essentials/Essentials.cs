@@ -1,6 +1,7 @@
 // Stands in for Xamarin.Essentials (its NuGet build throws off a device): the main thread is the
 // calling thread, the clipboard keeps its text, e-mails, launched URIs and browser pages are kept
-// in public lists, device values come from Android.OS.Build.
+// in public lists (composing an e-mail fails when Email.AppInstalled is off), device values come
+// from Android.OS.Build.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -63,8 +64,13 @@ namespace Xamarin.Essentials
     {
         public static readonly List<EmailMessage> Composed = new List<EmailMessage>();
 
+        /// <summary>Whether the device has an e-mail app: without one, composing fails.</summary>
+        public static bool AppInstalled = true;
+
         public static Task ComposeAsync(EmailMessage message)
         {
+            if (!AppInstalled)
+                throw new NotSupportedException("No e-mail app is installed.");
             lock (Composed)
             {
                 Composed.Add(message);

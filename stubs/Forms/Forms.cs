@@ -2,13 +2,15 @@
 // off a device: Forms.Init gives Xamarin.Forms a headless platform (main-thread work runs at once on
 // the calling thread, timers are real timers) and FormsAppCompatActivity.LoadApplication starts the
 // app and shows its MainPage (sends Appearing, as the page renderer does), giving every WebView that
-// is or comes into the app's tree its renderer (WebViewRenderer.cs).
+// is or comes into the app's tree its renderer (WebViewRenderer.cs), and every other view the renderer
+// registered for its type (ExportRenderer), built with the activity as its context.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -179,6 +181,8 @@ namespace Xamarin.Forms.Platform.Android
 {
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
+        static readonly ConditionalWeakTable<Element, object> renderers = new ConditionalWeakTable<Element, object>();
+
         /// <summary>
         /// Makes the application current, starts it and shows its main page: a page shown is
         /// platform-enabled, so its dialogs are sent; a later main page is shown the same way.
@@ -187,7 +191,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             Application.SetCurrentApplication(application);
             application.PageAppearing += (s, page) => page.IsPlatformEnabled = true;
-            application.DescendantAdded += (s, e) => WebViewRenderer.Attach(e.Element);
+            application.DescendantAdded += (s, e) => Render(e.Element);
             application.PropertyChanging += (s, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage))
@@ -207,16 +211,29 @@ namespace Xamarin.Forms.Platform.Android
             application.MainPage?.SendAppearing();
         }
 
-        static void Enable(Element element)
+        void Enable(Element element)
         {
-            WebViewRenderer.Attach(element);
+            Render(element);
             if (element is Page page)
             {
                 page.IsPlatformEnabled = true;
             }
-            foreach (var child in ((IElementController)element)?.LogicalChildren ?? Enumerable.Empty<Element>())
+            // A shell section keeps its contents out of its logical children.
+            foreach (var child in element is ShellSection section ? section.Items : ((IElementController)element)?.LogicalChildren ?? Enumerable.Empty<Element>())
             {
                 Enable(child);
+            }
+        }
+
+        void Render(Element element)
+        {
+            WebViewRenderer.Attach(element);
+            var type = element is View ? Registrar.Registered.GetHandlerType(element.GetType()) : null;
+            if (type != null && typeof(global::Android.Views.View).IsAssignableFrom(type) && !renderers.TryGetValue(element, out _))
+            {
+                var renderer = Activator.CreateInstance(type, this);
+                renderers.Add(element, renderer);
+                type.GetMethod("SetElement").Invoke(renderer, new object[] { element });
             }
         }
     }

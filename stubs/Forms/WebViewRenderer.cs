@@ -2,12 +2,14 @@
 // and the Android WebView it drives. There is no browser engine: a page is fetched through the
 // device's network (AndroidClientHandler) and its redirects followed by hand, raising Navigating for
 // every URL (a handler may cancel it) and then Navigated (Success, Failure, or Cancel as Android
-// reports a cancelled load); the scripts the app asks to run are recorded and answer null; back and
-// forward walk a plain history of URLs. LoadApplication gives one to every WebView in the app's tree.
+// reports a cancelled load); the scripts the app asks to run are recorded and answer null, but for
+// document.body.innerHTML, which answers the body of the page; back and forward walk a plain history
+// of URLs. LoadApplication gives one to every WebView in the app's tree.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace Xamarin.Forms.Platform.Android
@@ -29,7 +31,7 @@ namespace Xamarin.Forms.Platform.Android
             controller.EvaluateJavaScriptRequested += script =>
             {
                 Scripts.Add(script);
-                return Task.FromResult<string>(null);
+                return Task.FromResult(script == "document.body.innerHTML" && Html != null ? Regex.Match(Html, "<body[^>]*>(.*)</body>", RegexOptions.Singleline | RegexOptions.IgnoreCase).Groups[1].Value : null);
             };
             controller.EvalRequested += (s, e) => Scripts.Add(e.Script);
             controller.ReloadRequested += (s, e) => Load(WebNavigationEvent.Refresh);

@@ -1,4 +1,5 @@
-// Stands in for Plugin.Badge (the count shown on a tab): each page's badge text is kept in Badges.
+// Stands in for Plugin.Badge (the count shown on a tab): each page's badge text is kept in Badges;
+// a tab whose page is not created yet has no badge to set.
 using System.Collections.Generic;
 using Xamarin.Forms;
 
@@ -10,7 +11,8 @@ namespace Plugin.Badge.Abstractions
 
         public static void SetBadgeText(Page page, string text)
         {
-            Badges[page] = text;
+            if (page != null)
+                Badges[page] = text;
         }
     }
 }

@@ -4,6 +4,7 @@
 // parent (for the app's resources) and receives Appearing; a removed one receives Disappearing.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
@@ -95,15 +96,16 @@ namespace Rg.Plugins.Popup
 {
     public static class Popup
     {
-        // The back key: the top popup gets it first and is closed unless it keeps it; true when
-        // a popup took the key, otherwise the given handler runs.
+        // The back key: the top popup gets it first and is closed unless it keeps it (or closed
+        // itself already); true when a popup took the key, otherwise the given handler runs.
         public static bool SendBackPressed(Action backPressedHandler = null)
         {
             var stack = PopupNavigation.Instance.PopupStack;
             if (stack.Count > 0)
             {
-                if (!stack[stack.Count - 1].SendBackButtonPressed())
-                    PopupNavigation.Instance.PopAsync();
+                var page = stack[stack.Count - 1];
+                if (!page.SendBackButtonPressed() && stack.Contains(page))
+                    PopupNavigation.Instance.RemovePageAsync(page);
                 return true;
             }
             backPressedHandler?.Invoke();

@@ -23,7 +23,7 @@ namespace RennoTo.Servers
                     var byDocument = Store.Shipments.Where(s => document != "" && Store.Digits(s.Document) == document).Select(s => Reply(s, s.Code));
                     return (200, Store.Write(byCode.Concat(byDocument)));
                 case "upd":
-                    return (200, Store.Write(req["encdatareq"].AsArray().Select(Update)));
+                    return (200, Store.Write(req["encdatareq"].AsArray().SelectMany(Update)));
                 case "upt":
                     Store.Reports.AddRange(req.AsArray().Select(r => r.DeepClone()));
                     return (200, "true");
@@ -84,23 +84,29 @@ namespace RennoTo.Servers
 
         /// <summary>
         /// One asked code (EncDataReq) answered in the shape of the app's TrackerViewObject: the
-        /// stored shipment of that code, or of that CPF/CNPJ, with that carrier (tipo).
+        /// stored shipment of that code, or each one of that CPF/CNPJ, with that carrier (tipo). A
+        /// web carrier's parcel is found at its page (url).
         /// </summary>
-        static object Update(JsonNode asked)
+        static IEnumerable<object> Update(JsonNode asked)
         {
             var codigo = (string)asked["codigo"];
             var tipo = (int)asked["tipo"];
             var document = codigo.Any(char.IsLetter) ? "" : Store.Digits(codigo);
-            var shipment = Store.ByCode(codigo).Concat(Store.Shipments.Where(s => document != "" && Store.Digits(s.Document) == document)).FirstOrDefault(s => s.Carrier == tipo);
-            var events = shipment?.Events.OrderByDescending(e => e.Date).ToList() ?? new List<TrackEvent>();
-            return new
+            var url = (string)Store.Carrier(tipo)?["Url"];
+            return Store.ByCode(codigo).Concat(Store.Shipments.Where(s => document != "" && Store.Digits(s.Document) == document)).Where(s => s.Carrier == tipo).DefaultIfEmpty().Select(shipment =>
             {
-                codigo,
-                type = tipo,
-                Tracker = shipment?.Slug ?? (string)asked["Tracker"],
-                updatestatus = events.Any() ? 1 : 2,
-                objetos = events.Select(e => new { situacao = e.Text, data = e.Date.ToString("dd/MM/yyyy HH:mm"), origem = e.Location ?? "", destino = "", latitude = 0d, longitude = 0d })
-            };
+                var events = shipment?.Events.OrderByDescending(e => e.Date).ToList() ?? new List<TrackEvent>();
+                return (object)new
+                {
+                    codigo = shipment?.Code ?? codigo,
+                    type = tipo,
+                    Tracker = shipment?.Slug ?? (string)asked["Tracker"],
+                    cookie = (string)asked["cookie"],
+                    url,
+                    updatestatus = events.Any() || url != null ? 1 : 2,
+                    objetos = events.Select(e => new { situacao = e.Text, data = e.Date.ToString("dd/MM/yyyy HH:mm"), origem = e.Location ?? "", destino = "", latitude = 0d, longitude = 0d })
+                };
+            });
         }
     }
 }

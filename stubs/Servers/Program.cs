@@ -1,7 +1,7 @@
 // Replacement for the outside servers the app calls (its backend, the app-data files, TrackingMore,
-// PostNord, the translator, Mercado Livre, OneDrive and Google Drive): one ASP.NET Core program
-// that answers by Host header from the store (Store.cs). The app reaches it through the network
-// stand-in (RENNOTO_NET).
+// PostNord, the translator, Mercado Livre, OneDrive, Google Drive and the web carriers' pages): one
+// ASP.NET Core program that answers by Host header from the store (Store.cs). The app reaches it
+// through the network stand-in (RENNOTO_NET).
 using System;
 using System.IO;
 using System.Linq;
@@ -47,13 +47,13 @@ namespace RennoTo.Servers
         }
 
         /// <summary>
-        /// Adds an event to the stored shipment with this code (now, when no date is given).
+        /// Adds an event to the stored shipments with this code (now, when no date is given).
         /// </summary>
         public static void AddEvent(string code, string text, string location = "", DateTime? date = null)
         {
             lock (Store.Lock)
             {
-                Store.ByCode(code).First().Events.Add(new TrackEvent { Date = date ?? DateTime.Now, Text = text, Location = location });
+                Store.ByCode(code).ToList().ForEach(s => s.Events.Add(new TrackEvent { Date = date ?? DateTime.Now, Text = text, Location = location }));
             }
         }
 
@@ -66,6 +66,18 @@ namespace RennoTo.Servers
             lock (Store.Lock)
             {
                 return Store.Alerts.TryGetValue(upid, out var list) ? list.Values.ToArray() : new JsonNode[0];
+            }
+        }
+
+        /// <summary>
+        /// Publishes a release of the app in the store: the backend's "ver" announces it.
+        /// </summary>
+        public static void PublishAppVersion(int build, string version)
+        {
+            lock (Store.Lock)
+            {
+                Store.AppVersion["build"] = build;
+                Store.AppVersion["version"] = version;
             }
         }
 
@@ -96,7 +108,7 @@ namespace RennoTo.Servers
                     "login.microsoftonline.com" or "graph.microsoft.com" => OneDrive.Answer(request, body),
                     "accounts.google.com" or "oauth2.googleapis.com" or "www.googleapis.com" => GoogleDrive.Answer(request, body),
                     "auth.mercadolivre.com.br" or "api.mercadolibre.com" or "www.parcels-app.example" => MercadoLivre.Answer(request),
-                    _ => (404, "")
+                    var host => WebCarrier.Answer(host, path)
                 };
             }
             context.Response.StatusCode = reply.Item1;

@@ -1,0 +1,303 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Plugin.InAppBilling;
+using RennoTo.Helpers;
+using RennoTo.Views;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+using ZXing.Net.Mobile.Forms;
+using static RennoTo.Servers.ReplacementServers;
+
+namespace RennoTo.Tests
+{
+    /// <summary>
+    /// Adding parcels: the Adicionar tab's search, the carrier list and its form, the web carriers
+    /// and the barcode scanner, driven as a user does.
+    /// </summary>
+    public class AddingTests
+    {
+        public AddingTests()
+        {
+            TestApp.Start().Wait();
+            // The adds reload Em trânsito, which its first update may still hold.
+            TestApp.Until(() => RemoteItemsPage.loaded && !RemoteItemsPage.loading, 30).Wait();
+            AppSettings.set("RastreiosV13", false);
+        }
+
+        private static IEnumerable<Element> Tree(Element e)
+        {
+            return new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Tree));
+        }
+
+        private static Element Top()
+        {
+            return PopupNavigation.Instance.PopupStack.LastOrDefault();
+        }
+
+        private static T Tab<T>(string title) where T : Page
+        {
+            var tabs = (IShellItemController)Shell.Current.CurrentItem;
+            var section = tabs.GetItems().First(s => s.Title == title);
+            tabs.ProposeSection(section, true);
+            return (T)((IShellContentController)section.CurrentItem).GetOrCreateContent();
+        }
+
+        private static Dialogs.Dialog Pending(string button)
+        {
+            lock (Dialogs.Answers)
+                return Dialogs.Pending.FirstOrDefault(d => d.Buttons.Contains(button, System.StringComparer.OrdinalIgnoreCase));
+        }
+
+        /// <summary>Answers the dialog once it shows, the app's own or the system's, with this button.</summary>
+        private static async Task Answer(string button, string message = null)
+        {
+            Button own = null;
+            Dialogs.Dialog system = null;
+            await TestApp.Until(() => (own = Top() == null ? null : Tree(Top()).OfType<Button>().FirstOrDefault(b => b.IsVisible && b.Text == button.ToUpper())) != null || (system = Pending(button)) != null);
+            if (own == null)
+            {
+                Assert.True(message == null || message == system.Message);
+                Dialogs.Answer(button);
+                return;
+            }
+            var popup = Top();
+            Assert.True(message == null || Tree(popup).OfType<Label>().Any(l => l.Text == message));
+            own.SendClicked();
+            await TestApp.Until(() => !PopupNavigation.Instance.PopupStack.Contains(popup));
+        }
+
+        /// <summary>Types the description the app asks for and confirms it.</summary>
+        private static async Task Describe(string text)
+        {
+            Entry entry = null;
+            await TestApp.Until(() => (entry = Top() == null ? null : Tree(Top()).OfType<Entry>().FirstOrDefault(e => e.Placeholder == "Ex: Relógio, tênis, etc...")) != null || Pending("ADICIONAR") != null);
+            if (entry == null)
+            {
+                Dialogs.Answer(text);
+                return;
+            }
+            entry.Text = text;
+            await Answer("ADICIONAR");
+        }
+
+        private static List<TrackerViewObject> Rows(Page page)
+        {
+            return Tree(page).OfType<CollectionView>().First().ItemsSource.Cast<TrackerViewObject>().ToList();
+        }
+
+        private static void Search(AutoPage page, string text)
+        {
+            var bar = Tree(page).OfType<SearchBar>().First();
+            bar.Text = text;
+            bar.OnSearchButtonPressed();
+        }
+
+        /// <summary>Opens the carrier list of the page's add button.</summary>
+        private static async Task<CollectionView> Carriers(Page page, string button)
+        {
+            ((IMenuItemController)page.ToolbarItems.First(t => t.Text == button)).Activate();
+            await TestApp.Until(() => Top() is MyPopup);
+            var list = Tree(Top()).OfType<CollectionView>().First();
+            await TestApp.Until(() => list.ItemsSource != null);
+            return list;
+        }
+
+        private static async Task<NewAddPage> Form(CollectionView carriers, int carrier)
+        {
+            carriers.SelectedItem = carriers.ItemsSource.Cast<SearchReply>().First(c => c.Id == carrier);
+            await TestApp.Until(() => Shell.Current.Navigation.NavigationStack.LastOrDefault() is NewAddPage);
+            return (NewAddPage)Shell.Current.Navigation.NavigationStack.Last();
+        }
+
+        private static void Fill(NewAddPage form, string code, string description)
+        {
+            Tree(form).OfType<Entry>().First().Text = code;
+            Tree(form).OfType<Entry>().First(e => e.Placeholder == "Ex: Roupas, Peças, etc").Text = description;
+            Tree(form).OfType<Button>().First(b => b.Text == "PESQUISAR").SendClicked();
+        }
+
+        /// <summary>Holds the code before the camera until the scanner opened on the page takes it.</summary>
+        private static async Task Scan(Page page, string text)
+        {
+            await TestApp.Until(() => page.Navigation.NavigationStack.LastOrDefault() is ZXingScannerPage);
+            var scanner = (ZXingScannerPage)page.Navigation.NavigationStack.Last();
+            await TestApp.Until(() =>
+            {
+                scanner.Deliver(text);
+                return !scanner.IsScanning;
+            });
+        }
+
+        private static async Task<TrackerViewObject> Saved(int list, string code)
+        {
+            await TestApp.Until(() => AppSettings.EncomendaExists(code, list));
+            var o = await AppSettings.GetEncomenda(list, code);
+            await AppSettings.DelEncomenda(list, code, false);
+            return o;
+        }
+
+        [Fact]
+        public async Task SearchByCodeAsksConsentOnceListsItsCarriersAndAddsTheTappedOne()
+        {
+            AddShipment("AD123450001XX", 4);
+            AddShipment("AD123450001XX", 5000);
+            AddEvent("AD123450001XX", "Pacote recebido", "Campinas/SP");
+            AppSettings.set("RastreiosSearchV2", true);
+            var page = Tab<AutoPage>("Adicionar");
+
+            Search(page, "AD123450001XX");
+            await Answer("Concordo");
+            await TestApp.Until(() => Rows(page).Count == 2);
+            Assert.Equal(new[] { 4, 5000 }, Rows(page).Select(r => r.type).OrderBy(t => t));
+            Tree(page).OfType<CollectionView>().First().SelectedItem = Rows(page).First(r => r.type == 5000);
+            await Describe("Fone de ouvido");
+
+            await TestApp.Until(() => RemoteItemsPage.GetItems().Any(i => i.codigo == "AD123450001XX"));
+            var o = await Saved(0, "AD123450001XX");
+            Assert.Equal(("FONE DE OUVIDO", 5000, "PACOTE RECEBIDO"), (o.nome, o.type, o.situacao));
+
+            Tree(page).OfType<SearchBar>().First().Text = "";
+            Assert.Empty(Rows(page));
+            Search(page, "AD123450001XX");
+            await TestApp.Until(() => Rows(page).Count == 2);
+            Tree(page).OfType<SearchBar>().First().Text = "";
+            Tab<RemoteItemsPage>("Em trânsito");
+        }
+
+        [Fact]
+        public async Task SearchByCpfListsTheRecentParcelsOfThatDocument()
+        {
+            AppSettings.set("RastreiosSearchV2", false);
+            AddShipment("AD123450002XX", 4, "", "714.602.380-01");
+            AddEvent("AD123450002XX", "Emissão", "Curitiba/PR");
+            AddShipment("AD123450003XX", 5000, "", "71460238001");
+            AddEvent("AD123450003XX", "Pacote recebido", "Niterói/RJ");
+            AddShipment("AD123450004XX", 112, "", "71460238001");
+            AddEvent("AD123450004XX", "Postado", "Recife/PE", System.DateTime.Now.AddDays(-90));
+            var page = Tab<AutoPage>("Adicionar");
+
+            Search(page, "714.602.380-01");
+            await TestApp.Until(() => Rows(page).Count > 0);
+            Assert.Equal(new[] { "AD123450002XX", "AD123450003XX" }, Rows(page).Select(r => r.codigo).OrderBy(c => c));
+            Tree(page).OfType<SearchBar>().First().Text = "";
+            Tab<RemoteItemsPage>("Em trânsito");
+        }
+
+        [Fact]
+        public async Task PlusOfTheEmptyListOpensAdicionarWhichRefusesAnEmptySearch()
+        {
+            var list = (Tab<RemoteItemsPage>("Em trânsito")).FindByName<CollectionView>("ItemsListView");
+            Tree((Element)list.EmptyViewTemplate.CreateContent()).OfType<ImageButton>().Single().SendClicked();
+            await TestApp.Until(() => Shell.Current.CurrentPage is AutoPage);
+            var page = (AutoPage)Shell.Current.CurrentPage;
+            Search(page, " ");
+            await Answer("Ok", "Entre com o código de rastreio para prosseguir.");
+            Assert.Empty(Rows(page));
+            Tab<RemoteItemsPage>("Em trânsito");
+        }
+
+        [Fact]
+        public async Task CarrierListFiltersAndItsFormAddsOneParcel()
+        {
+            AddShipment("AD123450005XX", 4);
+            AddEvent("AD123450005XX", "Em transferência", "Curitiba/PR");
+            var carriers = await Carriers(Tab<AutoPage>("Adicionar"), "Lista de Transportadoras");
+            var all = carriers.ItemsSource.Cast<SearchReply>().Count();
+            Tree(Top()).OfType<SearchBar>().First().Text = "jadlog";
+            var found = carriers.ItemsSource.Cast<SearchReply>().ToList();
+            Assert.True(found.Count < all);
+            Assert.All(found, c => Assert.Contains("Jadlog", c.Nome));
+
+            var form = await Form(carriers, 4);
+            Assert.Equal("Jadlog", form.Title);
+            Assert.Contains(Tree(form).OfType<Label>(), l => l.Text == "Código de rastreio");
+            Fill(form, "AD123450005XX", "Cafeteira");
+            await Answer("Finalizar");
+            await TestApp.Until(() => Shell.Current.CurrentPage is RemoteItemsPage);
+            var o = await Saved(0, "AD123450005XX");
+            Assert.Equal(("CAFETEIRA", 4, "EM TRANSFERÊNCIA"), (o.nome, o.type, o.situacao));
+        }
+
+        [Fact]
+        public async Task FormRefusesAShortDescriptionAndCancelCloses()
+        {
+            AddShipment("AD123450006XX", 4);
+            AddEvent("AD123450006XX", "Em transferência", "Curitiba/PR");
+            var form = await Form(await Carriers(Tab<AutoPage>("Adicionar"), "Lista de Transportadoras"), 4);
+            Fill(form, "AD123450006XX", "ab");
+            await Answer("OK", "A descrição precisa ter entre 3 e 90 caracteres.");
+            Assert.False(AppSettings.EncomendaExists("AD123450006XX", 0));
+            Tree(form).OfType<Button>().First(b => b.Text == "CANCELAR").SendClicked();
+            await TestApp.Until(() => Shell.Current.CurrentPage is RemoteItemsPage);
+        }
+
+        [Fact]
+        public async Task FormAddsABatchAndReportsHowManyWereAdded()
+        {
+            foreach (var code in new[] { "AD123450007XX", "AD123450008XX" })
+            {
+                AddShipment(code, 4);
+                AddEvent(code, "Em transferência", "Curitiba/PR");
+            }
+            var form = await Form(await Carriers(Tab<AutoPage>("Adicionar"), "Lista de Transportadoras"), 4);
+            Fill(form, "AD123450007XX;AD123450008XX;AD123450009XX", "Livro;Caneca;Mochila");
+            await Answer("OK", "2 encomendas foram adicionadas com sucesso.\n\nInclusões com Falha: 1");
+            await TestApp.Until(() => Shell.Current.CurrentPage is RemoteItemsPage);
+            Assert.Equal("LIVRO", (await Saved(0, "AD123450007XX")).nome);
+            Assert.Equal("CANECA", (await Saved(0, "AD123450008XX")).nome);
+            Assert.False(AppSettings.EncomendaExists("AD123450009XX", true));
+        }
+
+        [Fact]
+        public async Task WebCarrierAddsToTheWebList()
+        {
+            var carriers = await Carriers(Tab<WebTracking>("Via WEB"), "Adicionar");
+            Assert.All(carriers.ItemsSource.Cast<SearchReply>(), c => Assert.True(c.Id >= 15000));
+            var form = await Form(carriers, 15000);
+            Fill(form, "AD123450010XX", "Tapete");
+            await TestApp.Until(() => WebTracking.GetItems().Any(i => i.codigo == "AD123450010XX"));
+            var o = await Saved(2, "AD123450010XX");
+            Assert.Equal(("TAPETE", 15000, "https://rastreio.carrier-web.example/consulta"), (o.nome, o.type, o.url));
+            // The closed form goes back to Via WEB a moment later.
+            await Task.Delay(300);
+        }
+
+        [Fact]
+        public async Task ScannerNeedsThePurchaseThenFillsTheSearchOrAddsAMelhorEnvioParcel()
+        {
+            AppSettings.set("RastreiosSearchV2", false);
+            var page = Tab<AutoPage>("Adicionar");
+            var scan = Tree(page).OfType<ImageButton>().First();
+            scan.SendClicked();
+            await Answer("Ver detalhes");
+            await Answer("OK");
+            Assert.DoesNotContain(page.Navigation.NavigationStack, p => p is ZXingScannerPage);
+
+            CrossInAppBilling.SetPurchaseForTest(new InAppBillingPurchase { ProductId = HelperClass.appProductId, State = PurchaseState.Purchased });
+            try
+            {
+                scan.SendClicked();
+                await Answer("Ver detalhes");
+                await Answer("OK");
+                await Answer("OK");
+                await Scan(page, "AD123450011XX");
+                await Answer("Entendi");
+                Assert.Equal("AD123450011XX", Tree(page).OfType<SearchBar>().First().Text);
+
+                scan.SendClicked();
+                await Scan(page, "Luminária;4;AD123450012XX;ME;;jadlog");
+                var o = await Saved(0, "AD123450012XX");
+                Assert.Equal(("LUMINÁRIA", 4, "jadlog"), (o.nome, o.type, o.Tracker));
+            }
+            finally
+            {
+                CrossInAppBilling.SetPurchaseForTest(null);
+                AppSettings.set("BUY-STATE", PurchaseState.Unknown);
+                Tab<RemoteItemsPage>("Em trânsito");
+            }
+        }
+    }
+}
