@@ -295,6 +295,8 @@ namespace RennoTo.Example
                     return LabelText(label);
                 case Button button:
                     return "[" + button.Text + "]" + (button.IsEnabled ? "" : " (disabled)");
+                case ImageButton image:
+                    return "[" + Icon(image.Source) + "]";
                 case InputView input:
                     return input.GetType().Name + " " + Name(input) + " \"" + input.Placeholder + "\": " + Flat(input.Text);
                 case Switch toggle:
@@ -384,6 +386,9 @@ namespace RennoTo.Example
                 case MenuItem item:
                     yield return item.Text;
                     yield return Icon(item.IconImageSource);
+                    break;
+                case ImageButton image:
+                    yield return Icon(image.Source);
                     break;
                 case InputView input:
                     yield return input.Placeholder;

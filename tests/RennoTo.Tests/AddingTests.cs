@@ -164,7 +164,6 @@ namespace RennoTo.Tests
             Search(page, "AD123450001XX");
             await TestApp.Until(() => Rows(page).Count == 2);
             Tree(page).OfType<SearchBar>().First().Text = "";
-            Tab<RemoteItemsPage>("Em trânsito");
         }
 
         [Fact]
@@ -183,20 +182,18 @@ namespace RennoTo.Tests
             await TestApp.Until(() => Rows(page).Count > 0);
             Assert.Equal(new[] { "AD123450002XX", "AD123450003XX" }, Rows(page).Select(r => r.codigo).OrderBy(c => c));
             Tree(page).OfType<SearchBar>().First().Text = "";
-            Tab<RemoteItemsPage>("Em trânsito");
         }
 
         [Fact]
         public async Task PlusOfTheEmptyListOpensAdicionarWhichRefusesAnEmptySearch()
         {
-            var list = (Tab<RemoteItemsPage>("Em trânsito")).FindByName<CollectionView>("ItemsListView");
+            var list = Tab<RemoteItemsPage>("Em trânsito").FindByName<CollectionView>("ItemsListView");
             Tree((Element)list.EmptyViewTemplate.CreateContent()).OfType<ImageButton>().Single().SendClicked();
             await TestApp.Until(() => Shell.Current.CurrentPage is AutoPage);
             var page = (AutoPage)Shell.Current.CurrentPage;
             Search(page, " ");
             await Answer("Ok", "Entre com o código de rastreio para prosseguir.");
             Assert.Empty(Rows(page));
-            Tab<RemoteItemsPage>("Em trânsito");
         }
 
         [Fact]
@@ -296,7 +293,6 @@ namespace RennoTo.Tests
             {
                 CrossInAppBilling.SetPurchaseForTest(null);
                 AppSettings.set("BUY-STATE", PurchaseState.Unknown);
-                Tab<RemoteItemsPage>("Em trânsito");
             }
         }
     }
