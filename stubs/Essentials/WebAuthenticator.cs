@@ -37,14 +37,8 @@ namespace Xamarin.Essentials
 
     public static class WebAuthenticator
     {
-        public static readonly List<WebAuthenticatorOptions> Requests = new List<WebAuthenticatorOptions>();
-
         public static async Task<WebAuthenticatorResult> AuthenticateAsync(WebAuthenticatorOptions webAuthenticatorOptions)
         {
-            lock (Requests)
-            {
-                Requests.Add(webAuthenticatorOptions);
-            }
             using (var client = new HttpClient(new Xamarin.Android.Net.AndroidClientHandler { AllowAutoRedirect = false }))
             {
                 var uri = webAuthenticatorOptions.Url;

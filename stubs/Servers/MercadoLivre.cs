@@ -5,6 +5,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Http;
 
@@ -12,7 +13,18 @@ namespace RennoTo.Servers
 {
     static class MercadoLivre
     {
-        static readonly JsonNode Data = JsonNode.Parse(File.ReadAllText(Path.Combine(Store.Dir, "mercadolivre.json")));
+        static readonly JsonNode Data = JsonNode.Parse(Recent(File.ReadAllText(Path.Combine(Store.Dir, "mercadolivre.json"))));
+
+        /// <summary>
+        /// The file's dates are moved so that its newest one was yesterday, as the store's
+        /// shipments are.
+        /// </summary>
+        static string Recent(string json)
+        {
+            const string date = @"\d{4}-\d\d-\d\d(?=T)";
+            var shift = DateTime.Today.AddDays(-1) - Regex.Matches(json, date).Max(m => DateTime.Parse(m.Value));
+            return Regex.Replace(json, date, m => DateTime.Parse(m.Value).Add(shift).ToString("yyyy-MM-dd"));
+        }
 
         public static (int, string) Answer(HttpRequest request)
         {
@@ -20,7 +32,7 @@ namespace RennoTo.Servers
             switch (request.Host.Host.ToLowerInvariant() + path)
             {
                 case "auth.mercadolivre.com.br/authorization":
-                    var redirect = (string)request.Query["redirect_uri"] ?? (string)Data["apps"][request.Query["client_id"].ToString()];
+                    var redirect = (string)Data["apps"][request.Query["client_id"].ToString()];
                     return redirect == null ? (400, "{\"error\":\"invalid_client\"}") : SignIn.Authorize(redirect, Data["users"][0]["id"].ToString());
                 case "www.parcels-app.example/auth":
                     return (302, "rennoto://auth?id_token=" + Uri.EscapeDataString(request.Query["code"].ToString()));
@@ -41,8 +53,7 @@ namespace RennoTo.Servers
             }
             if (path == "/orders/search")
             {
-                var orders = user["orders"].AsArray().OrderByDescending(o => (DateTimeOffset)o["date_created"]).ToList();
-                return request.Query["buyer"] != account ? (403, "{\"message\":\"forbidden\",\"status\":403}") : (200, Store.Write(new { results = orders, paging = new { total = orders.Count } }));
+                return request.Query["buyer"] != account ? (403, "{\"message\":\"forbidden\",\"status\":403}") : (200, Store.Write(new { results = user["orders"] }));
             }
             return (404, "");
         }

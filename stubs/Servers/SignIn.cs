@@ -24,7 +24,7 @@ namespace RennoTo.Servers
         {
             var code = Guid.NewGuid().ToString("N");
             Codes[code] = (account, redirect);
-            return (302, redirect + (redirect.Contains('?') ? "&" : "?") + "code=" + code);
+            return (302, redirect + "?code=" + code);
         }
 
         /// <summary>

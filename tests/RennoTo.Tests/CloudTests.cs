@@ -70,13 +70,13 @@ namespace RennoTo.Tests
                 await Answer(answer);
         }
 
-        private static async Task Saved(int list, string code)
+        private static async Task Saved(string code)
         {
             ReplacementServers.AddShipment(code, 4, "jadlog");
             ReplacementServers.AddEvent(code, "Emissão em Curitiba", "Curitiba/PR", DateTime.Now.AddHours(-10));
             var o = new TrackerViewObject { codigo = code, nome = "Nuvem " + code, type = 4 };
             o.objetos = new List<StatusObject> { new StatusObject("Emissão em Curitiba", DateTime.Now.AddHours(-10).ToString("dd/MM/yyyy HH:mm")) };
-            await AppSettings.AddEncomenda(list, o, false);
+            await AppSettings.AddEncomenda(0, o, false);
         }
 
         private static async Task Forget(params string[] codes)
@@ -98,13 +98,26 @@ namespace RennoTo.Tests
             }
         }
 
+        /// <summary>Pulls the Em trânsito (0) or Finalizadas (1) list and taps the parcel.</summary>
+        private static async Task<EncomendaDetailsPage> Details(int list, string code)
+        {
+            Page page = list == 0 ? await Tab<RemoteItemsPage>("Em trânsito") : await Tab<ItemsEntreguePage>("Finalizadas");
+            var items = list == 0 ? RemoteItemsPage.GetItems() : ItemsEntreguePage.GetItems();
+            await TestApp.Until(() => !RemoteItemsPage.loading);
+            page.FindByName<RefreshView>("refreshView").IsRefreshing = true;
+            await TestApp.Until(() => items.Any(i => i.codigo == code));
+            page.FindByName<CollectionView>("ItemsListView").SelectedItem = items.Single(i => i.codigo == code);
+            await TestApp.Until(() => Shell.Current.CurrentPage is EncomendaDetailsPage);
+            return (EncomendaDetailsPage)Shell.Current.CurrentPage;
+        }
+
         /// <summary>
         /// Syncs, then wipes the local lists as a fresh device has them and syncs again: the
         /// parcel comes back from the drive.
         /// </summary>
         private static async Task SyncAndRestoreOnAFreshDevice(OneDrivePage page, string syncButton, string code)
         {
-            await Saved(0, code);
+            await Saved(code);
             await Tap(page, syncButton, "Sincronizar", "OK");
             AppSettings.DelEncomendas(0);
             AppSettings.DelEncomendas(1);
@@ -224,6 +237,7 @@ namespace RennoTo.Tests
         [Fact]
         public async Task SyncingMercadoLivreSignedOutAsksForTheLogin()
         {
+            // Picking Mercado Envios syncs through the Sincronizar page once it has been built.
             await Tab<OneDrivePage>("Sincronizar");
             var add = await Tab<AutoPage>("Adicionar");
             ((IMenuItemController)add.ToolbarItems.First(t => t.Text == "Lista de Transportadoras")).Activate();
@@ -242,13 +256,13 @@ namespace RennoTo.Tests
         public async Task AChangeIsSentToTheSignedInOneDriveAsTheSettingSays()
         {
             var page = await Tab<OneDrivePage>("Sincronizar");
-            await Tap(page, "loginBtn", "Fazer o Login", "Ok");
-            await TestApp.Until(() => App.ServiceInstance.CheckAuthenticate() && Shell.Current.CurrentPage == page);
-            AppSettings.set("cbEnviarOneDrive", false);
-            AppSettings.set("AlwaysAskAutoSync", true);
-            await Saved(0, "CLD000000003");
             try
             {
+                await Tap(page, "loginBtn", "Fazer o Login", "Ok");
+                await TestApp.Until(() => App.ServiceInstance.CheckAuthenticate() && Shell.Current.CurrentPage == page);
+                AppSettings.set("cbEnviarOneDrive", false);
+                AppSettings.set("AlwaysAskAutoSync", true);
+                await Saved("CLD000000003");
                 // Asked first: sent, and from then on sent without asking.
                 var details = await Details(0, "CLD000000003");
                 ((IMenuItemController)details.ToolbarItems.First(t => t.Text == "Arquivar")).Activate();
@@ -272,19 +286,6 @@ namespace RennoTo.Tests
                 await App.ServiceInstance.Logout();
                 await Forget("CLD000000003");
             }
-        }
-
-        /// <summary>Pulls the Em trânsito (0) or Finalizadas (1) list and taps the parcel.</summary>
-        private static async Task<EncomendaDetailsPage> Details(int list, string code)
-        {
-            Page page = list == 0 ? await Tab<RemoteItemsPage>("Em trânsito") : await Tab<ItemsEntreguePage>("Finalizadas");
-            var items = list == 0 ? RemoteItemsPage.GetItems() : ItemsEntreguePage.GetItems();
-            await TestApp.Until(() => !RemoteItemsPage.loading);
-            page.FindByName<RefreshView>("refreshView").IsRefreshing = true;
-            await TestApp.Until(() => items.Any(i => i.codigo == code));
-            page.FindByName<CollectionView>("ItemsListView").SelectedItem = items.Single(i => i.codigo == code);
-            await TestApp.Until(() => Shell.Current.CurrentPage is EncomendaDetailsPage);
-            return (EncomendaDetailsPage)Shell.Current.CurrentPage;
         }
     }
 }

@@ -24,9 +24,6 @@ namespace RennoTo.Tests
         public DetailsTests()
         {
             TestApp.Start().Wait();
-            // The carrier list, as the start's refresh loads it.
-            if (!App.PL.GetCanTranslate(50))
-                App.PL.UpdateRemotePlugins(0, true).Wait();
             AppSettings.set("AtivarDialog", true);
         }
 
@@ -79,27 +76,21 @@ namespace RennoTo.Tests
             return All(e).OfType<Label>().Select(l => l.Text).ToList();
         }
 
-        /// <summary>
-        /// Taps a button of the app's dialog, its own popup or the system one (the start's notices
-        /// switch the app to system dialogs), dismissing older notices first.
-        /// </summary>
+        /// <summary>Taps a button of the app's own dialog, or of the system dialog holding it.</summary>
         private static async Task Answer(string button)
         {
-            Dialogs.Dialog shown = null;
-            await TestApp.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is InputAlertDialogBase<string> || (shown = Dialogs.Pending.FirstOrDefault(d => d.Buttons.Contains(button))) != null);
-            while (shown != null && Dialogs.Pending[0] != shown)
-                Dialogs.Answer(Dialogs.Pending[0].Buttons[0]);
-            if (shown != null && Dialogs.Answer(button))
+            await TestApp.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is InputAlertDialogBase<string> || Dialogs.Pending.Any(d => d.Buttons.Contains(button)));
+            if (Dialogs.Pending.Any() && Dialogs.Answer(button))
                 return;
             var dialog = (MsgPopup)((InputAlertDialogBase<string>)PopupNavigation.Instance.PopupStack.Last()).Content;
             new[] { "btnOk", "btnCancel" }.Select(n => dialog.FindByName<Button>(n)).First(b => b.Text == button.ToUpper()).SendClicked();
         }
 
         /// <summary>Picks an option of the share sheet.</summary>
-        private static void Share(Page page, string option)
+        private static async Task Share(Page page, string option)
         {
-            Dialogs.Answers.Enqueue(option);
             Toolbar(page, "Compartilhar");
+            await Answer(option);
         }
 
         private static async Task Leave(Page page)
@@ -146,10 +137,10 @@ namespace RennoTo.Tests
             var popup = PopupNavigation.Instance.PopupStack.Last();
             All(popup).OfType<Entry>().First().Text = "Caixa nova";
             All(popup).OfType<Button>().Single(b => b.Text == "RENOMEAR").SendClicked();
-            await TestApp.Until(() => RemoteItemsPage.GetItems().Single(i => i.codigo == "DET000000002").nome == "CAIXA NOVA");
-            Assert.Contains("CAIXA NOVA", Texts(page));
+            await TestApp.Until(() => Texts(page).Contains("CAIXA NOVA"));
             Assert.Equal("CAIXA NOVA", (await AppSettings.GetEncomenda(0, "DET000000002")).nome);
             await Leave(page);
+            await TestApp.Until(() => RemoteItemsPage.GetItems().Any(i => i.nome == "CAIXA NOVA") || RemoteItemsPage.ReloadItems(false, false) == null);
             await AppSettings.DelEncomenda(0, "DET000000002", false);
         }
 
@@ -217,11 +208,11 @@ namespace RennoTo.Tests
             o.url = "https://rastreio.carrier-web.example/consulta";
             var link = "https://rastreio.carrier-web.example/consulta\n\nDET000000006";
             var shared = CrossShare.Current.Shared;
-            Share(page, "Apenas o código/URL");
-            Share(page, "Apenas a última movimentação");
-            Share(page, "Código/URL e a última movimentação");
-            Share(page, "Toda movimentação");
-            Share(page, "Cancelar");
+            await Share(page, "Apenas o código/URL");
+            await Share(page, "Apenas a última movimentação");
+            await Share(page, "Código/URL e a última movimentação");
+            await Share(page, "Toda movimentação");
+            await Share(page, "Cancelar");
             await TestApp.Until(() => shared.Count(m => m.Title == "DETALHE DET000000006") == 4);
             Assert.Equal(new[]
             {
@@ -243,7 +234,7 @@ namespace RennoTo.Tests
             saved.Tracker = "jadlog";
             await AppSettings.AddEncomenda(0, saved, false);
             var page = await Tap(0, "DET000000007");
-            Share(page, "QRCode para inclusão em outro dispositivo");
+            await Share(page, "QRCode para inclusão em outro dispositivo");
             await Answer("OK");
             await TestApp.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is PopupImagePage);
             var popup = PopupNavigation.Instance.PopupStack.Last();
@@ -260,11 +251,11 @@ namespace RennoTo.Tests
         {
             await Saved(0, "DET000000008", 4, "Emissão em Curitiba");
             var page = await Tap(0, "DET000000008");
-            Share(page, "Copiar o código");
+            await Share(page, "Copiar o código");
             await TestApp.Until(() => Xamarin.Essentials.Clipboard.GetTextAsync().Result == "DET000000008");
 
             ((TrackerViewObject)page.BindingContext).NextCodigo = "DET000000088";
-            Share(page, "Copiar o código");
+            await Share(page, "Copiar o código");
             await Answer("Secundário");
             await TestApp.Until(() => Xamarin.Essentials.Clipboard.GetTextAsync().Result == "DET000000088");
             await Leave(page);
