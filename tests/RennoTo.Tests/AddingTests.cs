@@ -27,22 +27,9 @@ namespace RennoTo.Tests
             AppSettings.set("RastreiosV13", false);
         }
 
-        private static IEnumerable<Element> Tree(Element e)
-        {
-            return new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Tree));
-        }
-
         private static Element Top()
         {
             return PopupNavigation.Instance.PopupStack.LastOrDefault();
-        }
-
-        private static T Tab<T>(string title) where T : Page
-        {
-            var tabs = (IShellItemController)Shell.Current.CurrentItem;
-            var section = tabs.GetItems().First(s => s.Title == title);
-            tabs.ProposeSection(section, true);
-            return (T)((IShellContentController)section.CurrentItem).GetOrCreateContent();
         }
 
         private static Dialogs.Dialog Pending(string button)
@@ -56,7 +43,7 @@ namespace RennoTo.Tests
         {
             Button own = null;
             Dialogs.Dialog system = null;
-            await TestApp.Until(() => (own = Top() == null ? null : Tree(Top()).OfType<Button>().FirstOrDefault(b => b.IsVisible && b.Text == button.ToUpper())) != null || (system = Pending(button)) != null);
+            await TestApp.Until(() => (own = Top() == null ? null : TestApp.All(Top()).OfType<Button>().FirstOrDefault(b => b.IsVisible && b.Text == button.ToUpper())) != null || (system = Pending(button)) != null);
             if (own == null)
             {
                 Assert.True(message == null || message == system.Message);
@@ -64,7 +51,7 @@ namespace RennoTo.Tests
                 return;
             }
             var popup = Top();
-            Assert.True(message == null || Tree(popup).OfType<Label>().Any(l => l.Text == message));
+            Assert.True(message == null || TestApp.All(popup).OfType<Label>().Any(l => l.Text == message));
             own.SendClicked();
             await TestApp.Until(() => !PopupNavigation.Instance.PopupStack.Contains(popup));
         }
@@ -73,7 +60,7 @@ namespace RennoTo.Tests
         private static async Task Describe(string text)
         {
             Entry entry = null;
-            await TestApp.Until(() => (entry = Top() == null ? null : Tree(Top()).OfType<Entry>().FirstOrDefault(e => e.Placeholder == "Ex: Relógio, tênis, etc...")) != null || Pending("ADICIONAR") != null);
+            await TestApp.Until(() => (entry = Top() == null ? null : TestApp.All(Top()).OfType<Entry>().FirstOrDefault(e => e.Placeholder == "Ex: Relógio, tênis, etc...")) != null || Pending("ADICIONAR") != null);
             if (entry == null)
             {
                 Dialogs.Answer(text);
@@ -85,12 +72,12 @@ namespace RennoTo.Tests
 
         private static List<TrackerViewObject> Rows(Page page)
         {
-            return Tree(page).OfType<CollectionView>().First().ItemsSource.Cast<TrackerViewObject>().ToList();
+            return TestApp.All(page).OfType<CollectionView>().First().ItemsSource.Cast<TrackerViewObject>().ToList();
         }
 
         private static void Search(AutoPage page, string text)
         {
-            var bar = Tree(page).OfType<SearchBar>().First();
+            var bar = TestApp.All(page).OfType<SearchBar>().First();
             bar.Text = text;
             bar.OnSearchButtonPressed();
         }
@@ -100,7 +87,7 @@ namespace RennoTo.Tests
         {
             ((IMenuItemController)page.ToolbarItems.First(t => t.Text == button)).Activate();
             await TestApp.Until(() => Top() is MyPopup);
-            var list = Tree(Top()).OfType<CollectionView>().First();
+            var list = TestApp.All(Top()).OfType<CollectionView>().First();
             await TestApp.Until(() => list.ItemsSource != null);
             return list;
         }
@@ -114,9 +101,9 @@ namespace RennoTo.Tests
 
         private static void Fill(NewAddPage form, string code, string description)
         {
-            Tree(form).OfType<Entry>().First().Text = code;
-            Tree(form).OfType<Entry>().First(e => e.Placeholder == "Ex: Roupas, Peças, etc").Text = description;
-            Tree(form).OfType<Button>().First(b => b.Text == "PESQUISAR").SendClicked();
+            TestApp.All(form).OfType<Entry>().First().Text = code;
+            TestApp.All(form).OfType<Entry>().First(e => e.Placeholder == "Ex: Roupas, Peças, etc").Text = description;
+            TestApp.All(form).OfType<Button>().First(b => b.Text == "PESQUISAR").SendClicked();
         }
 
         /// <summary>Holds the code before the camera until the scanner opened on the page takes it.</summary>
@@ -146,24 +133,24 @@ namespace RennoTo.Tests
             AddShipment("AD123450001XX", 5000);
             AddEvent("AD123450001XX", "Pacote recebido", "Campinas/SP");
             AppSettings.set("RastreiosSearchV2", true);
-            var page = Tab<AutoPage>("Adicionar");
+            var page = TestApp.Tab<AutoPage>("Adicionar");
 
             Search(page, "AD123450001XX");
             await Answer("Concordo");
             await TestApp.Until(() => Rows(page).Count == 2);
             Assert.Equal(new[] { 4, 5000 }, Rows(page).Select(r => r.type).OrderBy(t => t));
-            Tree(page).OfType<CollectionView>().First().SelectedItem = Rows(page).First(r => r.type == 5000);
+            TestApp.All(page).OfType<CollectionView>().First().SelectedItem = Rows(page).First(r => r.type == 5000);
             await Describe("Fone de ouvido");
 
             await TestApp.Until(() => RemoteItemsPage.GetItems().Any(i => i.codigo == "AD123450001XX"));
             var o = await Saved(0, "AD123450001XX");
             Assert.Equal(("FONE DE OUVIDO", 5000, "PACOTE RECEBIDO"), (o.nome, o.type, o.situacao));
 
-            Tree(page).OfType<SearchBar>().First().Text = "";
+            TestApp.All(page).OfType<SearchBar>().First().Text = "";
             Assert.Empty(Rows(page));
             Search(page, "AD123450001XX");
             await TestApp.Until(() => Rows(page).Count == 2);
-            Tree(page).OfType<SearchBar>().First().Text = "";
+            TestApp.All(page).OfType<SearchBar>().First().Text = "";
         }
 
         [Fact]
@@ -176,19 +163,19 @@ namespace RennoTo.Tests
             AddEvent("AD123450003XX", "Pacote recebido", "Niterói/RJ");
             AddShipment("AD123450004XX", 112, "", "71460238001");
             AddEvent("AD123450004XX", "Postado", "Recife/PE", System.DateTime.Now.AddDays(-90));
-            var page = Tab<AutoPage>("Adicionar");
+            var page = TestApp.Tab<AutoPage>("Adicionar");
 
             Search(page, "714.602.380-01");
             await TestApp.Until(() => Rows(page).Count > 0);
             Assert.Equal(new[] { "AD123450002XX", "AD123450003XX" }, Rows(page).Select(r => r.codigo).OrderBy(c => c));
-            Tree(page).OfType<SearchBar>().First().Text = "";
+            TestApp.All(page).OfType<SearchBar>().First().Text = "";
         }
 
         [Fact]
         public async Task PlusOfTheEmptyListOpensAdicionarWhichRefusesAnEmptySearch()
         {
-            var list = Tab<RemoteItemsPage>("Em trânsito").FindByName<CollectionView>("ItemsListView");
-            Tree((Element)list.EmptyViewTemplate.CreateContent()).OfType<ImageButton>().Single().SendClicked();
+            var list = TestApp.Tab<RemoteItemsPage>("Em trânsito").FindByName<CollectionView>("ItemsListView");
+            TestApp.All((Element)list.EmptyViewTemplate.CreateContent()).OfType<ImageButton>().Single().SendClicked();
             await TestApp.Until(() => Shell.Current.CurrentPage is AutoPage);
             var page = (AutoPage)Shell.Current.CurrentPage;
             Search(page, " ");
@@ -201,16 +188,16 @@ namespace RennoTo.Tests
         {
             AddShipment("AD123450005XX", 4);
             AddEvent("AD123450005XX", "Em transferência", "Curitiba/PR");
-            var carriers = await Carriers(Tab<AutoPage>("Adicionar"), "Lista de Transportadoras");
+            var carriers = await Carriers(TestApp.Tab<AutoPage>("Adicionar"), "Lista de Transportadoras");
             var all = carriers.ItemsSource.Cast<SearchReply>().Count();
-            Tree(Top()).OfType<SearchBar>().First().Text = "jadlog";
+            TestApp.All(Top()).OfType<SearchBar>().First().Text = "jadlog";
             var found = carriers.ItemsSource.Cast<SearchReply>().ToList();
             Assert.True(found.Count < all);
             Assert.All(found, c => Assert.Contains("Jadlog", c.Nome));
 
             var form = await Form(carriers, 4);
             Assert.Equal("Jadlog", form.Title);
-            Assert.Contains(Tree(form).OfType<Label>(), l => l.Text == "Código de rastreio");
+            Assert.Contains(TestApp.All(form).OfType<Label>(), l => l.Text == "Código de rastreio");
             Fill(form, "AD123450005XX", "Cafeteira");
             await Answer("Finalizar");
             await TestApp.Until(() => Shell.Current.CurrentPage is RemoteItemsPage);
@@ -223,11 +210,11 @@ namespace RennoTo.Tests
         {
             AddShipment("AD123450006XX", 4);
             AddEvent("AD123450006XX", "Em transferência", "Curitiba/PR");
-            var form = await Form(await Carriers(Tab<AutoPage>("Adicionar"), "Lista de Transportadoras"), 4);
+            var form = await Form(await Carriers(TestApp.Tab<AutoPage>("Adicionar"), "Lista de Transportadoras"), 4);
             Fill(form, "AD123450006XX", "ab");
             await Answer("OK", "A descrição precisa ter entre 3 e 90 caracteres.");
             Assert.False(AppSettings.EncomendaExists("AD123450006XX", 0));
-            Tree(form).OfType<Button>().First(b => b.Text == "CANCELAR").SendClicked();
+            TestApp.All(form).OfType<Button>().First(b => b.Text == "CANCELAR").SendClicked();
             await TestApp.Until(() => Shell.Current.CurrentPage is RemoteItemsPage);
         }
 
@@ -239,7 +226,7 @@ namespace RennoTo.Tests
                 AddShipment(code, 4);
                 AddEvent(code, "Em transferência", "Curitiba/PR");
             }
-            var form = await Form(await Carriers(Tab<AutoPage>("Adicionar"), "Lista de Transportadoras"), 4);
+            var form = await Form(await Carriers(TestApp.Tab<AutoPage>("Adicionar"), "Lista de Transportadoras"), 4);
             Fill(form, "AD123450007XX;AD123450008XX;AD123450009XX", "Livro;Caneca;Mochila");
             await Answer("OK", "2 encomendas foram adicionadas com sucesso.\n\nInclusões com Falha: 1");
             await TestApp.Until(() => Shell.Current.CurrentPage is RemoteItemsPage);
@@ -251,7 +238,7 @@ namespace RennoTo.Tests
         [Fact]
         public async Task WebCarrierAddsToTheWebList()
         {
-            var carriers = await Carriers(Tab<WebTracking>("Via WEB"), "Adicionar");
+            var carriers = await Carriers(TestApp.Tab<WebTracking>("Via WEB"), "Adicionar");
             Assert.All(carriers.ItemsSource.Cast<SearchReply>(), c => Assert.True(c.Id >= 15000));
             var form = await Form(carriers, 15000);
             Fill(form, "AD123450010XX", "Tapete");
@@ -266,8 +253,8 @@ namespace RennoTo.Tests
         public async Task ScannerNeedsThePurchaseThenFillsTheSearchOrAddsAMelhorEnvioParcel()
         {
             AppSettings.set("RastreiosSearchV2", false);
-            var page = Tab<AutoPage>("Adicionar");
-            var scan = Tree(page).OfType<ImageButton>().First();
+            var page = TestApp.Tab<AutoPage>("Adicionar");
+            var scan = TestApp.All(page).OfType<ImageButton>().First();
             scan.SendClicked();
             await Answer("Ver detalhes");
             await Answer("OK");
@@ -282,7 +269,7 @@ namespace RennoTo.Tests
                 await Answer("OK");
                 await Scan(page, "AD123450011XX");
                 await Answer("Entendi");
-                Assert.Equal("AD123450011XX", Tree(page).OfType<SearchBar>().First().Text);
+                Assert.Equal("AD123450011XX", TestApp.All(page).OfType<SearchBar>().First().Text);
 
                 scan.SendClicked();
                 await Scan(page, "Luminária;4;AD123450012XX;ME;;jadlog");

@@ -66,14 +66,9 @@ namespace RennoTo.Tests
             return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
-        private static IEnumerable<Element> All(Element e)
-        {
-            return new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
-        }
-
         private static List<string> Texts(Element e)
         {
-            return All(e).OfType<Label>().Select(l => l.Text).ToList();
+            return TestApp.All(e).OfType<Label>().Select(l => l.Text).ToList();
         }
 
         /// <summary>Taps a button of the app's own dialog, or of the system dialog holding it.</summary>
@@ -135,8 +130,8 @@ namespace RennoTo.Tests
             Toolbar(page, "Renomear");
             await TestApp.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is PopUpBase);
             var popup = PopupNavigation.Instance.PopupStack.Last();
-            All(popup).OfType<Entry>().First().Text = "Caixa nova";
-            All(popup).OfType<Button>().Single(b => b.Text == "RENOMEAR").SendClicked();
+            TestApp.All(popup).OfType<Entry>().First().Text = "Caixa nova";
+            TestApp.All(popup).OfType<Button>().Single(b => b.Text == "RENOMEAR").SendClicked();
             await TestApp.Until(() => Texts(page).Contains("CAIXA NOVA"));
             Assert.Equal("CAIXA NOVA", (await AppSettings.GetEncomenda(0, "DET000000002")).nome);
             await Leave(page);
@@ -151,13 +146,13 @@ namespace RennoTo.Tests
             var page = await Tap(0, "DET000000003");
             Toolbar(page, "Renomear");
             await TestApp.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is PopUpBase);
-            All(PopupNavigation.Instance.PopupStack.Last()).OfType<Entry>().First().Text = "ab";
-            All(PopupNavigation.Instance.PopupStack.Last()).OfType<Button>().Single(b => b.Text == "RENOMEAR").SendClicked();
+            TestApp.All(PopupNavigation.Instance.PopupStack.Last()).OfType<Entry>().First().Text = "ab";
+            TestApp.All(PopupNavigation.Instance.PopupStack.Last()).OfType<Button>().Single(b => b.Text == "RENOMEAR").SendClicked();
             await TestApp.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is InputAlertDialogBase<string>);
             Assert.Contains("A descrição precisa ter entre 3 e 70 caracteres.", Texts(PopupNavigation.Instance.PopupStack.Last()));
             await Answer("Ok");
             await TestApp.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is PopUpBase);
-            All(PopupNavigation.Instance.PopupStack.Last()).OfType<Button>().Single(b => b.Text == "CANCELAR").SendClicked();
+            TestApp.All(PopupNavigation.Instance.PopupStack.Last()).OfType<Button>().Single(b => b.Text == "CANCELAR").SendClicked();
             await Leave(page);
             Assert.Equal("DETALHE DET000000003", (await AppSettings.GetEncomenda(0, "DET000000003")).nome);
             await AppSettings.DelEncomenda(0, "DET000000003", false);

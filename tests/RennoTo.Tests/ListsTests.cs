@@ -39,17 +39,9 @@ namespace RennoTo.Tests
         /// <summary>Via WEB with what was saved behind its back (its add popup reloads it so).</summary>
         private static async Task<WebTracking> ViaWeb()
         {
-            var page = Tab<WebTracking>("Via WEB");
+            var page = TestApp.Tab<WebTracking>("Via WEB");
             await page.Reload();
             return page;
-        }
-
-        private static T Tab<T>(string title) where T : Page
-        {
-            var tabs = (IShellItemController)Shell.Current.CurrentItem;
-            var section = tabs.GetItems().First(s => s.Title == title);
-            tabs.ProposeSection(section, true);
-            return (T)((IShellContentController)section.CurrentItem).GetOrCreateContent();
         }
 
         private static void Toolbar(Page page, string text)
@@ -73,14 +65,9 @@ namespace RennoTo.Tests
         /// </summary>
         private static async Task Details()
         {
-            await TestApp.Until(() => Shell.Current.CurrentPage is EncomendaDetailsPage d && Tree(d).OfType<RefreshView>().Any(r => r.Opacity == 1));
+            await TestApp.Until(() => Shell.Current.CurrentPage is EncomendaDetailsPage d && TestApp.All(d).OfType<RefreshView>().Any(r => r.Opacity == 1));
             Assert.DoesNotContain(Shell.Current.CurrentPage.ToolbarItems, t => t.Text == "Renomear");
             await Shell.Current.Navigation.PopAsync(false);
-        }
-
-        private static IEnumerable<Element> Tree(Element element)
-        {
-            return ((IElementController)element).LogicalChildren.SelectMany(Tree).Prepend(element);
         }
 
         private static List<string> Codes(IEnumerable<TrackerViewObject> items)
@@ -93,7 +80,7 @@ namespace RennoTo.Tests
         {
             await Saved(1, new TrackerViewObject { codigo = "LSF000000001", type = 4 });
             await Saved(1, new TrackerViewObject { codigo = "LSF000000002", type = 4 });
-            var page = Tab<ItemsEntreguePage>("Finalizadas");
+            var page = TestApp.Tab<ItemsEntreguePage>("Finalizadas");
             var refresh = page.FindByName<RefreshView>("refreshView");
             await TestApp.Until(() => !refresh.IsRefreshing);
             refresh.IsRefreshing = true;
@@ -175,13 +162,13 @@ namespace RennoTo.Tests
             await Answer("Arquivar");
             await TestApp.Until(() => Shell.Current.CurrentPage is WebTracking && AppSettings.EncomendaExists("LSW000000003", 1));
             Assert.False(AppSettings.EncomendaExists("LSW000000003", 2));
-            web = await OpenWeb(Tab<ItemsEntreguePage>("Finalizadas"), "ItemsListView", ItemsEntreguePage.GetItems, "LSW000000003");
+            web = await OpenWeb(TestApp.Tab<ItemsEntreguePage>("Finalizadas"), "ItemsListView", ItemsEntreguePage.GetItems, "LSW000000003");
             Toolbar(web, "Arquivar");
             await Answer("Desarquivar");
             await TestApp.Until(() => Shell.Current.CurrentPage is ItemsEntreguePage && AppSettings.EncomendaExists("LSW000000003", 2));
             Assert.False(AppSettings.EncomendaExists("LSW000000003", 1));
 
-            viaWeb = Tab<WebTracking>("Via WEB");
+            viaWeb = TestApp.Tab<WebTracking>("Via WEB");
             web = await OpenWeb(viaWeb, "WebList", WebTracking.GetItems, "LSW000000003");
             Toolbar(web, "Remover Encomenda");
             await TestApp.Until(() => Shell.Current.CurrentPage is WebTracking && !AppSettings.EncomendaExists("LSW000000003", 2));
@@ -206,7 +193,7 @@ namespace RennoTo.Tests
             await TestApp.Until(() => !RemoteItemsPage.loading);
             await RemoteItemsPage.ReloadItems(force: true, update: false);
             await ViaWeb();
-            Toolbar(Tab<ItemsEntreguePage>("Finalizadas"), "Pesquisar");
+            Toolbar(TestApp.Tab<ItemsEntreguePage>("Finalizadas"), "Pesquisar");
             await TestApp.Until(() => Shell.Current.CurrentPage is SearchPage);
             var page = (SearchPage)Shell.Current.CurrentPage;
             Assert.Equal(new[] { "LSS000000001", "LSS000000003", "LSS000000002" }, await Search(page, "lss0"));
@@ -237,7 +224,7 @@ namespace RennoTo.Tests
         {
             await Saved(2, new TrackerViewObject { codigo = "LSO000000001", type = 15000 });
             // The search reloads Finalizadas through its page, which exists once its tab was shown.
-            Tab<ItemsEntreguePage>("Finalizadas");
+            TestApp.Tab<ItemsEntreguePage>("Finalizadas");
             Toolbar(await ViaWeb(), "Pesquisar nas encomendas");
             await TestApp.Until(() => Shell.Current.CurrentPage is SearchPage);
             var page = (SearchPage)Shell.Current.CurrentPage;

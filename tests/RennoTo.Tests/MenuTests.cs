@@ -60,16 +60,6 @@ namespace RennoTo.Tests
             return (T)Shell.Current.CurrentPage;
         }
 
-        private static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
-
-        private static T Tab<T>(string title) where T : Page
-        {
-            var tabs = (IShellItemController)Shell.Current.CurrentItem;
-            var section = tabs.GetItems().First(s => s.Title == title);
-            tabs.ProposeSection(section, true);
-            return (T)((IShellContentController)section.CurrentItem).GetOrCreateContent();
-        }
-
         /// <summary>
         /// Pops the page, and the loading popup a web page leaves up while it waits, back to the
         /// first tab.
@@ -79,13 +69,13 @@ namespace RennoTo.Tests
             await page.Navigation.PopAsync(false);
             foreach (var popup in PopupNavigation.Instance.PopupStack.OfType<MyProgressBar>().ToList())
                 await PopupNavigation.Instance.RemovePageAsync(popup);
-            Tab<RemoteItemsPage>("Em trânsito");
+            TestApp.Tab<RemoteItemsPage>("Em trânsito");
         }
 
         /// <summary>The search page, from Finalizadas (from Em trânsito the search finds no Finalizadas page).</summary>
         private static async Task<SearchPage> OpenSearch()
         {
-            ((IMenuItemController)Tab<ItemsEntreguePage>("Finalizadas").ToolbarItems.First(t => t.Text == "Pesquisar")).Activate();
+            ((IMenuItemController)TestApp.Tab<ItemsEntreguePage>("Finalizadas").ToolbarItems.First(t => t.Text == "Pesquisar")).Activate();
             return await Pushed<SearchPage>();
         }
 
@@ -156,7 +146,7 @@ namespace RennoTo.Tests
         {
             Menu("Sobre o App/Privacidade");
             var page = await Pushed<AboutPage>();
-            Assert.Contains(All(page), e => e is Label l && l.Text == "v" + HelperClass.GetFullVersion());
+            Assert.Contains(TestApp.All(page), e => e is Label l && l.Text == "v" + HelperClass.GetFullVersion());
             var web = page.FindByName<WebView>("webView2");
             await TestApp.Until(() => WebViewRenderer.Get(web)?.Url == "https://site.example/sobre/");
             await Close(page);

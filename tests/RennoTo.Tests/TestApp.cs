@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -68,9 +69,23 @@ namespace RennoTo.Tests
             }
         }
 
-        public static string LastDialog()
+        /// <summary>
+        /// The element and every element under it.
+        /// </summary>
+        public static IEnumerable<Element> All(Element e)
         {
-            return Dialogs.Shown.LastOrDefault()?.Message;
+            return new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
+        }
+
+        /// <summary>
+        /// Shows the tab with this title, as a tap on it does, and returns its page.
+        /// </summary>
+        public static T Tab<T>(string title) where T : Page
+        {
+            var tabs = (IShellItemController)Shell.Current.CurrentItem;
+            var section = tabs.GetItems().First(s => s.Title == title);
+            tabs.ProposeSection(section, true);
+            return (T)((IShellContentController)section.CurrentItem).GetOrCreateContent();
         }
     }
 }
