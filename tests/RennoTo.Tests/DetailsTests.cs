@@ -25,6 +25,9 @@ namespace RennoTo.Tests
         {
             TestApp.Start().Wait();
             AppSettings.set("AtivarDialog", true);
+            // As after a background run, so coming back to Em trânsito does not update (and save)
+            // the list while a test changes one of its parcels.
+            AppSettings.set("LATESTBGRUN2", DateTime.Now);
         }
 
         private static async Task<TrackerViewObject> Saved(int list, string code, int type, params string[] events)
