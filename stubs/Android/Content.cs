@@ -142,11 +142,6 @@ namespace Android.Content
         {
             return extras.TryGetValue(name, out var value) ? value as string : null;
         }
-
-        public int GetIntExtra(string name, int defaultValue)
-        {
-            return extras.TryGetValue(name, out var value) && value is int i ? i : defaultValue;
-        }
     }
 }
 

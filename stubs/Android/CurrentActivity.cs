@@ -1,21 +1,8 @@
-// Stands in for Plugin.CurrentActivity: the activity the app runs in and the application context.
-using Android.App;
-using Android.Content;
-using Android.OS;
-
+// Stands in for Plugin.CurrentActivity. The app imports its namespace but calls none of its
+// members, so the namespace holds only its entry class.
 namespace Plugin.CurrentActivity
 {
     public class CrossCurrentActivity
     {
-        public static CrossCurrentActivity Current { get; } = new CrossCurrentActivity();
-
-        public Activity Activity { get; set; }
-
-        public Context AppContext => Application.Context;
-
-        public void Init(Activity activity, Bundle bundle)
-        {
-            Activity = activity;
-        }
     }
 }

@@ -28,16 +28,6 @@ namespace RennoTo.Servers
             return running.Urls.First().TrimEnd('/');
         }
 
-        public static async Task StopAsync()
-        {
-            if (running != null)
-            {
-                await running.StopAsync();
-                await running.DisposeAsync();
-                running = null;
-            }
-        }
-
         public static void AddShipment(string code, int carrier, string slug = "", string document = "")
         {
             lock (Store.Lock)
