@@ -3,7 +3,8 @@
 // the calling thread, timers are real timers) and FormsAppCompatActivity.LoadApplication starts the
 // app and shows its MainPage (sends Appearing, as the page renderer does), giving every WebView that
 // is or comes into the app's tree its renderer (WebViewRenderer.cs), and every other view the renderer
-// registered for its type (ExportRenderer), built with the activity as its context.
+// registered for its type (ExportRenderer), built with the activity as its context. An ItemsView's
+// header and footer views are out of the logical tree, but shown with its rows: they are rendered too.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -182,6 +183,7 @@ namespace Xamarin.Forms.Platform.Android
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
         static readonly ConditionalWeakTable<Element, object> renderers = new ConditionalWeakTable<Element, object>();
+        static readonly ConditionalWeakTable<Element, object> watched = new ConditionalWeakTable<Element, object>();
 
         /// <summary>
         /// Makes the application current, starts it and shows its main page: a page shown is
@@ -228,6 +230,18 @@ namespace Xamarin.Forms.Platform.Android
         void Render(Element element)
         {
             WebViewRenderer.Attach(element);
+            if (element is StructuredItemsView items && Watch(items))
+            {
+                RenderOutside(items.Header);
+                RenderOutside(items.Footer);
+                items.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == StructuredItemsView.HeaderProperty.PropertyName || e.PropertyName == StructuredItemsView.FooterProperty.PropertyName)
+                    {
+                        RenderOutside(e.PropertyName == StructuredItemsView.HeaderProperty.PropertyName ? items.Header : items.Footer);
+                    }
+                };
+            }
             var type = element is View ? Registrar.Registered.GetHandlerType(element.GetType()) : null;
             if (type != null && typeof(global::Android.Views.View).IsAssignableFrom(type) && !renderers.TryGetValue(element, out _))
             {
@@ -235,6 +249,29 @@ namespace Xamarin.Forms.Platform.Android
                 renderers.Add(element, renderer);
                 type.GetMethod("SetElement").Invoke(renderer, new object[] { element });
             }
+        }
+
+        /// <summary>
+        /// A header or footer view: it and what comes into it later are rendered.
+        /// </summary>
+        void RenderOutside(object header)
+        {
+            if (header is View view && Watch(view))
+            {
+                view.DescendantAdded += (s, e) => Render(e.Element);
+                Enable(view);
+            }
+        }
+
+        /// <summary>True the first time an element is asked for.</summary>
+        static bool Watch(Element element)
+        {
+            if (watched.TryGetValue(element, out _))
+            {
+                return false;
+            }
+            watched.Add(element, null);
+            return true;
         }
     }
 }

@@ -1,6 +1,6 @@
-// Stands in for MarcTron.Admob (interstitial ads): no ad network is reached; an interstitial asked
-// for loads at once, empty (OnInterstitialLoaded), shows nothing, and the ad units asked for are kept
-// in a public list.
+// Stands in for MarcTron.Admob (interstitial ads): no ad network is reached, so an interstitial
+// asked for never loads (OnInterstitialLoaded is not raised) and nothing is shown; the ad units
+// asked for are kept in a public list.
 using System;
 using System.Collections.Generic;
 using Plugin.MtAdmob;
@@ -16,7 +16,6 @@ namespace Plugin.MtAdmob
         public void LoadInterstitial(string adUnitId)
         {
             Requested.Add(adUnitId);
-            OnInterstitialLoaded?.Invoke(this, EventArgs.Empty);
         }
 
         public void ShowInterstitial()

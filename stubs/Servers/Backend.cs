@@ -20,7 +20,9 @@ namespace RennoTo.Servers
                     var search = ((string)req["search"] ?? "").Trim();
                     var document = search.Any(char.IsLetter) ? "" : Store.Digits(search);
                     var byCode = Store.ByCode(search).Select(s => Reply(s, s.Slug));
-                    var byDocument = Store.Shipments.Where(s => document != "" && Store.Digits(s.Document) == document).Select(s => Reply(s, s.Code));
+                    // The app asks each carrier of the reply for all the document's parcels, so each
+                    // carrier is named once.
+                    var byDocument = Store.Shipments.Where(s => document != "" && Store.Digits(s.Document) == document).DistinctBy(s => s.Carrier).Select(s => Reply(s, s.Code));
                     return (200, Store.Write(byCode.Concat(byDocument)));
                 case "upd":
                     return (200, Store.Write(req["encdatareq"].AsArray().SelectMany(Update)));
@@ -51,9 +53,8 @@ namespace RennoTo.Servers
                     }
                     return (200, "true");
                 case "ver":
-                    var build = (int)Store.AppVersion["build"];
-                    var asked = (int?)req["version"] ?? 0;
-                    return (200, Store.Write(new { build, version = (string)Store.AppVersion["version"], HasUpdate = asked > 0 && asked < build }));
+                    // The published release; the app compares its build with its own.
+                    return (200, Store.Write(new { build = (int)Store.AppVersion["build"], version = (string)Store.AppVersion["version"], HasUpdate = true }));
                 case "ads":
                     return (200, Store.Write(Store.Ads));
             }

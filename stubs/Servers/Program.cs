@@ -19,11 +19,18 @@ namespace RennoTo.Servers
         static WebApplication running;
 
         /// <summary>
-        /// Starts the servers on 127.0.0.1 (a free port when port is 0) and returns their base url.
+        /// The folder that keeps what the app stored on the servers (sign-ins and drive files)
+        /// from one run to the next, unless a start names another.
         /// </summary>
-        public static async Task<string> StartAsync(int port = 0)
+        public static readonly string DefaultState = Path.Combine(Path.GetTempPath(), "rennoto-servers");
+
+        /// <summary>
+        /// Starts the servers on 127.0.0.1 (a free port when port is 0), keeping their state in
+        /// the state folder, and returns their base url.
+        /// </summary>
+        public static async Task<string> StartAsync(int port = 0, string state = null)
         {
-            running = Build(new[] { "--urls", "http://127.0.0.1:" + port });
+            running = Build(new[] { "--urls", "http://127.0.0.1:" + port }, state ?? DefaultState);
             await running.StartAsync();
             return running.Urls.First().TrimEnd('/');
         }
@@ -71,8 +78,9 @@ namespace RennoTo.Servers
             }
         }
 
-        internal static WebApplication Build(string[] args)
+        internal static WebApplication Build(string[] args, string state)
         {
+            SignIn.Open(state);
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = Store.Dir });
             builder.Logging.ClearProviders();
             var app = builder.Build();
@@ -103,7 +111,7 @@ namespace RennoTo.Servers
             }
             context.Response.StatusCode = reply.Item1;
             if (reply.Item1 == 302) context.Response.Headers.Location = reply.Item2;
-            context.Response.ContentType = "application/json; charset=utf-8";
+            context.Response.ContentType = reply.Item2.StartsWith("<") ? "text/html; charset=utf-8" : "application/json; charset=utf-8";
             await context.Response.WriteAsync(reply.Item2);
         }
     }
@@ -112,7 +120,7 @@ namespace RennoTo.Servers
     {
         public static void Main(string[] args)
         {
-            var app = ReplacementServers.Build(args);
+            var app = ReplacementServers.Build(args, ReplacementServers.DefaultState);
             app.Start();
             Console.WriteLine("Replacement servers at " + string.Join(" ", app.Urls));
             app.WaitForShutdown();

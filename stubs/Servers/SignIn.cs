@@ -1,10 +1,12 @@
 // The sign-in part of the replacement OAuth servers (Microsoft, Google, Mercado Livre): the
 // authorize page grants the server's local account at once, the token endpoint exchanges the
-// code or a refresh token, and each bearer token names its account. Drive files are kept per
-// account in a temp folder of this server.
+// code or a refresh token, and each bearer token names its account. The granted tokens
+// (signin.json) and the drive files of each account are kept in the state folder, which outlives
+// the run, so a later run, or another phone's, finds them.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Http;
 
@@ -13,9 +15,32 @@ namespace RennoTo.Servers
     static class SignIn
     {
         static readonly Dictionary<string, (string Account, string Redirect)> Codes = new Dictionary<string, (string, string)>();
-        static readonly Dictionary<string, (string Account, DateTime Expires)> Access = new Dictionary<string, (string, DateTime)>();
-        static readonly Dictionary<string, string> Refresh = new Dictionary<string, string>();
-        static readonly string Files = Directory.CreateTempSubdirectory("rennoto-drives").FullName;
+        static readonly JsonSerializerOptions Fields = new JsonSerializerOptions { IncludeFields = true };
+        static string files;
+
+        class Granted
+        {
+            public Dictionary<string, (string Account, DateTime Expires)> Access { get; set; } = new Dictionary<string, (string, DateTime)>();
+
+            public Dictionary<string, string> Refresh { get; set; } = new Dictionary<string, string>();
+        }
+
+        /// <summary>
+        /// The folder the sign-in state is kept in.
+        /// </summary>
+        public static void Open(string folder)
+        {
+            files = Directory.CreateDirectory(folder).FullName;
+        }
+
+        /// <summary>
+        /// The granted tokens as the state folder has them now (another server may share it).
+        /// </summary>
+        static Granted Tokens()
+        {
+            var file = Path.Combine(files, "signin.json");
+            return File.Exists(file) ? JsonSerializer.Deserialize<Granted>(File.ReadAllText(file), Fields) : new Granted();
+        }
 
         /// <summary>
         /// Sends the browser straight to the redirect with a new code for the account.
@@ -34,18 +59,20 @@ namespace RennoTo.Servers
         public static (int, string) Token(IQueryCollection form, int lifetime)
         {
             string grant = form["grant_type"], refresh = form["refresh_token"], account;
+            var tokens = Tokens();
             if (grant == "authorization_code" && Codes.Remove(form["code"].ToString(), out var granted) && granted.Redirect == form["redirect_uri"])
             {
                 account = granted.Account;
                 refresh = Guid.NewGuid().ToString("N");
-                Refresh[refresh] = account;
+                tokens.Refresh[refresh] = account;
             }
-            else if (grant != "refresh_token" || !Refresh.TryGetValue(refresh ?? "", out account))
+            else if (grant != "refresh_token" || !tokens.Refresh.TryGetValue(refresh ?? "", out account))
             {
                 return (400, "{\"error\":\"invalid_grant\"}");
             }
             var access = Guid.NewGuid().ToString("N");
-            Access[access] = (account, DateTime.Now.AddSeconds(lifetime));
+            tokens.Access[access] = (account, DateTime.Now.AddSeconds(lifetime));
+            File.WriteAllText(Path.Combine(files, "signin.json"), JsonSerializer.Serialize(tokens, Fields));
             var reply = new JsonObject { ["access_token"] = access, ["token_type"] = "Bearer", ["expires_in"] = lifetime, ["refresh_token"] = refresh };
             if (long.TryParse(account, out var userId))
             {
@@ -60,12 +87,12 @@ namespace RennoTo.Servers
         public static string Account(HttpRequest request)
         {
             var token = request.Headers.Authorization.ToString().Replace("Bearer ", "");
-            return Access.TryGetValue(token, out var granted) && granted.Expires > DateTime.Now ? granted.Account : null;
+            return Tokens().Access.TryGetValue(token, out var granted) && granted.Expires > DateTime.Now ? granted.Account : null;
         }
 
         public static string Folder(string service, string account)
         {
-            return Directory.CreateDirectory(Path.Combine(Files, service, account)).FullName;
+            return Directory.CreateDirectory(Path.Combine(files, service, account)).FullName;
         }
     }
 }

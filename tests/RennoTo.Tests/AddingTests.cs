@@ -163,11 +163,13 @@ namespace RennoTo.Tests
             AddEvent("AD123450003XX", "Pacote recebido", "Niterói/RJ");
             AddShipment("AD123450004XX", 112, "", "71460238001");
             AddEvent("AD123450004XX", "Postado", "Recife/PE", System.DateTime.Now.AddDays(-90));
+            AddShipment("AD123450005XX", 4, "", "71460238001");
+            AddEvent("AD123450005XX", "Coletado", "Curitiba/PR");
             var page = TestApp.Tab<AutoPage>("Adicionar");
 
             Search(page, "714.602.380-01");
             await TestApp.Until(() => Rows(page).Count > 0);
-            Assert.Equal(new[] { "AD123450002XX", "AD123450003XX" }, Rows(page).Select(r => r.codigo).OrderBy(c => c));
+            Assert.Equal(new[] { "AD123450002XX", "AD123450003XX", "AD123450005XX" }, Rows(page).Select(r => r.codigo).OrderBy(c => c));
             TestApp.All(page).OfType<SearchBar>().First().Text = "";
         }
 

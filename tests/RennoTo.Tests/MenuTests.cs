@@ -138,6 +138,7 @@ namespace RennoTo.Tests
             var page = await Pushed<ViewWebPage>();
             var web = page.FindByName<WebView>("webView");
             await TestApp.Until(() => WebViewRenderer.Get(web)?.Url == "https://app-suporte.example/indicar-transportadora/");
+            await TestApp.Until(() => WebViewRenderer.Get(web).Html.Contains("<h1>Indicar Transportadora</h1>") && !PopupNavigation.Instance.PopupStack.Any(), 5);
             await Close(page);
         }
 
@@ -175,7 +176,7 @@ namespace RennoTo.Tests
 
                 await Search(page);
                 Assert.Equal(asked + 1, CrossMTAdmob.Current.Requested.Count);
-                await TestApp.Until(() => DateTime.Now - AppSettings.get<DateTime>("ShowInterAdLast") < TimeSpan.FromMinutes(1));
+                AppSettings.set("ShowInterAdLast", DateTime.Now.AddMinutes(-1));
                 await Search(page);
                 Assert.Equal(asked + 1, CrossMTAdmob.Current.Requested.Count);
             }
@@ -183,6 +184,14 @@ namespace RennoTo.Tests
             {
                 await Close(page);
             }
+
+            // Adicionar's banner is its list's footer, added on the page's first appearance.
+            var footer = (Grid)TestApp.All(TestApp.Tab<AutoPage>("Adicionar")).OfType<CollectionView>().First().Footer;
+            TestApp.Tab<RemoteItemsPage>("Em trânsito");
+            footer.Children.Clear();
+            TestApp.Tab<AutoPage>("Adicionar");
+            await TestApp.Until(() => footer.Children.OfType<AdControlView>().SingleOrDefault()?._adView is AdViewRenderer);
+            TestApp.Tab<RemoteItemsPage>("Em trânsito");
         }
 
         [Fact]

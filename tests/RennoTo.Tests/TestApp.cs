@@ -20,7 +20,7 @@ namespace RennoTo.Tests
         private static readonly Lazy<Task> started = new Lazy<Task>(async () =>
         {
             Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("rennoto").FullName);
-            Environment.SetEnvironmentVariable("RENNOTO_NET", await Servers.ReplacementServers.StartAsync(0));
+            Environment.SetEnvironmentVariable("RENNOTO_NET", await Servers.ReplacementServers.StartAsync(0, Directory.CreateTempSubdirectory("rennoto-servers").FullName));
             // A first start greets the user with three notices.
             foreach (var answer in new[] { "ENTENDI", "OK", "ENTENDI" })
                 Dialogs.Answers.Enqueue(answer);
