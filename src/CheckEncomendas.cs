@@ -31,7 +31,13 @@ namespace RennoTo
             if (plugins.Any())
             {
                 // Type 50 is shared by the international carriers: the courier slug picks one.
-                var plugin = plugins.FirstOrDefault(p => p is SwedenPost == (obj.Tracker == "sweden-posten")) ?? plugins[0];
+                ILPlugin plugin;
+                if (obj.Tracker == "sweden-posten")
+                    plugin = plugins.FirstOrDefault(p => p is SwedenPost);
+                else
+                    plugin = plugins.FirstOrDefault(p => !(p is SwedenPost));
+                if (plugin == null)
+                    plugin = plugins[0];
                 await plugin.VerificaEncomenda(obj, isBGAgent);
                 return new List<TrackerViewObject> { obj };
             }

@@ -132,8 +132,8 @@ namespace RennoTo.Helpers
         }
 
         /// <summary>
-        /// Modulo 11 check digit over the first count digits. CPF weighs them from firstWeight
-        /// down to 2; CNPJ weighs from the right 2 to maxWeight and starts again.
+        /// Modulo 11 check digit over the first count digits. CPF weighs them from weight down
+        /// to 2; CNPJ weighs them from the right 2 to weight and starts again.
         /// </summary>
         private static int CheckDigit(int[] d, int count, int weight)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -51,7 +52,11 @@ namespace RennoTo.Services
             return Send(request, timeoutMs, r => r.Content.ReadAsStringAsync());
         }
 
-        private async Task<T> Send<T>(HttpRequestMessage request, double timeoutMs, Func<HttpResponseMessage, Task<T>> read) where T : class
+        /// <summary>
+        /// The one way the app's services send a request: through HelperClass.MyHttpHandler, read
+        /// with read on success. A 404 gives notFound, any other failure or a timeout null.
+        /// </summary>
+        internal static async Task<T> Send<T>(HttpRequestMessage request, double timeoutMs, Func<HttpResponseMessage, Task<T>> read, T notFound = null) where T : class
         {
             try
             {
@@ -60,12 +65,13 @@ namespace RennoTo.Services
                 {
                     if (response.IsSuccessStatusCode)
                         return await read(response);
-                    HelperClass.Log("DownloadString " + request.RequestUri + ": " + (int)response.StatusCode);
+                    HelperClass.Log("DownloadString " + request.Method + " " + request.RequestUri + ": " + (int)response.StatusCode);
+                    return response.StatusCode == HttpStatusCode.NotFound ? notFound : null;
                 }
             }
             catch (Exception ex)
             {
-                HelperClass.Log("DownloadString " + request.RequestUri + ": " + ex.Message);
+                HelperClass.Log("DownloadString " + request.Method + " " + request.RequestUri + ": " + ex.Message);
             }
             return null;
         }

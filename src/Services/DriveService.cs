@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
@@ -65,27 +64,11 @@ namespace RennoTo.Services
         /// <summary>
         /// The reply text; "" when the server has no such file (404); null on any other failure.
         /// </summary>
-        protected async Task<string> Send(HttpMethod method, string url, HttpContent content = null, bool signed = true)
+        protected Task<string> Send(HttpMethod method, string url, HttpContent content = null, bool signed = true)
         {
-            try
-            {
-                using (var client = new HttpClient(HelperClass.MyHttpHandler, false) { Timeout = TimeSpan.FromMilliseconds(HelperClass.Timeout) })
-                using (var request = new HttpRequestMessage(method, url) { Content = content })
-                {
-                    if (signed) request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", AccessToken);
-                    using (var response = await client.SendAsync(request))
-                    {
-                        if (response.IsSuccessStatusCode) return await response.Content.ReadAsStringAsync();
-                        HelperClass.Log(key + " " + method + " " + url + ": " + (int)response.StatusCode);
-                        return response.StatusCode == HttpStatusCode.NotFound ? string.Empty : null;
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                HelperClass.Log(key + " " + method + " " + url + ": " + ex.Message);
-                return null;
-            }
+            var request = new HttpRequestMessage(method, url) { Content = content };
+            if (signed) request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", AccessToken);
+            return DownloadString.Send(request, HelperClass.Timeout, r => r.Content.ReadAsStringAsync(), string.Empty);
         }
 
         protected abstract Task<string> Download(string name);

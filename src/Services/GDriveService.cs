@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -63,7 +62,14 @@ namespace RennoTo
         private async Task<string> FindId(string name)
         {
             var list = await Send(HttpMethod.Get, Api + "drive/v3/files?spaces=appDataFolder");
-            return string.IsNullOrEmpty(list) ? null : (string)JObject.Parse(list)["files"].FirstOrDefault(f => (string)f["name"] == name)?["id"] ?? string.Empty;
+            if (string.IsNullOrEmpty(list))
+                return null;
+            foreach (var file in JObject.Parse(list)["files"])
+            {
+                if ((string)file["name"] == name)
+                    return (string)file["id"];
+            }
+            return string.Empty;
         }
 
         protected override async Task<string> Download(string name)

@@ -84,26 +84,11 @@ namespace RastreadorBasics.Shared.Plugins
             return words != null && words.TryGetValue(key, out var word) ? word : key;
         }
 
-        private static async Task<string> Get(string path, string access)
+        private static Task<string> Get(string path, string access)
         {
-            try
-            {
-                using (var client = new HttpClient(HelperClass.MyHttpHandler, false) { Timeout = TimeSpan.FromMilliseconds(HelperClass.Timeout) })
-                using (var request = new HttpRequestMessage(HttpMethod.Get, Api + path))
-                {
-                    request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", access);
-                    using (var response = await client.SendAsync(request))
-                    {
-                        if (response.IsSuccessStatusCode) return await response.Content.ReadAsStringAsync();
-                        HelperClass.Log("ML " + path + ": " + (int)response.StatusCode);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                HelperClass.Log("ML " + path + ": " + ex.Message);
-            }
-            return null;
+            var request = new HttpRequestMessage(HttpMethod.Get, Api + path);
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", access);
+            return DownloadString.Send(request, HelperClass.Timeout, r => r.Content.ReadAsStringAsync());
         }
     }
 }

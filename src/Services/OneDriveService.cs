@@ -64,7 +64,9 @@ namespace RennoTo.Services
 
         public async Task<int> Save()
         {
-            int pendentes = await SavePendentes(), finalizadas = await SaveFinalizadas(), web = await SaveWeb();
+            int pendentes = await SavePendentes();
+            int finalizadas = await SaveFinalizadas();
+            int web = await SaveWeb();
             return pendentes < 0 || finalizadas < 0 || web < 0 ? -1 : pendentes + finalizadas + web;
         }
 

@@ -27,7 +27,6 @@ namespace RennoTo.Views
             Resources["TransportadoraMargin"] = new Thickness(15, 40);
             Resources["TimeConversor"] = new TimeConverter();
             Resources["AppVersion"] = "v" + HelperClass.GetFullVersion();
-            Resources["MaterialFontFamily"] = "FontAwesome";
             var tema = AppSettings.get("Tema", 0);
             AppTheme.SetTheme(tema == 2 || tema == 0 && RequestedTheme == OSAppTheme.Dark ? Theme.DARK : Theme.LIGHT);
             var baseStyle = new Style(typeof(Shell));

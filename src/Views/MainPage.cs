@@ -9,15 +9,5 @@ namespace RennoTo.Views
     public class MainPage : TabbedPage
     {
         public static MainPage mainPage2;
-
-        public MainPage()
-        {
-            mainPage2 = this;
-            Children.Add(new RemoteItemsPage());
-            Children.Add(new WebTracking());
-            Children.Add(new AutoPage());
-            Children.Add(new ItemsEntreguePage());
-            Children.Add(new OneDrivePage());
-        }
     }
 }

@@ -46,7 +46,7 @@ namespace RennoTo.Views
             {
                 Title = "Indicar nova Transportadora",
                 IconSource = IconFont.Truck,
-                Url = new Uri("https://app-suporte.example/indicar-transportadora/")
+                Url = new Uri("https://package-tracker.example/indicar-transportadora/")
             });
 
             // The Xiaomi help link is added only when the manufacturer name contains "xiaomi" in

@@ -303,15 +303,18 @@ namespace RennoTo.Views
 
         public static async Task ReloadItems(bool force = false, bool update = true)
         {
+            bool running = false;
             try
             {
                 try
                 {
                     // Reentry guard: a second call while loading is true does nothing except reset
-                    // the notify count and badges below, then run the finally block.
+                    // the notify count and badges below, then run the finally block. Only the
+                    // reload that set loading, and has not cleared it yet, clears it there.
                     if (remoteItemsPage != null && !loading)
                     {
                         loading = true;
+                        running = true;
                         updated = false;
 
                         HelperClass.Log("ReloadItems Started");
@@ -479,6 +482,7 @@ namespace RennoTo.Views
                         loaded = true;
 
                         loading = false;
+                        running = false;
 
                         remoteItemsPage.pendentesViewModel.Items.CollectionChanged += remoteItemsPage.Items_CollectionChanged;
 
@@ -515,7 +519,8 @@ namespace RennoTo.Views
             }
             finally
             {
-                loading = false;
+                if (running)
+                    loading = false;
                 loaded = true;
                 updated = true;
                 remoteItemsPage.sort.IsEnabled = true;

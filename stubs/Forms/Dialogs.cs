@@ -26,9 +26,6 @@ namespace Xamarin.Forms.Platform.Android
 
         public static readonly List<Dialog> Pending = new List<Dialog>();
 
-        /// <summary>Every dialog shown, answered or not.</summary>
-        public static readonly List<Dialog> Shown = new List<Dialog>();
-
         internal static void Subscribe()
         {
             MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Dialogs), "Xamarin.SendAlert", (page, a) =>
@@ -45,7 +42,6 @@ namespace Xamarin.Forms.Platform.Android
             string text = null;
             lock (Answers)
             {
-                Shown.Add(dialog);
                 if (Answers.Count > 0)
                 {
                     text = Answers.Dequeue();
