@@ -128,6 +128,19 @@ namespace RennoTo.Tests
         }
 
         [Fact]
+        public async Task AReloadTurnedAwayLeavesTheRunningOneLoading()
+        {
+            await Kept("TRK0000000081");
+            var running = RemoteItemsPage.ReloadItems(true, false);
+            Assert.True(RemoteItemsPage.loading);
+            await RemoteItemsPage.ReloadItems(false, false);
+            Assert.True(RemoteItemsPage.loading);
+            await running;
+            Assert.False(RemoteItemsPage.loading);
+            await Forget("TRK0000000081");
+        }
+
+        [Fact]
         public async Task DeliveredParcelWaitsWhileHighlightedWhenTheSettingSaysAndMarkAllReadMovesIt()
         {
             AppSettings.set("MoverFinalizadasPckr", 2);
