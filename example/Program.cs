@@ -1,16 +1,27 @@
 // The phone's part: starts the app as Android starts it (the launcher activity's OnCreate), shows
-// the current screen as text and turns each input line into a touch. No app logic goes in here.
+// the current screen as text and what the app handed to the phone, turns each input line into a
+// touch, and runs the scheduled jobs and taps the notifications as the phone does. No app logic
+// goes in here.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
+using Android.App;
+using Android.App.Job;
+using Android.Content;
+using Plugin.Badge.Abstractions;
+using Plugin.Share;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using ZXing.Net.Mobile.Forms;
+using Application = Xamarin.Forms.Application;
 
 namespace RennoTo.Example
 {
@@ -61,8 +72,19 @@ namespace RennoTo.Example
 
         static readonly Dictionary<object, string> names = new Dictionary<object, string>(ReferenceEqualityComparer.Instance);
 
+        /// <summary>What the app handed to the phone that was already printed: notifications, and a count of each list.</summary>
+        static readonly HashSet<Notification> told = new HashSet<Notification>();
+        static readonly Dictionary<string, int> printed = new Dictionary<string, int>();
+
+        /// <summary>The view an empty list shows, made from its template once, as the platform does.</summary>
+        static readonly Dictionary<ItemsView, (DataTemplate Template, object Context, View View)> empties = new Dictionary<ItemsView, (DataTemplate, object, View)>();
+
+        static NotificationManager Notifications => (NotificationManager)Android.App.Application.Context.GetSystemService(Context.NotificationService);
+
         static void Main()
         {
+            // The phone's language is Brazilian Portuguese, as the app's users have it.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("pt-BR");
             if (Environment.GetEnvironmentVariable("RENNOTO_NET") == null)
             {
                 var url = Servers.ReplacementServers.StartAsync(0).GetAwaiter().GetResult();
@@ -112,7 +134,49 @@ namespace RennoTo.Example
                 stable = screen == last ? stable + 100 : 0;
                 last = screen;
             }
+            Handed();
             Console.Write(screen);
+        }
+
+        /// <summary>
+        /// Prints, one line each, what the app handed to the phone since the last screen.
+        /// </summary>
+        static void Handed()
+        {
+            List<Notification> shown;
+            lock (Notifications.Notifications)
+            {
+                shown = Notifications.Notifications.ToList();
+            }
+            for (var i = 0; i < shown.Count; i++)
+            {
+                if (told.Add(shown[i]))
+                {
+                    Console.WriteLine("[notification " + (i + 1) + "] " + shown[i].Title + ": " + shown[i].Text);
+                }
+            }
+            New("shared", CrossShare.Current.Shared, m => Flat(m.Text));
+            New("clipboard", Clipboard.Copied, Flat);
+            New("e-mail", Email.Composed, m => "to " + string.Join(", ", m.To) + ", subject " + m.Subject
+                + (m.Attachments.Any() ? ", attached " + string.Join(", ", m.Attachments.Select(a => System.IO.Path.GetFileName(a.FullPath))) : ""));
+            New("browser", Browser.Opened, u => u);
+            New("opened", Launcher.Opened, u => u);
+            New("started", Context.StartedActivities, i => (i.Action ?? i.Component?.ClassName) + (i.Data == null ? "" : " " + i.Data));
+        }
+
+        static void New<T>(string kind, List<T> list, Func<T, string> line)
+        {
+            List<T> items;
+            lock (list)
+            {
+                items = list.ToList();
+            }
+            printed.TryGetValue(kind, out var count);
+            foreach (var item in items.Skip(count))
+            {
+                Console.WriteLine("[" + kind + "] " + line(item));
+            }
+            printed[kind] = items.Count;
         }
 
         static string Screen()
@@ -132,6 +196,10 @@ namespace RennoTo.Example
                         {
                             text.Add("  " + Flat(dialog.Message));
                         }
+                        if (dialog.Text != null)
+                        {
+                            text.Add("  text: " + dialog.Text);
+                        }
                         text.Add("  buttons: " + string.Join(" | ", dialog.Buttons) + (Dialogs.Pending.Count > 1 ? "  (" + (Dialogs.Pending.Count - 1) + " more dialog(s) waiting)" : ""));
                     }
                 }
@@ -147,7 +215,7 @@ namespace RennoTo.Example
                     text.Add("[page] " + Title(page));
                     if (Shell.Current?.CurrentItem is IShellItemController tabs && tabs.GetItems().Count > 1)
                     {
-                        text.Add("  tabs: " + string.Join(" | ", tabs.GetItems().Select(s => s == Shell.Current.CurrentItem.CurrentItem ? "[" + s.Title + "]" : s.Title)));
+                        text.Add("  tabs: " + string.Join(" | ", tabs.GetItems().Select(s => (s == Shell.Current.CurrentItem.CurrentItem ? "[" + s.Title + "]" : s.Title) + Badge(s))));
                     }
                     if (page.ToolbarItems.Count > 0)
                     {
@@ -161,6 +229,13 @@ namespace RennoTo.Example
                 text.Add("(screen changing: " + ex.Message + ")");
             }
             return string.Join("\n", text) + "\n";
+        }
+
+        /// <summary>The badge the app set on a tab's page, as " (text)".</summary>
+        static string Badge(ShellSection tab)
+        {
+            var page = ((IShellContentController)tab.CurrentItem)?.Page;
+            return page != null && TabBadge.Badges.TryGetValue(page, out var badge) && !string.IsNullOrEmpty(badge) ? " (" + badge + ")" : "";
         }
 
         static string Title(Page page)
@@ -258,6 +333,13 @@ namespace RennoTo.Example
                 yield break;
             }
             yield return element;
+            if (element is ItemsView items && EmptyView(items) is View empty)
+            {
+                foreach (var inner in Visible(empty))
+                {
+                    yield return inner;
+                }
+            }
             if (element is ItemsView || element is ListView)
             {
                 yield break;
@@ -294,21 +376,70 @@ namespace RennoTo.Example
                 case Label label:
                     return LabelText(label);
                 case Button button:
-                    return "[" + button.Text + "]" + (button.IsEnabled ? "" : " (disabled)");
+                    return "[" + button.Text + "]" + Off(button);
                 case ImageButton image:
                     return "[" + Icon(image.Source) + "]";
                 case InputView input:
-                    return input.GetType().Name + " " + Name(input) + " \"" + input.Placeholder + "\": " + Flat(input.Text);
+                    return input.GetType().Name + " " + Name(input) + " \"" + input.Placeholder + "\": " + Flat(input.Text) + Off(input);
                 case Switch toggle:
-                    return "Switch " + Name(toggle) + ": " + (toggle.IsToggled ? "on" : "off");
+                    return "Switch " + Name(toggle) + ": " + (toggle.IsToggled ? "on" : "off") + Off(toggle);
                 case Picker picker:
                     return "Picker " + Name(picker) + " \"" + picker.Title + "\": " + picker.SelectedItem
-                        + " (" + string.Join(" | ", picker.Items.Select((item, i) => i + " " + item)) + ")";
+                        + " (" + string.Join(" | ", picker.Items.Select((item, i) => i + " " + item)) + ")" + Off(picker);
                 case TextCell cell:
                     return cell.Text + " " + cell.Detail;
+                case WebView web:
+                    var page = WebViewRenderer.Get(web);
+                    return "WebView " + Name(web) + ": " + page?.Url + (Heading(page?.Html) is string heading ? " · " + heading : "");
+                case ZXingBarcodeImageView barcode:
+                    return "Barcode " + Name(barcode) + ": " + barcode.BarcodeValue;
                 default:
                     return null;
             }
+        }
+
+        static string Off(Element element)
+        {
+            return Disabled(element) ? " (disabled)" : "";
+        }
+
+        /// <summary>The text of a page's first heading, or else its title.</summary>
+        static string Heading(string html)
+        {
+            var match = Regex.Match(html ?? "", "<h1[^>]*>(.*?)</h1>|<title[^>]*>(.*?)</title>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            return match.Success ? Flat(Regex.Replace(match.Groups[1].Success ? match.Groups[1].Value : match.Groups[2].Value, "<[^>]*>", "")) : null;
+        }
+
+        /// <summary>
+        /// The view an empty list shows: its EmptyView, or the one made from its EmptyViewTemplate
+        /// (kept while the template and the EmptyView stay), joined to the list as the platform does.
+        /// </summary>
+        static View EmptyView(ItemsView list)
+        {
+            empties.TryGetValue(list, out var shown);
+            View view = null;
+            if (Items(list).Count == 0 && list.EmptyViewTemplate != null)
+            {
+                view = shown.View != null && shown.Template == list.EmptyViewTemplate && shown.Context == list.EmptyView ? shown.View : (View)list.EmptyViewTemplate.CreateContent();
+                view.BindingContext = list.EmptyView;
+            }
+            else if (Items(list).Count == 0)
+            {
+                view = list.EmptyView as View;
+            }
+            if (shown.View != view)
+            {
+                if (shown.View != null)
+                {
+                    list.RemoveLogicalChild(shown.View);
+                }
+                if (view != null)
+                {
+                    list.AddLogicalChild(view);
+                }
+                empties[list] = (list.EmptyViewTemplate, list.EmptyView, view);
+            }
+            return view;
         }
 
         static List<object> Items(Element list)
@@ -341,22 +472,9 @@ namespace RennoTo.Example
                     || list is ListView listView && listView.SelectedItem == items[i];
                 text.Add(indent + (selected ? "*" : "") + (i + 1) + ". " + string.Join(" · ", cells));
             }
-            if (items.Count == 0 && list is ItemsView empty && empty.EmptyView != null)
+            if (items.Count == 0 && list is ItemsView empty && empty.EmptyViewTemplate == null && !(empty.EmptyView is View) && !string.IsNullOrWhiteSpace(empty.EmptyView?.ToString()))
             {
-                if (empty.EmptyViewTemplate != null)
-                {
-                    var content = (View)empty.EmptyViewTemplate.CreateContent();
-                    content.BindingContext = empty.EmptyView;
-                    Describe(content, text, indent);
-                }
-                else if (empty.EmptyView is View emptyView)
-                {
-                    Describe(emptyView, text, indent);
-                }
-                else if (!string.IsNullOrWhiteSpace(empty.EmptyView.ToString()))
-                {
-                    text.Add(indent + empty.EmptyView);
-                }
+                text.Add(indent + empty.EmptyView);
             }
         }
 
@@ -447,6 +565,10 @@ namespace RennoTo.Example
                     {
                         Console.WriteLine("no entry: " + arg);
                     }
+                    else if (Disabled(input))
+                    {
+                        Console.WriteLine("disabled: " + arg);
+                    }
                     else
                     {
                         input.Text = typed;
@@ -454,7 +576,11 @@ namespace RennoTo.Example
                     break;
                 case "enter":
                     var entry = Find(arg, e => e is Entry || e is SearchBar);
-                    if (entry is Entry completed)
+                    if (entry != null && Disabled(entry))
+                    {
+                        Console.WriteLine("disabled: " + arg);
+                    }
+                    else if (entry is Entry completed)
                     {
                         completed.SendCompleted();
                     }
@@ -474,6 +600,10 @@ namespace RennoTo.Example
                     {
                         Console.WriteLine("no picker or item: " + arg);
                     }
+                    else if (Disabled(picker))
+                    {
+                        Console.WriteLine("disabled: " + arg);
+                    }
                     else
                     {
                         picker.SelectedIndex = index;
@@ -483,7 +613,7 @@ namespace RennoTo.Example
                     Row(arg);
                     break;
                 case "refresh":
-                    var refresh = Touchable().OfType<RefreshView>().FirstOrDefault(r => r.IsEnabled);
+                    var refresh = Touchable().OfType<RefreshView>().FirstOrDefault(r => !Disabled(r));
                     if (refresh == null)
                     {
                         Console.WriteLine("nothing to refresh here");
@@ -491,7 +621,14 @@ namespace RennoTo.Example
                     else
                     {
                         refresh.IsRefreshing = true;
+                        RunUntil(() => !refresh.IsRefreshing);
                     }
+                    break;
+                case "job":
+                    Job();
+                    break;
+                case "notification":
+                    TapNotification(arg);
                     break;
                 case "back":
                     if (TopPopup() != null)
@@ -538,9 +675,63 @@ namespace RennoTo.Example
                     Environment.Exit(0);
                     break;
                 default:
-                    Console.WriteLine("unknown command: " + verb + " (tap, type, enter, pick, row, refresh, back, tab, menu, scan, answer, quit)");
+                    Console.WriteLine("unknown command: " + verb + " (tap, type, enter, pick, row, refresh, job, notification, back, tab, menu, scan, answer, quit)");
                     break;
             }
+        }
+
+        /// <summary>Lets the app work until the condition holds (a minute at most).</summary>
+        static void RunUntil(Func<bool> done)
+        {
+            for (var end = DateTime.Now.AddMinutes(1); !done() && DateTime.Now < end;)
+            {
+                UiThread.RunFor(100);
+            }
+        }
+
+        /// <summary>
+        /// The job scheduler runs each scheduled job once, as when its interval has passed: it
+        /// creates the job's service and starts the job, which runs until the service finishes it.
+        /// </summary>
+        static void Job()
+        {
+            var scheduler = (JobScheduler)Android.App.Application.Context.GetSystemService(Context.JobSchedulerService);
+            if (!scheduler.AllPendingJobs.Any())
+            {
+                Console.WriteLine("no job scheduled");
+            }
+            foreach (var job in scheduler.AllPendingJobs)
+            {
+                var service = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(job.Service.ClassName)).First(t => t != null);
+                var run = new JobParameters(job.Id);
+                if (((JobService)Activator.CreateInstance(service)).OnStartJob(run))
+                {
+                    RunUntil(() => run.Finished.IsCompleted);
+                }
+            }
+        }
+
+        /// <summary>Taps the Nth notification shown: it sends its intent and, if it cancels itself, goes.</summary>
+        static void TapNotification(string arg)
+        {
+            List<Notification> shown;
+            lock (Notifications.Notifications)
+            {
+                shown = Notifications.Notifications.ToList();
+            }
+            if (!int.TryParse(arg, out var n) || n < 1 || n > shown.Count)
+            {
+                Console.WriteLine("no notification " + arg + " (" + shown.Count + " shown)");
+                return;
+            }
+            if (shown[n - 1].AutoCancel)
+            {
+                lock (Notifications.Notifications)
+                {
+                    Notifications.Notifications.Remove(shown[n - 1]);
+                }
+            }
+            shown[n - 1].ContentIntent?.Send();
         }
 
         /// <summary>A disabled view, or one inside a disabled layout, takes no touch.</summary>
@@ -616,6 +807,10 @@ namespace RennoTo.Example
             var items = list == null ? new List<object>() : Items(list);
             if (list == null && Outside())
             {
+            }
+            else if (list != null && Disabled(list))
+            {
+                Console.WriteLine("disabled: the list");
             }
             else if (!int.TryParse(arg, out var n) || n < 1 || n > items.Count)
             {

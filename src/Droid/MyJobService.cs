@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Android.App.Job;
 using Android.Content;
+using RennoTo.Views;
 
 namespace RennoTo.Droid
 {
@@ -12,14 +13,20 @@ namespace RennoTo.Droid
     /// </summary>
     public class MyJobService : JobService
     {
+        /// <summary>
+        /// Called on the main thread: the refresh goes on there, between its network waits, and
+        /// finishes the job.
+        /// </summary>
         public override bool OnStartJob(JobParameters jobParams)
         {
-            _ = Task.Run(async () =>
-            {
-                await Refresh();
-                JobFinished(jobParams, false);
-            });
+            _ = Run(jobParams);
             return true;
+        }
+
+        private async Task Run(JobParameters jobParams)
+        {
+            await Refresh();
+            JobFinished(jobParams, false);
         }
 
         public override bool OnStopJob(JobParameters jobParams)
@@ -34,6 +41,9 @@ namespace RennoTo.Droid
             var items = new ObservableRangeCollection<TrackerViewObject>(await AppSettings.GetEncomendas(0));
             await new PendentesViewModel(new CheckEncomendas(new PluginList(this))).LoadItems(items, false, true);
             AppSettings.set("LATESTBGRUN2", DateTime.Now);
+            // With the app open, Em trânsito shows what this run stored.
+            if (RemoteItemsPage.remoteItemsPage != null)
+                await RemoteItemsPage.ReloadItems(false, false);
         }
 
         public static void CancelAllJobs(Context context)

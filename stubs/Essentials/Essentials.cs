@@ -1,9 +1,10 @@
 // Stands in for Xamarin.Essentials (its NuGet build throws off a device): the main thread is the
-// calling thread, the clipboard keeps its text, e-mails, launched URIs and browser pages are kept
+// calling thread, the clipboard keeps its texts, e-mails, launched URIs and browser pages are kept
 // in public lists (composing an e-mail fails when Email.AppInstalled is off), device values come
 // from Android.OS.Build.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
@@ -25,17 +26,24 @@ namespace Xamarin.Essentials
 
     public static class Clipboard
     {
-        static string text;
+        /// <summary>Every text put on the clipboard, the current one last.</summary>
+        public static readonly List<string> Copied = new List<string>();
 
         public static Task SetTextAsync(string text)
         {
-            Clipboard.text = text;
+            lock (Copied)
+            {
+                Copied.Add(text);
+            }
             return Task.CompletedTask;
         }
 
         public static Task<string> GetTextAsync()
         {
-            return Task.FromResult(text);
+            lock (Copied)
+            {
+                return Task.FromResult(Copied.LastOrDefault());
+            }
         }
     }
 

@@ -1,7 +1,8 @@
 // Stands in for the alert, action sheet and prompt dialogs of Xamarin.Forms' Android platform:
 // Page.DisplayAlert, DisplayActionSheet and DisplayPromptAsync arrive as MessagingCenter messages.
 // Each is answered from Answers (filled by the launcher or a test); when it is empty the dialog
-// stays open in Pending until Answer is called.
+// stays open in Pending until Answer is called. A prompt is answered with the text typed in it,
+// or with its accept button, which gives its initial text as it stands.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,6 +20,9 @@ namespace Xamarin.Forms.Platform.Android
 
             public string[] Buttons { get; internal set; }
 
+            /// <summary>A prompt's initial text, which its accept button answers untyped.</summary>
+            public string Text { get; internal set; }
+
             internal Action<string> answer;
         }
 
@@ -33,12 +37,12 @@ namespace Xamarin.Forms.Platform.Android
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(typeof(Dialogs), "Xamarin.ShowActionSheet", (page, a) =>
                 Show(a.Title, null, new[] { a.Destruction }.Concat(a.Buttons).Append(a.Cancel).ToArray(), a.SetResult));
             MessagingCenter.Subscribe<Page, PromptArguments>(typeof(Dialogs), "Xamarin.SendPrompt", (page, a) =>
-                Show(a.Title, a.Message, new[] { a.Accept, a.Cancel }, text => a.SetResult(text == a.Cancel ? null : text)));
+                Show(a.Title, a.Message, new[] { a.Accept, a.Cancel }, text => a.SetResult(text == a.Cancel ? null : text == a.Accept ? a.InitialValue ?? "" : text), a.InitialValue));
         }
 
-        static void Show(string title, string message, string[] buttons, Action<string> answer)
+        static void Show(string title, string message, string[] buttons, Action<string> answer, string initial = null)
         {
-            var dialog = new Dialog { Title = title, Message = message, Buttons = buttons.Where(b => b != null).ToArray(), answer = answer };
+            var dialog = new Dialog { Title = title, Message = message, Buttons = buttons.Where(b => b != null).ToArray(), Text = initial, answer = answer };
             string text = null;
             lock (Answers)
             {

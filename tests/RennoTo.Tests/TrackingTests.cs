@@ -245,6 +245,7 @@ namespace RennoTo.Tests
             Assert.True(stored.WasUpdate);
             Assert.Contains(Notifications, n => n.Tag == "TRK0000000071");
             Assert.True(AppSettings.get<DateTime>("LATESTBGRUN2") >= started);
+            Assert.Equal("SAIU PARA ENTREGA", Shown("TRK0000000071").situacao);
 
             MyJobService.CancelAllJobs(MainActivity.Instance);
             Assert.Empty(scheduler.AllPendingJobs);
