@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Plugin.InAppBilling;
 using RennoTo.Helpers;
 using RennoTo.Views;
+using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -27,47 +28,25 @@ namespace RennoTo.Tests
             AppSettings.set("RastreiosV13", false);
         }
 
-        private static Element Top()
+        private static PopupPage Top()
         {
             return PopupNavigation.Instance.PopupStack.LastOrDefault();
-        }
-
-        private static Dialogs.Dialog Pending(string button)
-        {
-            lock (Dialogs.Answers)
-                return Dialogs.Pending.FirstOrDefault(d => d.Buttons.Contains(button, System.StringComparer.OrdinalIgnoreCase));
-        }
-
-        /// <summary>Answers the dialog once it shows, the app's own or the system's, with this button.</summary>
-        private static async Task Answer(string button, string message = null)
-        {
-            Button own = null;
-            Dialogs.Dialog system = null;
-            await TestApp.Until(() => (own = Top() == null ? null : TestApp.All(Top()).OfType<Button>().FirstOrDefault(b => b.IsVisible && b.Text == button.ToUpper())) != null || (system = Pending(button)) != null);
-            if (own == null)
-            {
-                Assert.True(message == null || message == system.Message);
-                Dialogs.Answer(button);
-                return;
-            }
-            var popup = Top();
-            Assert.True(message == null || TestApp.All(popup).OfType<Label>().Any(l => l.Text == message));
-            own.SendClicked();
-            await TestApp.Until(() => !PopupNavigation.Instance.PopupStack.Contains(popup));
         }
 
         /// <summary>Types the description the app asks for and confirms it.</summary>
         private static async Task Describe(string text)
         {
             Entry entry = null;
-            await TestApp.Until(() => (entry = Top() == null ? null : TestApp.All(Top()).OfType<Entry>().FirstOrDefault(e => e.Placeholder == "Ex: Relógio, tênis, etc...")) != null || Pending("ADICIONAR") != null);
+            await TestApp.Until(() => (entry = Top() == null ? null : TestApp.All(Top()).OfType<Entry>().FirstOrDefault(e => e.Placeholder == "Ex: Relógio, tênis, etc...")) != null || Dialogs.Pending.Any(d => d.Buttons.Contains("ADICIONAR", System.StringComparer.OrdinalIgnoreCase)));
             if (entry == null)
             {
                 Dialogs.Answer(text);
                 return;
             }
+            var popup = Top();
             entry.Text = text;
-            await Answer("ADICIONAR");
+            TestApp.All(popup).OfType<Button>().Single(b => b.Text == "ADICIONAR").SendClicked();
+            await TestApp.Until(() => !PopupNavigation.Instance.PopupStack.Contains(popup));
         }
 
         private static List<TrackerViewObject> Rows(Page page)
@@ -136,7 +115,7 @@ namespace RennoTo.Tests
             var page = TestApp.Tab<AutoPage>("Adicionar");
 
             Search(page, "AD123450001XX");
-            await Answer("Concordo");
+            await TestApp.Answer("Concordo");
             await TestApp.Until(() => Rows(page).Count == 2);
             Assert.Equal(new[] { 4, 5000 }, Rows(page).Select(r => r.type).OrderBy(t => t));
             TestApp.All(page).OfType<CollectionView>().First().SelectedItem = Rows(page).First(r => r.type == 5000);
@@ -179,7 +158,7 @@ namespace RennoTo.Tests
             await TestApp.Until(() => Shell.Current.CurrentPage is AutoPage);
             var page = (AutoPage)Shell.Current.CurrentPage;
             Search(page, " ");
-            await Answer("Ok", "Entre com o código de rastreio para prosseguir.");
+            Assert.Equal("Entre com o código de rastreio para prosseguir.", await TestApp.Answer("Ok"));
             Assert.Empty(Rows(page));
         }
 
@@ -199,7 +178,7 @@ namespace RennoTo.Tests
             Assert.Equal("Jadlog", form.Title);
             Assert.Contains(TestApp.All(form).OfType<Label>(), l => l.Text == "Código de rastreio");
             Fill(form, "AD123450005XX", "Cafeteira");
-            await Answer("Finalizar");
+            await TestApp.Answer("Finalizar");
             await TestApp.Until(() => Shell.Current.CurrentPage is RemoteItemsPage);
             var o = await Saved(0, "AD123450005XX");
             Assert.Equal(("CAFETEIRA", 4, "EM TRANSFERÊNCIA"), (o.nome, o.type, o.situacao));
@@ -212,7 +191,7 @@ namespace RennoTo.Tests
             AddEvent("AD123450006XX", "Em transferência", "Curitiba/PR");
             var form = await Form(await Carriers(TestApp.Tab<AutoPage>("Adicionar"), "Lista de Transportadoras"), 4);
             Fill(form, "AD123450006XX", "ab");
-            await Answer("OK", "A descrição precisa ter entre 3 e 90 caracteres.");
+            Assert.Equal("A descrição precisa ter entre 3 e 90 caracteres.", await TestApp.Answer("OK"));
             Assert.False(AppSettings.EncomendaExists("AD123450006XX", 0));
             TestApp.All(form).OfType<Button>().First(b => b.Text == "CANCELAR").SendClicked();
             await TestApp.Until(() => Shell.Current.CurrentPage is RemoteItemsPage);
@@ -228,7 +207,7 @@ namespace RennoTo.Tests
             }
             var form = await Form(await Carriers(TestApp.Tab<AutoPage>("Adicionar"), "Lista de Transportadoras"), 4);
             Fill(form, "AD123450007XX;AD123450008XX;AD123450009XX", "Livro;Caneca;Mochila");
-            await Answer("OK", "2 encomendas foram adicionadas com sucesso.\n\nInclusões com Falha: 1");
+            Assert.Equal("2 encomendas foram adicionadas com sucesso.\n\nInclusões com Falha: 1", await TestApp.Answer("OK"));
             await TestApp.Until(() => Shell.Current.CurrentPage is RemoteItemsPage);
             Assert.Equal("LIVRO", (await Saved(0, "AD123450007XX")).nome);
             Assert.Equal("CANECA", (await Saved(0, "AD123450008XX")).nome);
@@ -256,19 +235,19 @@ namespace RennoTo.Tests
             var page = TestApp.Tab<AutoPage>("Adicionar");
             var scan = TestApp.All(page).OfType<ImageButton>().First();
             scan.SendClicked();
-            await Answer("Ver detalhes");
-            await Answer("OK");
+            await TestApp.Answer("Ver detalhes");
+            await TestApp.Answer("OK");
             Assert.DoesNotContain(page.Navigation.NavigationStack, p => p is ZXingScannerPage);
 
             CrossInAppBilling.SetPurchaseForTest(new InAppBillingPurchase { ProductId = HelperClass.appProductId, State = PurchaseState.Purchased });
             try
             {
                 scan.SendClicked();
-                await Answer("Ver detalhes");
-                await Answer("OK");
-                await Answer("OK");
+                await TestApp.Answer("Ver detalhes");
+                await TestApp.Answer("OK");
+                await TestApp.Answer("OK");
                 await Scan(page, "AD123450011XX");
-                await Answer("Entendi");
+                await TestApp.Answer("Entendi");
                 Assert.Equal("AD123450011XX", TestApp.All(page).OfType<SearchBar>().First().Text);
 
                 scan.SendClicked();

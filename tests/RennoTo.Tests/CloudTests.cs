@@ -24,42 +24,6 @@ namespace RennoTo.Tests
             TestApp.Start().Wait();
         }
 
-        private static async Task<T> Tab<T>(string title) where T : Page
-        {
-            var tabs = (IShellItemController)Shell.Current.CurrentItem;
-            var section = tabs.GetItems().First(s => s.Title == title);
-            tabs.ProposeSection(section, true);
-            var page = (T)((IShellContentController)section.CurrentItem).GetOrCreateContent();
-            await TestApp.Until(() => Shell.Current.CurrentPage == page);
-            return page;
-        }
-
-        /// <summary>
-        /// Taps the button of the dialog that offers it (a system one, or the app's own popup) and
-        /// returns the dialog's message. A system dialog left open before it (such as the start's
-        /// welcome notices) is closed with its first button.
-        /// </summary>
-        private static async Task<string> Answer(string button)
-        {
-            string message = null;
-            await TestApp.Until(() =>
-            {
-                Dialogs.Dialog first;
-                lock (Dialogs.Answers)
-                    first = Dialogs.Pending.FirstOrDefault();
-                var match = first?.Buttons.FirstOrDefault(b => string.Equals(b, button, StringComparison.OrdinalIgnoreCase));
-                if (first != null)
-                    Dialogs.Answer(match ?? first.Buttons[0]);
-                if (match != null)
-                    return (message = first.Message) != null;
-                var dialog = (PopupNavigation.Instance.PopupStack.LastOrDefault() as InputAlertDialogBase<string>)?.Content as MsgPopup;
-                var own = new[] { "btnOk", "btnCancel" }.Select(n => dialog?.FindByName<Button>(n)).FirstOrDefault(b => b != null && b.IsVisible && b.Text == button.ToUpper());
-                own?.SendClicked();
-                return (message = own == null ? null : dialog.FindByName<Label>("txtMsg").Text) != null;
-            });
-            return message;
-        }
-
         /// <summary>Taps a button of the page once it can be tapped, then answers the dialogs.</summary>
         private static async Task Tap(Page page, string name, params string[] answers)
         {
@@ -67,7 +31,7 @@ namespace RennoTo.Tests
             await TestApp.Until(() => button.IsEnabled && button.IsVisible && Shell.Current.CurrentPage == page);
             button.SendClicked();
             foreach (var answer in answers)
-                await Answer(answer);
+                await TestApp.Answer(answer);
         }
 
         private static async Task Saved(string code)
@@ -101,7 +65,7 @@ namespace RennoTo.Tests
         /// <summary>Pulls the Em trânsito (0) or Finalizadas (1) list and taps the parcel.</summary>
         private static async Task<EncomendaDetailsPage> Details(int list, string code)
         {
-            Page page = list == 0 ? await Tab<RemoteItemsPage>("Em trânsito") : await Tab<ItemsEntreguePage>("Finalizadas");
+            Page page = list == 0 ? TestApp.Tab<RemoteItemsPage>("Em trânsito") : TestApp.Tab<ItemsEntreguePage>("Finalizadas");
             var items = list == 0 ? RemoteItemsPage.GetItems() : ItemsEntreguePage.GetItems();
             await TestApp.Until(() => !RemoteItemsPage.loading);
             page.FindByName<RefreshView>("refreshView").IsRefreshing = true;
@@ -130,7 +94,7 @@ namespace RennoTo.Tests
         [Fact]
         public async Task OneDriveSignsInSavesRestoresOnAFreshDeviceAndSignsOut()
         {
-            var page = await Tab<OneDrivePage>("Sincronizar");
+            var page = TestApp.Tab<OneDrivePage>("Sincronizar");
             try
             {
                 await Tap(page, "loginBtn", "Fazer o Login", "Ok");
@@ -153,7 +117,7 @@ namespace RennoTo.Tests
         [Fact]
         public async Task GoogleDriveSignsInSavesRestoresOnAFreshDeviceAndSignsOut()
         {
-            var page = await Tab<OneDrivePage>("Sincronizar");
+            var page = TestApp.Tab<OneDrivePage>("Sincronizar");
             try
             {
                 await Tap(page, "loginBtnG", "Fazer o Login", "Ok");
@@ -184,7 +148,7 @@ namespace RennoTo.Tests
         [Fact]
         public async Task MercadoLivreSignsInAddsTheUsersShipmentsAndSignsOut()
         {
-            var page = await Tab<OneDrivePage>("Sincronizar");
+            var page = TestApp.Tab<OneDrivePage>("Sincronizar");
             try
             {
                 await Tap(page, "loginBtnML", "Fazer o Login", "Ok");
@@ -212,7 +176,7 @@ namespace RennoTo.Tests
         [Fact]
         public async Task AutomaticCheckRenewsAnExpiredMercadoLivreTokenAndAddsTheShipments()
         {
-            var page = await Tab<OneDrivePage>("Sincronizar");
+            var page = TestApp.Tab<OneDrivePage>("Sincronizar");
             try
             {
                 await Tap(page, "loginBtnML", "Fazer o Login", "Ok");
@@ -220,7 +184,7 @@ namespace RennoTo.Tests
                 AppSettings.set("MLRefreshDate", DateTime.Now.AddMinutes(-1));
                 AppSettings.set("TryAutoCheck", true);
                 AppSettings.set("LastAutoCheck", DateTime.MinValue);
-                var list = await Tab<RemoteItemsPage>("Em trânsito");
+                var list = TestApp.Tab<RemoteItemsPage>("Em trânsito");
                 await TestApp.Until(() => !RemoteItemsPage.loading);
                 Assert.False(AppSettings.EncomendaExists("41234567001", true));
                 list.FindByName<RefreshView>("refreshView").IsRefreshing = true;
@@ -238,16 +202,16 @@ namespace RennoTo.Tests
         public async Task SyncingMercadoLivreSignedOutAsksForTheLogin()
         {
             // Picking Mercado Envios syncs through the Sincronizar page once it has been built.
-            await Tab<OneDrivePage>("Sincronizar");
-            var add = await Tab<AutoPage>("Adicionar");
+            TestApp.Tab<OneDrivePage>("Sincronizar");
+            var add = TestApp.Tab<AutoPage>("Adicionar");
             ((IMenuItemController)add.ToolbarItems.First(t => t.Text == "Lista de Transportadoras")).Activate();
             await TestApp.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is MyPopup);
             var carriers = PopupNavigation.Instance.PopupStack.Last().FindByName<CollectionView>("listView");
             await TestApp.Until(() => carriers.ItemsSource != null);
             carriers.SelectedItem = carriers.ItemsSource.Cast<SearchReply>().Single(c => c.Id == 5001);
             if (AppSettings.get("RastreiosV13", true))
-                await Answer("Concordo");
-            Assert.StartsWith("Para adicionar encomendas do Mercado Livre ao rastreio, é necessário efetuar login", await Answer("Cancelar"));
+                await TestApp.Answer("Concordo");
+            Assert.StartsWith("Para adicionar encomendas do Mercado Livre ao rastreio, é necessário efetuar login", await TestApp.Answer("Cancelar"));
             Assert.IsType<OneDrivePage>(Shell.Current.CurrentPage);
             Assert.False(AppSettings.EncomendaExists("41234567001", true));
         }
@@ -255,7 +219,7 @@ namespace RennoTo.Tests
         [Fact]
         public async Task AChangeIsSentToTheSignedInOneDriveAsTheSettingSays()
         {
-            var page = await Tab<OneDrivePage>("Sincronizar");
+            var page = TestApp.Tab<OneDrivePage>("Sincronizar");
             try
             {
                 await Tap(page, "loginBtn", "Fazer o Login", "Ok");
@@ -266,16 +230,16 @@ namespace RennoTo.Tests
                 // Asked first: sent, and from then on sent without asking.
                 var details = await Details(0, "CLD000000003");
                 ((IMenuItemController)details.ToolbarItems.First(t => t.Text == "Arquivar")).Activate();
-                await Answer("Arquivar");
-                await Answer("Enviar");
-                await Answer("Sim, vamos ativar");
+                await TestApp.Answer("Arquivar");
+                await TestApp.Answer("Enviar");
+                await TestApp.Answer("Sim, vamos ativar");
                 await TestApp.Until(() => Shell.Current.CurrentPage is RemoteItemsPage);
                 Assert.Contains("CLD000000003", await OneDriveFile("finalizadas.json"));
                 Assert.True(AppSettings.get("cbEnviarOneDrive", false));
 
                 details = await Details(1, "CLD000000003");
                 ((IMenuItemController)details.ToolbarItems.First(t => t.Text == "Arquivar")).Activate();
-                await Answer("Desarquivar");
+                await TestApp.Answer("Desarquivar");
                 await TestApp.Until(() => Shell.Current.CurrentPage is ItemsEntreguePage);
                 Assert.DoesNotContain("CLD000000003", await OneDriveFile("finalizadas.json"));
                 Assert.Contains("CLD000000003", await OneDriveFile("pendentes.json"));

@@ -38,18 +38,10 @@ namespace RennoTo.Tests
             return o;
         }
 
-        private static async Task<T> Tab<T>(string title) where T : Page
-        {
-            var tabs = (IShellItemController)Shell.Current.CurrentItem;
-            var section = tabs.GetItems().First(s => s.Title == title);
-            tabs.ProposeSection(section, true);
-            return (T)((IShellContentController)section.CurrentItem).GetOrCreateContent();
-        }
-
         /// <summary>Taps the parcel in the Em trânsito (0) or Finalizadas (1) list.</summary>
         private static async Task<EncomendaDetailsPage> Tap(int list, string code)
         {
-            Page page = list == 0 ? await Tab<RemoteItemsPage>("Em trânsito") : await Tab<ItemsEntreguePage>("Finalizadas");
+            Page page = list == 0 ? TestApp.Tab<RemoteItemsPage>("Em trânsito") : TestApp.Tab<ItemsEntreguePage>("Finalizadas");
             IList<TrackerViewObject> items = list == 0 ? RemoteItemsPage.GetItems() : ItemsEntreguePage.GetItems();
             await TestApp.Until(() => items.Any(i => i.codigo == code) || (list == 0 ? RemoteItemsPage.ReloadItems(false, false) : ItemsEntreguePage.ReloadItems()) == null);
             var view = page.FindByName<CollectionView>("ItemsListView");
@@ -74,21 +66,11 @@ namespace RennoTo.Tests
             return TestApp.All(e).OfType<Label>().Select(l => l.Text).ToList();
         }
 
-        /// <summary>Taps a button of the app's own dialog, or of the system dialog holding it.</summary>
-        private static async Task Answer(string button)
-        {
-            await TestApp.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is InputAlertDialogBase<string> || Dialogs.Pending.Any(d => d.Buttons.Contains(button)));
-            if (Dialogs.Pending.Any() && Dialogs.Answer(button))
-                return;
-            var dialog = (MsgPopup)((InputAlertDialogBase<string>)PopupNavigation.Instance.PopupStack.Last()).Content;
-            new[] { "btnOk", "btnCancel" }.Select(n => dialog.FindByName<Button>(n)).First(b => b.Text == button.ToUpper()).SendClicked();
-        }
-
         /// <summary>Picks an option of the share sheet.</summary>
         private static async Task Share(Page page, string option)
         {
             Toolbar(page, "Compartilhar");
-            await Answer(option);
+            await TestApp.Answer(option);
         }
 
         private static async Task Leave(Page page)
@@ -151,9 +133,7 @@ namespace RennoTo.Tests
             await TestApp.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is PopUpBase);
             TestApp.All(PopupNavigation.Instance.PopupStack.Last()).OfType<Entry>().First().Text = "ab";
             TestApp.All(PopupNavigation.Instance.PopupStack.Last()).OfType<Button>().Single(b => b.Text == "RENOMEAR").SendClicked();
-            await TestApp.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is InputAlertDialogBase<string>);
-            Assert.Contains("A descrição precisa ter entre 3 e 70 caracteres.", Texts(PopupNavigation.Instance.PopupStack.Last()));
-            await Answer("Ok");
+            Assert.Equal("A descrição precisa ter entre 3 e 70 caracteres.", await TestApp.Answer("Ok"));
             await TestApp.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is PopUpBase);
             TestApp.All(PopupNavigation.Instance.PopupStack.Last()).OfType<Button>().Single(b => b.Text == "CANCELAR").SendClicked();
             await Leave(page);
@@ -167,7 +147,7 @@ namespace RennoTo.Tests
             await Saved(0, "DET000000004", 4, "Emissão em Curitiba");
             var page = await Tap(0, "DET000000004");
             Toolbar(page, "Arquivar");
-            await Answer("Arquivar");
+            await TestApp.Answer("Arquivar");
             await TestApp.Until(() => Shell.Current.CurrentPage is RemoteItemsPage && AppSettings.EncomendaExists("DET000000004", 1));
             Assert.False(AppSettings.EncomendaExists("DET000000004", 0));
             Assert.DoesNotContain(RemoteItemsPage.GetItems(), i => i.codigo == "DET000000004");
@@ -175,7 +155,7 @@ namespace RennoTo.Tests
             page = await Tap(1, "DET000000004");
             Assert.DoesNotContain(page.ToolbarItems, t => t.Text == "Renomear");
             Toolbar(page, "Arquivar");
-            await Answer("Desarquivar");
+            await TestApp.Answer("Desarquivar");
             await TestApp.Until(() => Shell.Current.CurrentPage is ItemsEntreguePage && AppSettings.EncomendaExists("DET000000004", 0));
             Assert.False(AppSettings.EncomendaExists("DET000000004", 1));
             await AppSettings.DelEncomenda(0, "DET000000004", false);
@@ -233,7 +213,7 @@ namespace RennoTo.Tests
             await AppSettings.AddEncomenda(0, saved, false);
             var page = await Tap(0, "DET000000007");
             await Share(page, "QRCode para inclusão em outro dispositivo");
-            await Answer("OK");
+            await TestApp.Answer("OK");
             await TestApp.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is PopupImagePage);
             var popup = PopupNavigation.Instance.PopupStack.Last();
             var qr = (ZXingBarcodeImageView)popup.FindByName<Grid>("imgGrid").Children.Single();
@@ -254,7 +234,7 @@ namespace RennoTo.Tests
 
             ((TrackerViewObject)page.BindingContext).NextCodigo = "DET000000088";
             await Share(page, "Copiar o código");
-            await Answer("Secundário");
+            await TestApp.Answer("Secundário");
             await TestApp.Until(() => Xamarin.Essentials.Clipboard.GetTextAsync().Result == "DET000000088");
             await Leave(page);
             await AppSettings.DelEncomenda(0, "DET000000008", false);

@@ -49,17 +49,6 @@ namespace RennoTo.Tests
             ((IMenuItemController)page.ToolbarItems.First(t => t.Text == text)).Activate();
         }
 
-        /// <summary>Answers the dialog once it shows: the system one, or the app's own popup.</summary>
-        private static async Task Answer(string button)
-        {
-            await TestApp.Until(() => Dialogs.Pending.Any() || PopupNavigation.Instance.PopupStack.LastOrDefault() is InputAlertDialogBase<string>);
-            if (!Dialogs.Answer(button))
-            {
-                var dialog = (MsgPopup)((InputAlertDialogBase<string>)PopupNavigation.Instance.PopupStack.Last()).Content;
-                new[] { "btnOk", "btnCancel" }.Select(n => dialog.FindByName<Button>(n)).First(b => b.Text == button.ToUpper()).SendClicked();
-            }
-        }
-
         /// <summary>
         /// Waits for the details page to be shown (faded in) for a delivered parcel, then leaves it.
         /// </summary>
@@ -96,7 +85,7 @@ namespace RennoTo.Tests
             foreach (var o in ItemsEntreguePage.GetItems().Where(i => i.codigo.StartsWith("LSF") && i.codigo != "LSF000000003").ToList())
                 list.SelectedItems.Add(o);
             Toolbar(page, "Remover");
-            await Answer("Remover");
+            await TestApp.Answer("Remover");
             await TestApp.Until(() => !Codes(ItemsEntreguePage.GetItems()).Contains("LSF000000001") && list.SelectionMode == SelectionMode.Single);
             Assert.Equal(new[] { "LSF000000003" }, Codes(await AppSettings.GetEncomendas(1)).Where(c => c.StartsWith("LSF")));
 
@@ -126,7 +115,7 @@ namespace RennoTo.Tests
             Toolbar(page, "Remover");
             list.SelectedItems.Add(WebTracking.GetItems().Single(i => i.codigo == "LSW000000002"));
             Toolbar(page, "Remover");
-            await Answer("Remover");
+            await TestApp.Answer("Remover");
             await TestApp.Until(() => !Codes(WebTracking.GetItems()).Contains("LSW000000002"));
             Assert.Contains("LSW000000001", Codes(await AppSettings.GetEncomendas(2)));
             Assert.DoesNotContain("LSW000000002", Codes(await AppSettings.GetEncomendas(2)));
@@ -159,12 +148,12 @@ namespace RennoTo.Tests
             Assert.Equal("https://rastreio.carrier-web.example/consulta", Xamarin.Essentials.Browser.Opened.Last());
 
             Toolbar(web, "Arquivar");
-            await Answer("Arquivar");
+            await TestApp.Answer("Arquivar");
             await TestApp.Until(() => Shell.Current.CurrentPage is WebTracking && AppSettings.EncomendaExists("LSW000000003", 1));
             Assert.False(AppSettings.EncomendaExists("LSW000000003", 2));
             web = await OpenWeb(TestApp.Tab<ItemsEntreguePage>("Finalizadas"), "ItemsListView", ItemsEntreguePage.GetItems, "LSW000000003");
             Toolbar(web, "Arquivar");
-            await Answer("Desarquivar");
+            await TestApp.Answer("Desarquivar");
             await TestApp.Until(() => Shell.Current.CurrentPage is ItemsEntreguePage && AppSettings.EncomendaExists("LSW000000003", 2));
             Assert.False(AppSettings.EncomendaExists("LSW000000003", 1));
 
@@ -210,7 +199,7 @@ namespace RennoTo.Tests
             foreach (var o in ((IEnumerable<TrackerViewObject>)list.ItemsSource).Where(i => i.codigo != "LSS000000002").ToList())
                 list.SelectedItems.Add(o);
             Toolbar(page, "Remover");
-            await Answer("Remover");
+            await TestApp.Answer("Remover");
             await TestApp.Until(() => list.SelectionMode == SelectionMode.Single && !PopupNavigation.Instance.PopupStack.Any());
             Assert.Equal(new[] { "LSS000000002" }, Codes((IEnumerable<TrackerViewObject>)list.ItemsSource));
             Assert.False(AppSettings.EncomendaExists("LSS000000001", 0) || AppSettings.EncomendaExists("LSS000000003", 2));

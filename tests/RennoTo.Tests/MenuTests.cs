@@ -20,38 +20,9 @@ namespace RennoTo.Tests
     /// </summary>
     public class MenuTests
     {
-        static MsgPopup answered;
-
         public MenuTests()
         {
             TestApp.Start().Wait();
-        }
-
-        private static void Menu(string text)
-        {
-            var shell = (IShellController)Shell.Current;
-            shell.OnFlyoutItemSelected(shell.GenerateFlyoutGrouping().SelectMany(g => g).OfType<BaseShellItem>().Single(m => m.Title == text));
-        }
-
-        /// <summary>Answers the next dialog, the app's own or the system's, with this button; returns its message.</summary>
-        private static async Task<string> Answer(string button)
-        {
-            Button tap = null;
-            await TestApp.Until(() =>
-            {
-                var own = (PopupNavigation.Instance.PopupStack.LastOrDefault() as InputAlertDialogBase<string>)?.Content as MsgPopup;
-                tap = own == null || own == answered ? null : new[] { "btnOk", "btnCancel" }.Select(n => own.FindByName<Button>(n)).FirstOrDefault(b => b.IsVisible && b.Text == button.ToUpper());
-                answered = tap == null ? answered : own;
-                return tap != null || Dialogs.Pending.FirstOrDefault()?.Buttons.Contains(button, StringComparer.OrdinalIgnoreCase) == true;
-            });
-            if (tap != null)
-            {
-                tap.SendClicked();
-                return answered.FindByName<Label>("txtMsg").Text;
-            }
-            var message = Dialogs.Pending.First().Message;
-            Dialogs.Answer(button);
-            return message;
         }
 
         private static async Task<T> Pushed<T>() where T : Page
@@ -92,9 +63,9 @@ namespace RennoTo.Tests
         [Fact]
         public async Task PremiumPurchaseFailsUnpaidAndAppStaysInTrial()
         {
-            Menu("Premium");
-            await Answer("OK, DÊ MAIS DETALHES");
-            Assert.StartsWith("o Item Premium não foi localizado na Loja", await Answer("OK"));
+            TestApp.Menu("Premium");
+            await TestApp.Answer("OK, DÊ MAIS DETALHES");
+            Assert.StartsWith("o Item Premium não foi localizado na Loja", await TestApp.Answer("OK"));
             Assert.True(AppHelper.IsTrial);
         }
 
@@ -102,8 +73,8 @@ namespace RennoTo.Tests
         public async Task ReportSendsAnEmailToSupportWithTheAppLog()
         {
             var sent = Email.Composed.Count;
-            Menu("Reportar problemas no App");
-            await Answer("CONTINUAR");
+            TestApp.Menu("Reportar problemas no App");
+            await TestApp.Answer("CONTINUAR");
             await TestApp.Until(() => Email.Composed.Count > sent);
             var mail = Email.Composed.Last();
             Assert.Equal("suporte@app-suporte.example", mail.To.Single());
@@ -117,9 +88,9 @@ namespace RennoTo.Tests
             Email.AppInstalled = false;
             try
             {
-                Menu("Reportar problemas no App");
-                await Answer("CONTINUAR");
-                await Answer("SIM, COPIAR");
+                TestApp.Menu("Reportar problemas no App");
+                await TestApp.Answer("CONTINUAR");
+                await TestApp.Answer("SIM, COPIAR");
                 await TestApp.Until(() => Clipboard.GetTextAsync().Result?.Contains("Report e-mail error") == true);
                 Assert.StartsWith("E-mail do suporte: suporte@app-suporte.example", await Clipboard.GetTextAsync());
             }
@@ -132,9 +103,9 @@ namespace RennoTo.Tests
         [Fact]
         public async Task IndicarTransportadoraWarnsThenOpensTheLink()
         {
-            Menu("Indicar Transportadora");
-            await Answer("CONTINUAR");
-            await Answer("CONTINUAR");
+            TestApp.Menu("Indicar Transportadora");
+            await TestApp.Answer("CONTINUAR");
+            await TestApp.Answer("CONTINUAR");
             var page = await Pushed<ViewWebPage>();
             var web = page.FindByName<WebView>("webView");
             await TestApp.Until(() => WebViewRenderer.Get(web)?.Url == "https://app-suporte.example/indicar-transportadora/");
@@ -144,7 +115,7 @@ namespace RennoTo.Tests
         [Fact]
         public async Task AboutShowsTheVersionAndLoadsItsPage()
         {
-            Menu("Sobre o App/Privacidade");
+            TestApp.Menu("Sobre o App/Privacidade");
             var page = await Pushed<AboutPage>();
             Assert.Contains(TestApp.All(page), e => e is Label l && l.Text == "v" + HelperClass.GetFullVersion());
             var web = page.FindByName<WebView>("webView2");
@@ -155,7 +126,7 @@ namespace RennoTo.Tests
         [Fact]
         public async Task ConfiguracoesOpensTheSettings()
         {
-            Menu("Configurações");
+            TestApp.Menu("Configurações");
             await Close(await Pushed<ConfigPage>());
         }
 
@@ -191,8 +162,8 @@ namespace RennoTo.Tests
             CrossInAppBilling.SetPurchaseForTest(new InAppBillingPurchase { ProductId = HelperClass.appProductId, State = PurchaseState.Purchased });
             try
             {
-                Menu("Premium");
-                Assert.StartsWith("A compra efetuada em", await Answer("OK"));
+                TestApp.Menu("Premium");
+                Assert.StartsWith("A compra efetuada em", await TestApp.Answer("OK"));
                 AppSettings.set("ShowInterAdLast", DateTime.Now.AddMinutes(-3));
                 var asked = CrossMTAdmob.Current.Requested.Count;
                 var page = await OpenSearch();
@@ -215,7 +186,7 @@ namespace RennoTo.Tests
             try
             {
                 RemoteItemsPage.remoteItemsPage.FindByName<RefreshView>("refreshView").IsRefreshing = true;
-                Assert.Contains("2.7.1", await Answer("OK"));
+                Assert.Contains("2.7.1", await TestApp.Answer("OK"));
             }
             finally
             {

@@ -43,8 +43,7 @@ namespace RennoTo.Tests
 
         private static async Task<ConfigPage> Open()
         {
-            var shell = (IShellController)Shell.Current;
-            shell.OnFlyoutItemSelected(shell.GenerateFlyoutGrouping().SelectMany(g => g).OfType<BaseShellItem>().First(m => m.Title == "Configurações"));
+            TestApp.Menu("Configurações");
             await TestApp.Until(() => Shell.Current.Navigation.NavigationStack.LastOrDefault() is ConfigPage);
             return (ConfigPage)Shell.Current.Navigation.NavigationStack.Last();
         }
@@ -58,24 +57,6 @@ namespace RennoTo.Tests
         private static void Tap(Page page, string text)
         {
             page.FindByName<StackLayout>("stackLayout").Children.OfType<Button>().First(b => b.Text == text).SendClicked();
-        }
-
-        /// <summary>
-        /// Answers the dialog with this title, the app's own or the system's (tapping through any
-        /// notice shown before it), once it shows.
-        /// </summary>
-        private static async Task Answer(string title, string button)
-        {
-            MsgPopup own = null;
-            await TestApp.Until(() => Dialogs.Pending.Any(d => d.Title.ToUpper() == title) || (own = PopupNavigation.Instance.PopupStack.Select(p => p.Content as MsgPopup).LastOrDefault(m => m?.FindByName<Label>("txtTitle").Text == title)) != null);
-            if (own != null)
-            {
-                new[] { "btnOk", "btnCancel" }.Select(n => own.FindByName<Button>(n)).First(b => b.Text == button).SendClicked();
-                return;
-            }
-            while (Dialogs.Pending[0].Title.ToUpper() != title)
-                Dialogs.Answer(Dialogs.Pending[0].Buttons.Last());
-            Dialogs.Answer(button);
         }
 
         /// <summary>
@@ -112,9 +93,9 @@ namespace RennoTo.Tests
         {
             var page = await Open();
             page.FindByName<Switch>("DesativarIndicadoresQuantitativos").IsToggled = true;
-            await Answer("REINICIE O APP", "ENTENDI");
+            await TestApp.Answer("ENTENDI", "REINICIE O APP");
             page.FindByName<Switch>("cbTryAutoCheck").IsToggled = true;
-            await Answer("SOBRE A DETECÇÃO DE NOVAS ENCOMENDAS", "ENTENDI");
+            await TestApp.Answer("ENTENDI", "SOBRE A DETECÇÃO DE NOVAS ENCOMENDAS");
             page.FindByName<Switch>("cbEnviarOneDrive").IsToggled = true;
             page.FindByName<Switch>("AtivarDialog").IsToggled = true;
             page.FindByName<Switch>("VibrarNotificar").IsToggled = false;
@@ -124,13 +105,13 @@ namespace RennoTo.Tests
 
             var notifications = page.FindByName<Switch>("cbAtivarNotificacoes");
             notifications.IsToggled = false;
-            await Answer("SOBRE AS NOTIFICAÇÕES", "ENTENDI");
+            await TestApp.Answer("ENTENDI", "SOBRE AS NOTIFICAÇÕES");
             await TestApp.Until(() => !page.FindByName<Switch>("VibrarNotificar").IsEnabled);
             Assert.False(AppSettings.get("cbAtivarNotificacoes", true));
 
             PowerManager.Exempt.Clear();
             notifications.IsToggled = true;
-            await Answer("IMPORTANTE", "ENTENDI");
+            await TestApp.Answer("ENTENDI", "IMPORTANTE");
             await TestApp.Until(() => LastIntent()?.Action == Android.Provider.Settings.ActionRequestIgnoreBatteryOptimizations);
             PowerManager.Exempt.Add(MainActivity.Instance.PackageName);
             Assert.Equal("package:com.rennoto.droid", LastIntent().Data.ToString());
@@ -150,7 +131,7 @@ namespace RennoTo.Tests
 
             await Parcel(0, "CFG000000002");
             page.FindByName<Switch>("ServidorAlternativo").IsToggled = true;
-            await Answer("SERVIDOR ALTERNATIVO", "ENTENDI");
+            await TestApp.Answer("ENTENDI", "SERVIDOR ALTERNATIVO");
             await TestApp.Until(() => ReplacementServers.Alerts(upid).Any(a => (string)a["codigo"] == "CFG000000002"));
             Assert.True(AppSettings.get("ServidorAlternativo", false));
 
@@ -244,9 +225,9 @@ namespace RennoTo.Tests
             Assert.NotNull(manager.GetNotificationChannel(NotificationActivity.ChannelHighID));
 
             Tap(page, "VERIFICAR INICIALIZAÇÃO AUTOMÁTICA");
-            await Answer("ATUALIZAÇÕES AUTOMÁTICAS", "OK");
+            await TestApp.Answer("OK", "ATUALIZAÇÕES AUTOMÁTICAS");
             Tap(page, "VERIFICAR CONFIGURAÇÕES DE BATERIA");
-            await Answer("OTIMIZAÇÃO DE BATERIA", "OK");
+            await TestApp.Answer("OK", "OTIMIZAÇÃO DE BATERIA");
             Assert.Same(intent, LastIntent());
             await Close();
         }
@@ -260,8 +241,8 @@ namespace RennoTo.Tests
             var page = await Open();
             await TestApp.Until(() => !RemoteItemsPage.loading);
             Tap(page, "LIMPAR TODOS OS DADOS");
-            await Answer("REMOVER DADOS", "LIMPAR TUDO");
-            await Answer("DADOS REMOVIDOS", "ENTENDI");
+            await TestApp.Answer("LIMPAR TUDO", "REMOVER DADOS");
+            await TestApp.Answer("ENTENDI", "DADOS REMOVIDOS");
             Assert.Equal(0, AppSettings.GetEncomendasTotal(0) + AppSettings.GetEncomendasTotal(1) + AppSettings.GetEncomendasTotal(2));
             Assert.False(AppSettings.get("TryAutoCheck", false));
             Assert.Empty(RemoteItemsPage.GetItems());
@@ -276,7 +257,7 @@ namespace RennoTo.Tests
             AppSettings.set("TryAutoCheck", true);
             var page = await Open();
             Tap(page, "LIMPAR TODOS OS DADOS");
-            await Answer("REMOVER DADOS", "CANCELAR");
+            await TestApp.Answer("CANCELAR", "REMOVER DADOS");
             Assert.True(AppSettings.EncomendaExists("CFG000000020", 0));
             Assert.True(AppSettings.get("TryAutoCheck", false));
             Assert.Same(page, Shell.Current.Navigation.NavigationStack.Last());
@@ -292,8 +273,8 @@ namespace RennoTo.Tests
             var page = await Open();
             await TestApp.Until(() => !RemoteItemsPage.loading);
             Tap(page, "LIMPAR CONFIGURAÇÕES");
-            await Answer("REMOVER DADOS", "LIMPAR CONFIG.");
-            await Answer("CONFIGURAÇÕES REMOVIDAS", "ENTENDI");
+            await TestApp.Answer("LIMPAR CONFIG.", "REMOVER DADOS");
+            await TestApp.Answer("ENTENDI", "CONFIGURAÇÕES REMOVIDAS");
             Assert.False(AppSettings.get("TryAutoCheck", false));
             Assert.True(AppSettings.EncomendaExists("CFG000000021", 0));
             await TestApp.Until(() => !(Shell.Current.Navigation.NavigationStack.LastOrDefault() is ConfigPage));
