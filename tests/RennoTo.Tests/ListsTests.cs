@@ -102,11 +102,8 @@ namespace RennoTo.Tests
             var page = await ViaWeb();
 
             var list = page.FindByName<CollectionView>("WebList");
-            list.SelectedItem = WebTracking.GetItems().Single(i => i.codigo == "LSW000000002");
-            await TestApp.Until(() => Shell.Current.CurrentPage is ViewWebPage);
-            WebViewRenderer view = null;
-            await TestApp.Until(() => (view = WebViewRenderer.Get(Shell.Current.CurrentPage.FindByName<WebView>("webView")))?.Scripts.Any(s => s.Contains("LSW000000002")) == true);
-            Assert.Equal("https://rastreio.carrier-web.example/consulta", view.Url);
+            var view = Web(await OpenWeb(page, "WebList", WebTracking.GetItems, "LSW000000002"));
+            // No script runs headless: the scripts the page was given are what fills its form.
             Assert.Contains("document.getElementById('documento').value = \"52998224725\";", view.Scripts);
             Assert.Contains("document.getElementById('notafiscal').value = \"4455\";", view.Scripts);
             Assert.Contains("document.getElementById('codigo').value = \"LSW000000002\";", view.Scripts);
@@ -122,18 +119,32 @@ namespace RennoTo.Tests
             await Forget(2, "LSW000000001");
         }
 
-        /// <summary>Taps the parcel in the list and waits for its web page to fill the form.</summary>
+        private static WebViewRenderer Web(ViewWebPage page)
+        {
+            return WebViewRenderer.Get(page.FindByName<WebView>("webView"));
+        }
+
+        /// <summary>
+        /// Waits until the page shows the carrier's form page and its loading popup, up while the
+        /// form is filled, has gone.
+        /// </summary>
+        private static async Task Loaded(ViewWebPage page)
+        {
+            await TestApp.Until(() => Web(page)?.Url == "https://rastreio.carrier-web.example/consulta" && Web(page).Html?.Contains("<h1>Jadlog (via WEB)</h1>") == true
+                && !PopupNavigation.Instance.PopupStack.OfType<MyProgressBar>().Any());
+        }
+
+        /// <summary>Taps the parcel in the list and waits for its web page, titled with its name, to be loaded.</summary>
         private static async Task<ViewWebPage> OpenWeb(Page page, string list, System.Func<IList<TrackerViewObject>> items, string code)
         {
             await TestApp.Until(() => Codes(items()).Contains(code));
-            page.FindByName<CollectionView>(list).SelectedItem = items().Single(i => i.codigo == code);
-            await TestApp.Until(() => Shell.Current.CurrentPage is ViewWebPage v && Scripts(v, code) == 10);
-            return (ViewWebPage)Shell.Current.CurrentPage;
-        }
-
-        private static int Scripts(ViewWebPage page, string code)
-        {
-            return WebViewRenderer.Get(page.FindByName<WebView>("webView"))?.Scripts.Count(s => s.Contains(code)) ?? 0;
+            var o = items().Single(i => i.codigo == code);
+            page.FindByName<CollectionView>(list).SelectedItem = o;
+            await TestApp.Until(() => Shell.Current.CurrentPage is ViewWebPage);
+            var web = (ViewWebPage)Shell.Current.CurrentPage;
+            await Loaded(web);
+            Assert.Equal(o.nome, web.Title);
+            return web;
         }
 
         [Fact]
@@ -143,7 +154,9 @@ namespace RennoTo.Tests
             var viaWeb = await ViaWeb();
             var web = await OpenWeb(viaWeb, "WebList", WebTracking.GetItems, "LSW000000003");
             Toolbar(web, "Atualizar");
-            await TestApp.Until(() => Scripts(web, "LSW000000003") == 20);
+            Assert.Equal("about:blank", Web(web).Url);
+            Assert.Contains(PopupNavigation.Instance.PopupStack, p => p is MyProgressBar);
+            await Loaded(web);
             Toolbar(web, "Abrir no navegador");
             Assert.Equal("https://rastreio.carrier-web.example/consulta", Xamarin.Essentials.Browser.Opened.Last());
 

@@ -124,10 +124,27 @@ namespace RennoTo.Tests
         }
 
         [Fact]
-        public async Task ConfiguracoesOpensTheSettings()
+        public async Task ConfiguracoesShowsTheStoredSettings()
         {
-            TestApp.Menu("Configurações");
-            await Close(await Pushed<ConfigPage>());
+            var stored = (AppSettings.get("DesativarIndicadoresQuantitativos", false), AppSettings.get("MoverFinalizadasPckr", 1), AppSettings.get("CPFCNPJ", ""));
+            AppSettings.set("DesativarIndicadoresQuantitativos", true);
+            AppSettings.set("MoverFinalizadasPckr", 0);
+            AppSettings.set("CPFCNPJ", "11222333000181");
+            try
+            {
+                TestApp.Menu("Configurações");
+                var page = await Pushed<ConfigPage>();
+                Assert.True(page.FindByName<Switch>("DesativarIndicadoresQuantitativos").IsToggled);
+                Assert.Equal(0, page.FindByName<Picker>("pickerMove").SelectedIndex);
+                Assert.Equal("11222333000181", page.FindByName<Entry>("CPFCNPJ").Text);
+                await Close(page);
+            }
+            finally
+            {
+                AppSettings.set("DesativarIndicadoresQuantitativos", stored.Item1);
+                AppSettings.set("MoverFinalizadasPckr", stored.Item2);
+                AppSettings.set("CPFCNPJ", stored.Item3);
+            }
         }
 
         [Fact]
