@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Android.App.Job;
 using Android.Content;
 using Android.OS;
+using Plugin.InAppBilling;
 using RennoTo.Droid;
 using RennoTo.Helpers;
 using RennoTo.Servers;
@@ -35,14 +36,26 @@ namespace RennoTo.Tests
 
         public void Dispose()
         {
+            CrossInAppBilling.SetPurchaseForTest(null);
             foreach (var file in Directory.GetFiles(AppSettings.settingsPath).Where(f => !settings.ContainsKey(f)))
                 File.Delete(file);
             foreach (var file in settings.Where(f => !File.Exists(f.Key) || !File.ReadAllBytes(f.Key).SequenceEqual(f.Value)))
                 File.WriteAllBytes(file.Key, file.Value);
         }
 
-        private static async Task<ConfigPage> Open()
+        /// <summary>
+        /// Opens the settings from the side menu; paid, as a paying user does, once the Premium
+        /// item has restored the purchase the store holds (Dispose clears it).
+        /// </summary>
+        private static async Task<ConfigPage> Open(bool paid = false)
         {
+            if (paid)
+            {
+                CrossInAppBilling.SetPurchaseForTest(new InAppBillingPurchase { ProductId = HelperClass.appProductId, State = PurchaseState.Purchased });
+                TestApp.Menu("Premium");
+                await TestApp.Answer("OK", "COMPRA RESTAURADA");
+                Assert.False(AppHelper.IsTrial);
+            }
             TestApp.Menu("Configurações");
             await TestApp.Until(() => Shell.Current.Navigation.NavigationStack.LastOrDefault() is ConfigPage);
             return (ConfigPage)Shell.Current.Navigation.NavigationStack.Last();
@@ -52,6 +65,15 @@ namespace RennoTo.Tests
         {
             if (Shell.Current.Navigation.NavigationStack.LastOrDefault() is ConfigPage)
                 await Shell.Current.Navigation.PopAsync(false);
+        }
+
+        /// <summary>A control of the page as a user touches it: it and the layouts holding it are enabled.</summary>
+        private static T Touch<T>(Page page, string name) where T : VisualElement
+        {
+            var view = page.FindByName<T>(name);
+            for (Element e = view; e != page; e = e.Parent)
+                Assert.True(((VisualElement)e).IsEnabled, name + " is disabled");
+            return view;
         }
 
         private static void Tap(Page page, string text)
@@ -91,13 +113,13 @@ namespace RennoTo.Tests
         [Fact]
         public async Task SwitchesSaveUnderTheirKeysAndRunTheirActions()
         {
-            var page = await Open();
+            var page = await Open(paid: true);
             page.FindByName<Switch>("DesativarIndicadoresQuantitativos").IsToggled = true;
             await TestApp.Answer("ENTENDI", "REINICIE O APP");
-            page.FindByName<Switch>("cbTryAutoCheck").IsToggled = true;
+            Touch<Switch>(page, "cbTryAutoCheck").IsToggled = true;
             await TestApp.Answer("ENTENDI", "SOBRE A DETECÇÃO DE NOVAS ENCOMENDAS");
             page.FindByName<Switch>("cbEnviarOneDrive").IsToggled = true;
-            page.FindByName<Switch>("AtivarDialog").IsToggled = true;
+            Touch<Switch>(page, "AtivarDialog").IsToggled = true;
             page.FindByName<Switch>("VibrarNotificar").IsToggled = false;
             Assert.True(AppSettings.get("DesativarIndicadoresQuantitativos", false) && AppSettings.get("TryAutoCheck", false));
             Assert.True(AppSettings.get("cbEnviarOneDrive", false) && AppSettings.get("AtivarDialog", false));
@@ -124,13 +146,13 @@ namespace RennoTo.Tests
         {
             var upid = AppSettings.get("PushUserID", "");
             await Parcel(0, "CFG000000001");
-            var page = await Open();
+            var page = await Open(paid: true);
             var push = page.FindByName<Switch>("PushOnly");
             push.IsToggled = true;
             await TestApp.Until(() => ReplacementServers.Alerts(upid).Any(a => (string)a["codigo"] == "CFG000000001"));
 
             await Parcel(0, "CFG000000002");
-            page.FindByName<Switch>("ServidorAlternativo").IsToggled = true;
+            Touch<Switch>(page, "ServidorAlternativo").IsToggled = true;
             await TestApp.Answer("ENTENDI", "SERVIDOR ALTERNATIVO");
             await TestApp.Until(() => ReplacementServers.Alerts(upid).Any(a => (string)a["codigo"] == "CFG000000002"));
             Assert.True(AppSettings.get("ServidorAlternativo", false));
@@ -194,10 +216,10 @@ namespace RennoTo.Tests
         [Fact]
         public async Task CpfCnpjEntryKeepsAValidNumber()
         {
-            var page = await Open();
-            page.FindByName<Entry>("CPFCNPJ").Text = "52998224725";
+            var page = await Open(paid: true);
+            Touch<Entry>(page, "CPFCNPJ").Text = "52998224725";
             Assert.Equal("52998224725", AppSettings.get("CPFCNPJ", ""));
-            page.FindByName<Entry>("CPFCNPJ").Text = "11222333000181";
+            Touch<Entry>(page, "CPFCNPJ").Text = "11222333000181";
             Assert.Equal("11222333000181", AppSettings.get("CPFCNPJ", ""));
             await Close();
         }
@@ -206,9 +228,9 @@ namespace RennoTo.Tests
         public async Task InvalidCpfCnpjIsDropped()
         {
             AppSettings.set("CPFCNPJ", "52998224725");
-            var page = await Open();
+            var page = await Open(paid: true);
             Assert.Equal("52998224725", page.FindByName<Entry>("CPFCNPJ").Text);
-            page.FindByName<Entry>("CPFCNPJ").Text = "52998224724";
+            Touch<Entry>(page, "CPFCNPJ").Text = "52998224724";
             Assert.Equal("", AppSettings.get("CPFCNPJ", ""));
             await Close();
         }
