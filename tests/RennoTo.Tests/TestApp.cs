@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using RennoTo.Views;
-using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -100,24 +99,22 @@ namespace RennoTo.Tests
         }
 
         /// <summary>
-        /// Taps this button, once it shows, on the app's own dialog (a MsgPopup on top of the popups)
-        /// or on the oldest open system dialog, and returns the dialog's message. Given a title, the
-        /// dialog of that title is answered, and the system notices shown before it are tapped
-        /// through with their last button.
+        /// Taps this button, once it shows, on the app's own dialog (a MsgPopup on top of the popups,
+        /// not answered yet) or on the oldest open system dialog, and returns the dialog's message.
+        /// Given a title, the dialog of that title is answered, and the system notices shown before
+        /// it are tapped through with their last button.
         /// </summary>
         public static async Task<string> Answer(string button, string title = null)
         {
             Func<string, string, bool> same = (a, b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
-            PopupPage popup = null;
-            MsgPopup dialog = null;
+            InputAlertDialogBase<string> popup = null;
             Button own = null;
             Dialogs.Dialog system = null;
             await Until(() =>
             {
-                popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
-                dialog = (popup as InputAlertDialogBase<string>)?.Content as MsgPopup;
-                own = dialog == null || title != null && !same(dialog.FindByName<Label>("txtTitle").Text, title) ? null
-                    : new[] { "btnOk", "btnCancel" }.Select(n => dialog.FindByName<Button>(n)).FirstOrDefault(b => b.IsVisible && same(b.Text, button));
+                popup = PopupNavigation.Instance.PopupStack.LastOrDefault() as InputAlertDialogBase<string>;
+                popup = popup?.Content is MsgPopup m && !popup.PageClosedTask.IsCompleted && (title == null || same(m.FindByName<Label>("txtTitle").Text, title)) ? popup : null;
+                own = new[] { "btnOk", "btnCancel" }.Select(n => popup?.Content.FindByName<Button>(n)).FirstOrDefault(b => b != null && b.IsVisible && same(b.Text, button));
                 lock (Dialogs.Answers)
                     system = Dialogs.Pending.FirstOrDefault(d => title == null || same(d.Title, title));
                 system = system?.Buttons.Any(b => same(b, button)) == true ? system : null;
@@ -126,8 +123,8 @@ namespace RennoTo.Tests
             if (own != null)
             {
                 own.SendClicked();
-                await Until(() => !PopupNavigation.Instance.PopupStack.Contains(popup));
-                return dialog.FindByName<Label>("txtMsg").Text;
+                await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() != popup);
+                return popup.Content.FindByName<Label>("txtMsg").Text;
             }
             while (Dialogs.Pending[0] != system)
                 Dialogs.Answer(Dialogs.Pending[0].Buttons.Last());
