@@ -49,17 +49,6 @@ namespace RennoTo.Tests
             ((IMenuItemController)page.ToolbarItems.First(t => t.Text == text)).Activate();
         }
 
-        /// <summary>Answers the dialog once it shows: the system one, or the app's own popup.</summary>
-        private static async Task Answer(string button)
-        {
-            await TestApp.Until(() => Dialogs.Pending.Any() || PopupNavigation.Instance.PopupStack.LastOrDefault() is InputAlertDialogBase<string>);
-            if (!Dialogs.Answer(button))
-            {
-                var dialog = (MsgPopup)((InputAlertDialogBase<string>)PopupNavigation.Instance.PopupStack.Last()).Content;
-                new[] { "btnOk", "btnCancel" }.Select(n => dialog.FindByName<Button>(n)).First(b => b.Text == button.ToUpper()).SendClicked();
-            }
-        }
-
         /// <summary>
         /// Waits for the details page to be shown (faded in) for a delivered parcel, then leaves it.
         /// </summary>
@@ -96,7 +85,7 @@ namespace RennoTo.Tests
             foreach (var o in ItemsEntreguePage.GetItems().Where(i => i.codigo.StartsWith("LSF") && i.codigo != "LSF000000003").ToList())
                 list.SelectedItems.Add(o);
             Toolbar(page, "Remover");
-            await Answer("Remover");
+            await TestApp.Answer("Remover");
             await TestApp.Until(() => !Codes(ItemsEntreguePage.GetItems()).Contains("LSF000000001") && list.SelectionMode == SelectionMode.Single);
             Assert.Equal(new[] { "LSF000000003" }, Codes(await AppSettings.GetEncomendas(1)).Where(c => c.StartsWith("LSF")));
 
@@ -113,11 +102,8 @@ namespace RennoTo.Tests
             var page = await ViaWeb();
 
             var list = page.FindByName<CollectionView>("WebList");
-            list.SelectedItem = WebTracking.GetItems().Single(i => i.codigo == "LSW000000002");
-            await TestApp.Until(() => Shell.Current.CurrentPage is ViewWebPage);
-            WebViewRenderer view = null;
-            await TestApp.Until(() => (view = WebViewRenderer.Get(Shell.Current.CurrentPage.FindByName<WebView>("webView")))?.Scripts.Any(s => s.Contains("LSW000000002")) == true);
-            Assert.Equal("https://rastreio.carrier-web.example/consulta", view.Url);
+            var view = Web(await OpenWeb(page, "WebList", WebTracking.GetItems, "LSW000000002"));
+            // No script runs headless: the scripts the page was given are what fills its form.
             Assert.Contains("document.getElementById('documento').value = \"52998224725\";", view.Scripts);
             Assert.Contains("document.getElementById('notafiscal').value = \"4455\";", view.Scripts);
             Assert.Contains("document.getElementById('codigo').value = \"LSW000000002\";", view.Scripts);
@@ -126,25 +112,39 @@ namespace RennoTo.Tests
             Toolbar(page, "Remover");
             list.SelectedItems.Add(WebTracking.GetItems().Single(i => i.codigo == "LSW000000002"));
             Toolbar(page, "Remover");
-            await Answer("Remover");
+            await TestApp.Answer("Remover");
             await TestApp.Until(() => !Codes(WebTracking.GetItems()).Contains("LSW000000002"));
             Assert.Contains("LSW000000001", Codes(await AppSettings.GetEncomendas(2)));
             Assert.DoesNotContain("LSW000000002", Codes(await AppSettings.GetEncomendas(2)));
             await Forget(2, "LSW000000001");
         }
 
-        /// <summary>Taps the parcel in the list and waits for its web page to fill the form.</summary>
+        private static WebViewRenderer Web(ViewWebPage page)
+        {
+            return WebViewRenderer.Get(page.FindByName<WebView>("webView"));
+        }
+
+        /// <summary>
+        /// Waits until the page shows the carrier's form page and its loading popup, up while the
+        /// form is filled, has gone.
+        /// </summary>
+        private static async Task Loaded(ViewWebPage page)
+        {
+            await TestApp.Until(() => Web(page)?.Url == "https://rastreio.carrier-web.example/consulta" && Web(page).Html?.Contains("<h1>Jadlog (via WEB)</h1>") == true
+                && !PopupNavigation.Instance.PopupStack.OfType<MyProgressBar>().Any());
+        }
+
+        /// <summary>Taps the parcel in the list and waits for its web page, titled with its name, to be loaded.</summary>
         private static async Task<ViewWebPage> OpenWeb(Page page, string list, System.Func<IList<TrackerViewObject>> items, string code)
         {
             await TestApp.Until(() => Codes(items()).Contains(code));
-            page.FindByName<CollectionView>(list).SelectedItem = items().Single(i => i.codigo == code);
-            await TestApp.Until(() => Shell.Current.CurrentPage is ViewWebPage v && Scripts(v, code) == 10);
-            return (ViewWebPage)Shell.Current.CurrentPage;
-        }
-
-        private static int Scripts(ViewWebPage page, string code)
-        {
-            return WebViewRenderer.Get(page.FindByName<WebView>("webView"))?.Scripts.Count(s => s.Contains(code)) ?? 0;
+            var o = items().Single(i => i.codigo == code);
+            page.FindByName<CollectionView>(list).SelectedItem = o;
+            await TestApp.Until(() => Shell.Current.CurrentPage is ViewWebPage);
+            var web = (ViewWebPage)Shell.Current.CurrentPage;
+            await Loaded(web);
+            Assert.Equal(o.nome, web.Title);
+            return web;
         }
 
         [Fact]
@@ -154,17 +154,19 @@ namespace RennoTo.Tests
             var viaWeb = await ViaWeb();
             var web = await OpenWeb(viaWeb, "WebList", WebTracking.GetItems, "LSW000000003");
             Toolbar(web, "Atualizar");
-            await TestApp.Until(() => Scripts(web, "LSW000000003") == 20);
+            Assert.Equal("about:blank", Web(web).Url);
+            Assert.Contains(PopupNavigation.Instance.PopupStack, p => p is MyProgressBar);
+            await Loaded(web);
             Toolbar(web, "Abrir no navegador");
             Assert.Equal("https://rastreio.carrier-web.example/consulta", Xamarin.Essentials.Browser.Opened.Last());
 
             Toolbar(web, "Arquivar");
-            await Answer("Arquivar");
+            await TestApp.Answer("Arquivar");
             await TestApp.Until(() => Shell.Current.CurrentPage is WebTracking && AppSettings.EncomendaExists("LSW000000003", 1));
             Assert.False(AppSettings.EncomendaExists("LSW000000003", 2));
             web = await OpenWeb(TestApp.Tab<ItemsEntreguePage>("Finalizadas"), "ItemsListView", ItemsEntreguePage.GetItems, "LSW000000003");
             Toolbar(web, "Arquivar");
-            await Answer("Desarquivar");
+            await TestApp.Answer("Desarquivar");
             await TestApp.Until(() => Shell.Current.CurrentPage is ItemsEntreguePage && AppSettings.EncomendaExists("LSW000000003", 2));
             Assert.False(AppSettings.EncomendaExists("LSW000000003", 1));
 
@@ -210,7 +212,7 @@ namespace RennoTo.Tests
             foreach (var o in ((IEnumerable<TrackerViewObject>)list.ItemsSource).Where(i => i.codigo != "LSS000000002").ToList())
                 list.SelectedItems.Add(o);
             Toolbar(page, "Remover");
-            await Answer("Remover");
+            await TestApp.Answer("Remover");
             await TestApp.Until(() => list.SelectionMode == SelectionMode.Single && !PopupNavigation.Instance.PopupStack.Any());
             Assert.Equal(new[] { "LSS000000002" }, Codes((IEnumerable<TrackerViewObject>)list.ItemsSource));
             Assert.False(AppSettings.EncomendaExists("LSS000000001", 0) || AppSettings.EncomendaExists("LSS000000003", 2));

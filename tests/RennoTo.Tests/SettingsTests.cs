@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Android.App.Job;
 using Android.Content;
 using Android.OS;
+using Plugin.InAppBilling;
 using RennoTo.Droid;
 using RennoTo.Helpers;
 using RennoTo.Servers;
@@ -35,16 +36,27 @@ namespace RennoTo.Tests
 
         public void Dispose()
         {
+            CrossInAppBilling.SetPurchaseForTest(null);
             foreach (var file in Directory.GetFiles(AppSettings.settingsPath).Where(f => !settings.ContainsKey(f)))
                 File.Delete(file);
             foreach (var file in settings.Where(f => !File.Exists(f.Key) || !File.ReadAllBytes(f.Key).SequenceEqual(f.Value)))
                 File.WriteAllBytes(file.Key, file.Value);
         }
 
-        private static async Task<ConfigPage> Open()
+        /// <summary>
+        /// Opens the settings from the side menu; paid, as a paying user does, once the Premium
+        /// item has restored the purchase the store holds (Dispose clears it).
+        /// </summary>
+        private static async Task<ConfigPage> Open(bool paid = false)
         {
-            var shell = (IShellController)Shell.Current;
-            shell.OnFlyoutItemSelected(shell.GenerateFlyoutGrouping().SelectMany(g => g).OfType<BaseShellItem>().First(m => m.Title == "Configurações"));
+            if (paid)
+            {
+                CrossInAppBilling.SetPurchaseForTest(new InAppBillingPurchase { ProductId = HelperClass.appProductId, State = PurchaseState.Purchased });
+                TestApp.Menu("Premium");
+                await TestApp.Answer("OK", "COMPRA RESTAURADA");
+                Assert.False(AppHelper.IsTrial);
+            }
+            TestApp.Menu("Configurações");
             await TestApp.Until(() => Shell.Current.Navigation.NavigationStack.LastOrDefault() is ConfigPage);
             return (ConfigPage)Shell.Current.Navigation.NavigationStack.Last();
         }
@@ -55,27 +67,18 @@ namespace RennoTo.Tests
                 await Shell.Current.Navigation.PopAsync(false);
         }
 
+        /// <summary>A control of the page as a user touches it: it and the layouts holding it are enabled.</summary>
+        private static T Touch<T>(Page page, string name) where T : VisualElement
+        {
+            var view = page.FindByName<T>(name);
+            for (Element e = view; e != page; e = e.Parent)
+                Assert.True(((VisualElement)e).IsEnabled, name + " is disabled");
+            return view;
+        }
+
         private static void Tap(Page page, string text)
         {
             page.FindByName<StackLayout>("stackLayout").Children.OfType<Button>().First(b => b.Text == text).SendClicked();
-        }
-
-        /// <summary>
-        /// Answers the dialog with this title, the app's own or the system's (tapping through any
-        /// notice shown before it), once it shows.
-        /// </summary>
-        private static async Task Answer(string title, string button)
-        {
-            MsgPopup own = null;
-            await TestApp.Until(() => Dialogs.Pending.Any(d => d.Title.ToUpper() == title) || (own = PopupNavigation.Instance.PopupStack.Select(p => p.Content as MsgPopup).LastOrDefault(m => m?.FindByName<Label>("txtTitle").Text == title)) != null);
-            if (own != null)
-            {
-                new[] { "btnOk", "btnCancel" }.Select(n => own.FindByName<Button>(n)).First(b => b.Text == button).SendClicked();
-                return;
-            }
-            while (Dialogs.Pending[0].Title.ToUpper() != title)
-                Dialogs.Answer(Dialogs.Pending[0].Buttons.Last());
-            Dialogs.Answer(button);
         }
 
         /// <summary>
@@ -110,13 +113,13 @@ namespace RennoTo.Tests
         [Fact]
         public async Task SwitchesSaveUnderTheirKeysAndRunTheirActions()
         {
-            var page = await Open();
+            var page = await Open(paid: true);
             page.FindByName<Switch>("DesativarIndicadoresQuantitativos").IsToggled = true;
-            await Answer("REINICIE O APP", "ENTENDI");
-            page.FindByName<Switch>("cbTryAutoCheck").IsToggled = true;
-            await Answer("SOBRE A DETECÇÃO DE NOVAS ENCOMENDAS", "ENTENDI");
+            await TestApp.Answer("ENTENDI", "REINICIE O APP");
+            Touch<Switch>(page, "cbTryAutoCheck").IsToggled = true;
+            await TestApp.Answer("ENTENDI", "SOBRE A DETECÇÃO DE NOVAS ENCOMENDAS");
             page.FindByName<Switch>("cbEnviarOneDrive").IsToggled = true;
-            page.FindByName<Switch>("AtivarDialog").IsToggled = true;
+            Touch<Switch>(page, "AtivarDialog").IsToggled = true;
             page.FindByName<Switch>("VibrarNotificar").IsToggled = false;
             Assert.True(AppSettings.get("DesativarIndicadoresQuantitativos", false) && AppSettings.get("TryAutoCheck", false));
             Assert.True(AppSettings.get("cbEnviarOneDrive", false) && AppSettings.get("AtivarDialog", false));
@@ -124,13 +127,13 @@ namespace RennoTo.Tests
 
             var notifications = page.FindByName<Switch>("cbAtivarNotificacoes");
             notifications.IsToggled = false;
-            await Answer("SOBRE AS NOTIFICAÇÕES", "ENTENDI");
+            await TestApp.Answer("ENTENDI", "SOBRE AS NOTIFICAÇÕES");
             await TestApp.Until(() => !page.FindByName<Switch>("VibrarNotificar").IsEnabled);
             Assert.False(AppSettings.get("cbAtivarNotificacoes", true));
 
             PowerManager.Exempt.Clear();
             notifications.IsToggled = true;
-            await Answer("IMPORTANTE", "ENTENDI");
+            await TestApp.Answer("ENTENDI", "IMPORTANTE");
             await TestApp.Until(() => LastIntent()?.Action == Android.Provider.Settings.ActionRequestIgnoreBatteryOptimizations);
             PowerManager.Exempt.Add(MainActivity.Instance.PackageName);
             Assert.Equal("package:com.rennoto.droid", LastIntent().Data.ToString());
@@ -143,14 +146,14 @@ namespace RennoTo.Tests
         {
             var upid = AppSettings.get("PushUserID", "");
             await Parcel(0, "CFG000000001");
-            var page = await Open();
+            var page = await Open(paid: true);
             var push = page.FindByName<Switch>("PushOnly");
             push.IsToggled = true;
             await TestApp.Until(() => ReplacementServers.Alerts(upid).Any(a => (string)a["codigo"] == "CFG000000001"));
 
             await Parcel(0, "CFG000000002");
-            page.FindByName<Switch>("ServidorAlternativo").IsToggled = true;
-            await Answer("SERVIDOR ALTERNATIVO", "ENTENDI");
+            Touch<Switch>(page, "ServidorAlternativo").IsToggled = true;
+            await TestApp.Answer("ENTENDI", "SERVIDOR ALTERNATIVO");
             await TestApp.Until(() => ReplacementServers.Alerts(upid).Any(a => (string)a["codigo"] == "CFG000000002"));
             Assert.True(AppSettings.get("ServidorAlternativo", false));
 
@@ -213,10 +216,10 @@ namespace RennoTo.Tests
         [Fact]
         public async Task CpfCnpjEntryKeepsAValidNumber()
         {
-            var page = await Open();
-            page.FindByName<Entry>("CPFCNPJ").Text = "52998224725";
+            var page = await Open(paid: true);
+            Touch<Entry>(page, "CPFCNPJ").Text = "52998224725";
             Assert.Equal("52998224725", AppSettings.get("CPFCNPJ", ""));
-            page.FindByName<Entry>("CPFCNPJ").Text = "11222333000181";
+            Touch<Entry>(page, "CPFCNPJ").Text = "11222333000181";
             Assert.Equal("11222333000181", AppSettings.get("CPFCNPJ", ""));
             await Close();
         }
@@ -225,9 +228,9 @@ namespace RennoTo.Tests
         public async Task InvalidCpfCnpjIsDropped()
         {
             AppSettings.set("CPFCNPJ", "52998224725");
-            var page = await Open();
+            var page = await Open(paid: true);
             Assert.Equal("52998224725", page.FindByName<Entry>("CPFCNPJ").Text);
-            page.FindByName<Entry>("CPFCNPJ").Text = "52998224724";
+            Touch<Entry>(page, "CPFCNPJ").Text = "52998224724";
             Assert.Equal("", AppSettings.get("CPFCNPJ", ""));
             await Close();
         }
@@ -244,9 +247,9 @@ namespace RennoTo.Tests
             Assert.NotNull(manager.GetNotificationChannel(NotificationActivity.ChannelHighID));
 
             Tap(page, "VERIFICAR INICIALIZAÇÃO AUTOMÁTICA");
-            await Answer("ATUALIZAÇÕES AUTOMÁTICAS", "OK");
+            await TestApp.Answer("OK", "ATUALIZAÇÕES AUTOMÁTICAS");
             Tap(page, "VERIFICAR CONFIGURAÇÕES DE BATERIA");
-            await Answer("OTIMIZAÇÃO DE BATERIA", "OK");
+            await TestApp.Answer("OK", "OTIMIZAÇÃO DE BATERIA");
             Assert.Same(intent, LastIntent());
             await Close();
         }
@@ -260,8 +263,8 @@ namespace RennoTo.Tests
             var page = await Open();
             await TestApp.Until(() => !RemoteItemsPage.loading);
             Tap(page, "LIMPAR TODOS OS DADOS");
-            await Answer("REMOVER DADOS", "LIMPAR TUDO");
-            await Answer("DADOS REMOVIDOS", "ENTENDI");
+            await TestApp.Answer("LIMPAR TUDO", "REMOVER DADOS");
+            await TestApp.Answer("ENTENDI", "DADOS REMOVIDOS");
             Assert.Equal(0, AppSettings.GetEncomendasTotal(0) + AppSettings.GetEncomendasTotal(1) + AppSettings.GetEncomendasTotal(2));
             Assert.False(AppSettings.get("TryAutoCheck", false));
             Assert.Empty(RemoteItemsPage.GetItems());
@@ -276,7 +279,7 @@ namespace RennoTo.Tests
             AppSettings.set("TryAutoCheck", true);
             var page = await Open();
             Tap(page, "LIMPAR TODOS OS DADOS");
-            await Answer("REMOVER DADOS", "CANCELAR");
+            await TestApp.Answer("CANCELAR", "REMOVER DADOS");
             Assert.True(AppSettings.EncomendaExists("CFG000000020", 0));
             Assert.True(AppSettings.get("TryAutoCheck", false));
             Assert.Same(page, Shell.Current.Navigation.NavigationStack.Last());
@@ -292,8 +295,8 @@ namespace RennoTo.Tests
             var page = await Open();
             await TestApp.Until(() => !RemoteItemsPage.loading);
             Tap(page, "LIMPAR CONFIGURAÇÕES");
-            await Answer("REMOVER DADOS", "LIMPAR CONFIG.");
-            await Answer("CONFIGURAÇÕES REMOVIDAS", "ENTENDI");
+            await TestApp.Answer("LIMPAR CONFIG.", "REMOVER DADOS");
+            await TestApp.Answer("ENTENDI", "CONFIGURAÇÕES REMOVIDAS");
             Assert.False(AppSettings.get("TryAutoCheck", false));
             Assert.True(AppSettings.EncomendaExists("CFG000000021", 0));
             await TestApp.Until(() => !(Shell.Current.Navigation.NavigationStack.LastOrDefault() is ConfigPage));
