@@ -13,7 +13,7 @@ namespace RennoTo.Tests
     public class StartTests
     {
         [Fact]
-        public async Task LauncherActivityStartsTheShellOnEmTransito()
+        public async Task LauncherActivityShowsEmTransitoStoresThePushIdAndSchedulesTheBackgroundJob()
         {
             await TestApp.Start();
             var shell = Assert.IsType<AppShell>(Application.Current.MainPage);
@@ -21,12 +21,6 @@ namespace RennoTo.Tests
             Assert.Equal("Em trânsito", TestApp.FirstPage.Title);
             var tabs = ((IShellItemController)shell.CurrentItem).GetItems().Select(s => s.Title);
             Assert.Equal(new[] { "Em trânsito", "Via WEB", "Adicionar", "Finalizadas", "Sincronizar" }, tabs);
-        }
-
-        [Fact]
-        public async Task LauncherActivityStoresThePushIdAndSchedulesTheBackgroundJob()
-        {
-            await TestApp.Start();
             Assert.Equal(OneSignal.Default.UserId, AppSettings.get("PushUserID", ""));
             var scheduler = (JobScheduler)MainActivity.Instance.GetSystemService(Context.JobSchedulerService);
             var job = Assert.Single(scheduler.AllPendingJobs, j => j.Id == Constants.JOBSERVICE_ID);
