@@ -385,6 +385,11 @@ namespace RennoTo.Views
                         }
                     }
                 }
+                catch (Exception ex)
+                {
+                    await Hide();
+                    HelperClass.Log($"Traduzir Exception: {ex.Message}");
+                }
                 finally
                 {
                     // The finally block always saves and rebinds, even if translating failed.
