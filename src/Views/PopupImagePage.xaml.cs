@@ -77,16 +77,16 @@ namespace RennoTo.Views
 
 			try
 			{
-				// Not awaited, so the try only catches synchronous throws; returning false also
-				// lets default back handling run.
+				// Not awaited, so the try only catches synchronous throws; returning true keeps
+				// default back handling from closing a popup again.
 				Navigation.PopPopupAsync(AppHelper.PushAnimate);
 			}
 			catch { }
 
 
 
-			// Return true if you don't want to close this popup page when a back button is pressed
-			return false;
+			// The popup closed itself above, so the back button is handled here
+			return true;
 		}
 
 		// Invoked when background is clicked
