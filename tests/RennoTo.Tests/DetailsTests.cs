@@ -108,6 +108,18 @@ namespace RennoTo.Tests
         }
 
         [Fact]
+        public async Task AParcelBeingUpdatedStillShowsItsDetails()
+        {
+            await Saved(0, "DET000000021", 4, "Emissão em Curitiba");
+            await TestApp.Until(() => RemoteItemsPage.GetItems().Any(i => i.codigo == "DET000000021") || RemoteItemsPage.ReloadItems(false, false) == null);
+            RemoteItemsPage.GetItems().Single(i => i.codigo == "DET000000021").Updating = true;
+            var page = await Tap(0, "DET000000021");
+            await TestApp.Until(() => Field<RefreshView>(page, "refreshView").Opacity == 1);
+            await Leave(page);
+            await AppSettings.DelEncomenda(0, "DET000000021", false);
+        }
+
+        [Fact]
         public async Task RenameSavesTheNewNameAndShowsItOnTheList()
         {
             await Saved(0, "DET000000002", 4, "Emissão em Curitiba");
