@@ -484,6 +484,7 @@ namespace RennoTo.Views
                         loading = false;
                         running = false;
 
+                        remoteItemsPage.pendentesViewModel.Items.CollectionChanged -= remoteItemsPage.Items_CollectionChanged;
                         remoteItemsPage.pendentesViewModel.Items.CollectionChanged += remoteItemsPage.Items_CollectionChanged;
 
                         // Pending codes are opened only after a successful load; otherwise they
@@ -540,7 +541,7 @@ namespace RennoTo.Views
                 // The && clauses bind tighter than ||, so the type, status and "Via" tests apply
                 // only to the first alternative; any item whose code, with dots, dashes and
                 // slashes stripped, is a CPF or CNPJ is picked regardless of type or status.
-                var items = (GetItems()).Where(p => p.type == 0 && p.updatestatus != 1 && p.updatestatus != 0 && !String.IsNullOrEmpty(p.Descricao) && p.Descricao.Contains("Via") || HelperClass.IsCnpj(p.codigo.Replace(".", string.Empty).Replace("-", string.Empty).Replace("/", string.Empty)) || HelperClass.IsCpf(p.codigo.Replace(".", string.Empty).Replace("-", string.Empty).Replace("/", string.Empty)));
+                var items = (GetItems()).Where(p => p.type == 0 && p.updatestatus != 1 && p.updatestatus != 0 && !String.IsNullOrEmpty(p.Descricao) && p.Descricao.Contains("Via") || HelperClass.IsCnpj(p.codigo.Replace(".", string.Empty).Replace("-", string.Empty).Replace("/", string.Empty)) || HelperClass.IsCpf(p.codigo.Replace(".", string.Empty).Replace("-", string.Empty).Replace("/", string.Empty))).ToList();
 
                 // Retries run only when between one and four items qualify; five or more skips the
                 // whole pass, so a large batch of failures never triggers a long run of network
@@ -688,7 +689,7 @@ namespace RennoTo.Views
                                 // VENCIDO)" appended only once.
                                 if ((DateTime.Now - HelperClass.ConvertDateD(item.objetos[0].data)).TotalDays >= HelperClass.MAXDAYS)
                                 {
-                                    if (!item.objetos[0].situacao.ToUpper().Contains("VENCIDO"))
+                                    if (item.objetos[0].situacao?.ToUpper().Contains("VENCIDO") != true)
                                         item.objetos[0].situacao = item.objetos[0].situacao + " (PRAZO VENCIDO)";
 
                                     HelperClass.Log("Prazo vencido: " + item.nome);
