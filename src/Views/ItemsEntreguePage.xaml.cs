@@ -108,7 +108,7 @@ namespace RennoTo.Views
             {
                 // The collection handler is removed during the load so that bulk changes do not
                 // update the badge and empty template once per item; it is re-attached below on
-                // every non-throwing path, even when loading was already true.
+                // every path, even when loading was already true.
                 itemsEntreguePage.entreguesViewModel.Items.CollectionChanged -= itemsEntreguePage.Items_CollectionChanged;
                 if (!loading)
                 {
@@ -139,10 +139,13 @@ namespace RennoTo.Views
                 itemsEntreguePage.entreguesViewModel.Items.CollectionChanged += itemsEntreguePage.Items_CollectionChanged;
                 itemsEntreguePage.ItemsListView.ScrollTo(0);
             }
-            catch
+            catch (Exception e)
             {
+                HelperClass.Log("ReloadItems Finalizadas Exception: " + e.Message);
                 loading = false;
                 SetListViewLoading(false);
+                itemsEntreguePage.entreguesViewModel.Items.CollectionChanged -= itemsEntreguePage.Items_CollectionChanged;
+                itemsEntreguePage.entreguesViewModel.Items.CollectionChanged += itemsEntreguePage.Items_CollectionChanged;
             }
         }
 

@@ -14,8 +14,8 @@ namespace RennoTo.Views;
 public partial class WebTracking : BasePage
 {
     /// <summary>
-    /// The constructor subscribes to this instance once, but Reload assigns a new collection, so
-    /// the handler only sees changes to the first collection created.
+    /// The constructor subscribes to this instance, and Reload subscribes to each new collection
+    /// it assigns.
     /// </summary>
     public static ObservableRangeCollection<TrackerViewObject> result = new ObservableRangeCollection<TrackerViewObject>();
     public static WebTracking webTracking;
@@ -59,6 +59,7 @@ public partial class WebTracking : BasePage
                 // A new collection is created each time and the list is rebound to it, which drops
                 // any selection or multi-select state on the old source.
                 result = new ObservableRangeCollection<TrackerViewObject>();
+                result.CollectionChanged += Items_CollectionChanged;
                 result.ReplaceRange(await AppSettings.GetEncomendas(2));
                 WebList.ItemsSource = result;
             }
@@ -106,6 +107,7 @@ public partial class WebTracking : BasePage
                     });
                 }
                 result = new ObservableRangeCollection<TrackerViewObject>();
+                result.CollectionChanged += Items_CollectionChanged;
                 WebList.ItemsSource = result;
                 // An EmptyView value is set so that the EmptyViewTemplate is shown. The template
                 // draws the prompt and the add button.
