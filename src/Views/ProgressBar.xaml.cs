@@ -16,6 +16,8 @@ public partial class MyProgressBar : Rg.Plugins.Popup.Pages.PopupPage
     {
         InitializeComponent();
         basePage = page;
+        if (msgText != null)
+            labelText.Text = msgText;
 
         // The spinner starts stopped and runs only from OnAppearing on.
         indicator.IsRunning = false;

@@ -151,8 +151,9 @@ namespace RennoTo.Views
                 if (o != null)
                 {
                     // Set before any await so that closing the popup does not save the removal
-                    // being undone.
+                    // being undone; the timer is stopped so it does not close the popup too.
                     undo = true;
+                    StopTimer();
 
                     await AppSettings.AddEncomenda(encsType, o, false);
 

@@ -178,7 +178,7 @@ namespace RennoTo.Views
             {
 				await Hide();
 				HelperClass.Log("OpenURL Exception: " + url + " -> " + ex.Message + " - " + ex.StackTrace);
-				await AppHelper.ShowDialog(this, "Não foi possível carregar o site: " + ex.Message, "Ocorreu um Erro", "Fechar");
+				await AppHelper.ShowDialog(this, "Ocorreu um Erro", "Não foi possível carregar o site: " + ex.Message, "Fechar");
 
 				await Navigation.PopAsync(AppHelper.PushAnimate);
 			}
