@@ -227,9 +227,10 @@ namespace RennoTo.Views
                             }
                             #endregion
                             #region cbAtivarNotificacoes
-                            // Both branches turn push-only off, which re-enters this handler
-                            // through the PushNotificationsOnly path and sends the server requests
-                            // there.
+                            // Turning notifications off turns push-only off too, which re-enters
+                            // this handler through the PushNotificationsOnly path and sends the
+                            // server requests there. Turning them on leaves push-only as it is, so
+                            // push-only can turn them on.
                             if ((cb.BindingContext as string).Contains("cbAtivarNotificacoes"))
                             {
                                 if (!cb.IsToggled)
@@ -240,7 +241,6 @@ namespace RennoTo.Views
                                 }
                                 else
                                 {
-                                    PushOnly.IsToggled = false;
                                     // When notifications are turned on, the user is asked for
                                     // battery-optimisation exemption so that background updates
                                     // can run.

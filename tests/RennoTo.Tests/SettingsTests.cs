@@ -166,6 +166,27 @@ namespace RennoTo.Tests
         }
 
         [Fact]
+        public async Task PushOnlyTurnsTheNotificationsOnAndStaysOn()
+        {
+            var upid = AppSettings.get("PushUserID", "");
+            AppSettings.set("cbAtivarNotificacoes", false);
+            await Parcel(0, "CFG000000004");
+            var page = await Open();
+            var push = Touch<Switch>(page, "PushOnly");
+            push.IsToggled = true;
+            await TestApp.Answer("OK", "OTIMIZAÇÃO DE BATERIA");
+            Assert.True(page.FindByName<Switch>("cbAtivarNotificacoes").IsToggled);
+            Assert.True(push.IsToggled);
+            await TestApp.Until(() => ReplacementServers.Alerts(upid).Any(a => (string)a["codigo"] == "CFG000000004"));
+            Assert.True(AppSettings.get("PushNotificationsOnly", false));
+
+            push.IsToggled = false;
+            await TestApp.Until(() => !ReplacementServers.Alerts(upid).Any());
+            await Close();
+            await AppSettings.DelEncomenda(0, "CFG000000004", false);
+        }
+
+        [Fact]
         public async Task ThemePickerSwitchesTheColoursAndIsSaved()
         {
             var page = await Open();
