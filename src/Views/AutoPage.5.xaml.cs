@@ -282,10 +282,9 @@ namespace RennoTo.Views
                                                 intentLocal += 1;
                                                 if (n1Track.updatestatus == 1 || n1Track.updatestatus == 2)
                                                 {
-                                                    // Duplicates here are matched by codigo, not type.
-                                                    // Every entry has the same codigo, so any earlier
-                                                    // result blocks the add and the search moves on.
-                                                    var exists = operacoes.Where(cd => cd.codigo == n1Track.codigo);
+                                                    // Duplicates here are matched by type, as every
+                                                    // entry has the same codigo.
+                                                    var exists = operacoes.Where(cd => cd.type == n1Track.type);
                                                     if (exists == null || !exists.Any())
                                                     {
                                                         searchByTypeCounter++;

@@ -133,6 +133,21 @@ namespace RennoTo.Tests
         }
 
         [Fact]
+        public async Task SearchByCodeOffersTheFallbackCarrierThatFindsIt()
+        {
+            AddShipment("AD123450013XX", 7);
+            AddEvent("AD123450013XX", "Shipment picked up", "Miami");
+            AddShipment("AD123450013XX", 4);
+            AppSettings.set("RastreiosSearchV2", false);
+            var page = TestApp.Tab<AutoPage>("Adicionar");
+
+            Search(page, "AD123450013XX");
+            await TestApp.Until(() => Rows(page).Count == 1 && Rows(page)[0].type == 7);
+            Assert.Equal(1, Rows(page)[0].updatestatus);
+            TestApp.All(page).OfType<SearchBar>().First().Text = "";
+        }
+
+        [Fact]
         public async Task SearchByCpfListsTheRecentParcelsOfThatDocument()
         {
             AppSettings.set("RastreiosSearchV2", false);
