@@ -12,8 +12,8 @@ namespace RennoTo.Views
     public partial class MyPopup : PopUpBase
     {
         /// <summary>
-        /// Backing list for the carrier grid; the search filter always reads from it, so it must be
-        /// filled before any text is typed.
+        /// Backing list for the carrier grid, which the search filter reads; it is null until the
+        /// first load fills it.
         /// </summary>
         ObservableCollection<SearchReply> list;
 
@@ -154,8 +154,9 @@ namespace RennoTo.Views
             else
             {
                 // Three matches allow for typed or stored spaces: "sedex 10" and "sedex10" both
-                // match a carrier named "Sedex 10".
-                listView.ItemsSource = list.Where(p => (p.Nome.Contains(texto, StringComparison.OrdinalIgnoreCase)
+                // match a carrier named "Sedex 10". Until the first load fills the list there is
+                // nothing to filter.
+                listView.ItemsSource = list?.Where(p => (p.Nome.Contains(texto, StringComparison.OrdinalIgnoreCase)
                     || p.Nome.Replace(" ", "").Contains(texto, StringComparison.OrdinalIgnoreCase)
                     || p.Nome.Contains(texto.Replace(" ", ""), StringComparison.OrdinalIgnoreCase)));
             }

@@ -202,6 +202,19 @@ namespace RennoTo.Tests
         }
 
         [Fact]
+        public async Task CarrierSearchTypedWhileTheListLoadsWaitsForTheList()
+        {
+            App.PL.GetAddMenu().Clear();
+            var page = TestApp.Tab<AutoPage>("Adicionar");
+            ((IMenuItemController)page.ToolbarItems.First(t => t.Text == "Lista de Transportadoras")).Activate();
+            var popup = PopupNavigation.Instance.PopupStack.OfType<MyPopup>().Single();
+            TestApp.All(popup).OfType<SearchBar>().First().Text = "jadlog";
+            var carriers = TestApp.All(popup).OfType<CollectionView>().First();
+            await TestApp.Until(() => carriers.ItemsSource != null && App.PL.GetAddMenu().Count >= 9);
+            Assert.Contains(carriers.ItemsSource.Cast<SearchReply>(), c => c.Id == 4);
+        }
+
+        [Fact]
         public async Task FormRefusesAShortDescriptionAndCancelCloses()
         {
             AddShipment("AD123450006XX", 4);
