@@ -102,10 +102,11 @@ namespace RennoTo.Views
                         // the default.
                         customName = !string.IsNullOrEmpty(tracker.nome) && !tracker.type_name.Contains(tracker.nome, StringComparison.InvariantCultureIgnoreCase) ? tracker.nome : "";
                         results = await AppHelper.InputBox(this, customName, $"Adicionando via {tracker.type_name}", tracker.Info);
-                        customName = results != null && results.Any() ? results[0] : results == null || !results.Any() ? null : "";
+                        customName = results != null && results.Any() ? results[0]?.Replace("\"", string.Empty).Replace("'", string.Empty).Trim() : results == null || !results.Any() ? null : "";
 
-                        // The existing name passes as-is; any other text must be 3 to 90
-                        // characters, otherwise it becomes "" to force another prompt.
+                        // Quotes are stripped first. The existing name passes as-is; any other
+                        // text must be 3 to 90 characters, otherwise it becomes "" to force
+                        // another prompt.
                         if (customName != null && customName != tracker.nome && (customName.Length < 3 || customName.Length > 90))
                         {
                             customName = "";
@@ -118,9 +119,6 @@ namespace RennoTo.Views
                     listViewEncomendas.SelectedItem = new object();
                     if (!string.IsNullOrEmpty(customName) && (customName == tracker.nome || (customName.Length >= 3 && customName.Length <= 90)))
                     {
-                        // Quotes are stripped after the length check, so the saved name can end up
-                        // shorter than 3 characters.
-                        customName = customName.Replace("\"", string.Empty).Replace("'", string.Empty).Trim();
                         tracker.nome = customName;
                         // The second input field, when returned, becomes the shipment info.
                         tracker.Info = results != null && results.Count == 2 ? results[1] : null;

@@ -144,13 +144,13 @@ namespace RennoTo.Views
                 await AppHelper.ShowDialog(this, "Erro", "O código de rastreio não pode conter espaços em branco. Verifique se não inverteu equivocadamente o código de rastreio com a descrição.", "Verificar");
                 return false;
             }
+            // Quotes are stripped from the description before the length check below, so the
+            // saved description has at least 3 characters of its own.
+            desc = !string.IsNullOrEmpty(desc) ? desc.Replace("\"", string.Empty).Replace("'", string.Empty).Trim() : "";
             // The description is required only when adding one parcel whose code is not a
             // CPF/CNPJ, or when doc3 is set. A CPF/CNPJ search may return many parcels, so it can
             // run without a description.
             if (one) { if ((!HelperClass.IsCpf(cod) && !HelperClass.IsCnpj(cod)) || !string.IsNullOrEmpty(doc3)) { if (string.IsNullOrEmpty(desc) || desc.Contains("\n") || desc.Length > 90 || desc.Length < 3) { await AppHelper.ShowDialog(this, "Erro", "A descrição precisa ter entre 3 e 90 caracteres.", "Ok"); return false; } } }
-            // Quotes are stripped from the description. The length check above runs before this,
-            // so a 3-character description made partly of quotes can end up shorter than 3.
-            desc = !string.IsNullOrEmpty(desc) ? desc.Replace("\"", string.Empty).Replace("'", string.Empty).Trim() : "";
             // Transportadora 0 accepts only the 13-character pattern, for example AA123456789BR.
             if (Transportadora == 0 && !HelperClass.CheckCorreiosCode(cod))
             {
@@ -212,9 +212,9 @@ namespace RennoTo.Views
                     else if (Added == 0) Handle_CloseClicked(null, null);
 
                 }
-                // For the remote path this returns true even when the plugin is missing or
-                // disabled, or when the user did not confirm the add.
-                return true;
+                // For the remote path this returns true once the add dialog ran, and false when
+                // the plugin is missing or disabled.
+                return p != null && p.Enabled;
             }
             else
             {
@@ -347,11 +347,10 @@ namespace RennoTo.Views
                     {
                         TrackerViewObject o = lista[0];
                         // If the result came back under another carrier, the page switches to it.
-                        // This reads resultadoObj.type, not o.type.
                         if (await AppHelper.CheckEncChangedType(o, Transportadora))
                         {
-                            Transportadora = resultadoObj.type;
-                            Title = "Adicionar " + App.PL.GetName(resultadoObj.type);
+                            Transportadora = o.type;
+                            Title = "Adicionar " + App.PL.GetName(o.type);
                         }
                         // The description typed by the user replaces the name the carrier
                         // returned.
