@@ -28,18 +28,17 @@ namespace RennoTo.Views
                 e.Cancel = true;
                 await HelperClass.Sleep(1500);
                 HelperClass.Log("ML redirect: " + e.Url);
-                // Everything after the exact "redirect?code=" prefix is taken as the code; if the
-                // URL does not start with that prefix, nothing is stripped.
-                var code = e.Url.Replace(redirectUrl + "?code=", "");
+                // The code is the redirect's "code" query parameter; a redirect without one (an
+                // error) gives no code.
+                var code = System.Web.HttpUtility.ParseQueryString(new Uri(e.Url).Query)["code"];
                 if (!string.IsNullOrEmpty(code))
                 {
                     HelperClass.Log("ML code: " + e.Url + " -> " + code);
-                    string url = getTokenUrl.Replace("$SERVER_GENERATED_AUTHORIZATION_CODE", code);
+                    string url = getTokenUrl.Replace("$SERVER_GENERATED_AUTHORIZATION_CODE", Uri.EscapeDataString(code));
                     await HelperClass.MakeNetworkHandler();
 
                     var downloadString = new DownloadString();
                     string data = await downloadString.DownloadStringPostJson(url, "", 20000d);
-                    // An empty response ends the flow with no dialog and no hide.
                     if (!string.IsNullOrEmpty(data))
                     {
                         HelperClass.Log("ML Data after code: " + e.Url);
@@ -65,6 +64,11 @@ namespace RennoTo.Views
                             HelperClass.Log("ML Tkn Error: " + data);
                             await AppHelper.ShowDialog(this, "Mercado Livre", "Erro ao receber autorização. Tente novamente em alguns instantes.", "Ok");
                         }
+                    }
+                    else
+                    {
+                        await Hide();
+                        await AppHelper.ShowDialog(this, "Mercado Livre", "Erro ao receber autorização. Tente novamente em alguns instantes.", "Ok");
                     }
                 }
                 else
