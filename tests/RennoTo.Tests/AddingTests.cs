@@ -133,6 +133,21 @@ namespace RennoTo.Tests
         }
 
         [Fact]
+        public async Task SearchByCodeOffersTheFallbackCarrierThatFindsIt()
+        {
+            AddShipment("AD123450013XX", 7);
+            AddEvent("AD123450013XX", "Shipment picked up", "Miami");
+            AddShipment("AD123450013XX", 4);
+            AppSettings.set("RastreiosSearchV2", false);
+            var page = TestApp.Tab<AutoPage>("Adicionar");
+
+            Search(page, "AD123450013XX");
+            await TestApp.Until(() => Rows(page).Count == 1 && Rows(page)[0].type == 7);
+            Assert.Equal(1, Rows(page)[0].updatestatus);
+            TestApp.All(page).OfType<SearchBar>().First().Text = "";
+        }
+
+        [Fact]
         public async Task SearchByCpfListsTheRecentParcelsOfThatDocument()
         {
             AppSettings.set("RastreiosSearchV2", false);
@@ -184,6 +199,19 @@ namespace RennoTo.Tests
             await TestApp.Until(() => Shell.Current.CurrentPage is RemoteItemsPage);
             var o = await Saved(0, "AD123450005XX");
             Assert.Equal(("CAFETEIRA", 4, "EM TRANSFERÊNCIA"), (o.nome, o.type, o.situacao));
+        }
+
+        [Fact]
+        public async Task CarrierSearchTypedWhileTheListLoadsWaitsForTheList()
+        {
+            App.PL.GetAddMenu().Clear();
+            var page = TestApp.Tab<AutoPage>("Adicionar");
+            ((IMenuItemController)page.ToolbarItems.First(t => t.Text == "Lista de Transportadoras")).Activate();
+            var popup = PopupNavigation.Instance.PopupStack.OfType<MyPopup>().Single();
+            TestApp.All(popup).OfType<SearchBar>().First().Text = "jadlog";
+            var carriers = TestApp.All(popup).OfType<CollectionView>().First();
+            await TestApp.Until(() => carriers.ItemsSource != null && App.PL.GetAddMenu().Count >= 9);
+            Assert.Contains(carriers.ItemsSource.Cast<SearchReply>(), c => c.Id == 4);
         }
 
         [Fact]
