@@ -311,16 +311,16 @@ namespace RennoTo
                             return ret;
                         }
                         var count = 0;
+                        var written = false;
                         // Up to five writes are tried: one first try and four retries, 100 ms
-                        // apart. count reaches 4 only when every try has failed, which is why
-                        // count < 4 means success.
-                        while (!WriteFile(filename, content) && count < 4)
+                        // apart. Success is the last write's result.
+                        while (!(written = WriteFile(filename, content)) && count < 4)
                         {
                             count++;
                             HelperClass.Log("MakeBackup Retry: " + filename + " -> " + count);
                             await HelperClass.Sleep(100);
                         }
-                        if (count < 4)
+                        if (written)
                         {
                             ret = true;
                             HelperClass.Log("MakeBackup OK: " + filename + " -> " + count);
@@ -787,7 +787,7 @@ namespace RennoTo
                                 EnabledPush = pushEnabled,
                                 updatestatus = item.updatestatus,
                                 Premium = item.premium,
-                                LastMoving = item.objetos[0].odate,
+                                LastMoving = item.objetos.Any() ? item.objetos[0].odate : default,
                                 IgnoreCorreiosCheck = IgnoreCorreiosCheck,
                                 error = item.errors,
                                 version = 16

@@ -166,6 +166,23 @@ namespace RennoTo.Tests
         }
 
         [Fact]
+        public async Task PushOnlyRegistersThePendingParcelsBesideOneWithNoEventsYet()
+        {
+            var upid = AppSettings.get("PushUserID", "");
+            await AppSettings.AddEncomenda(0, new TrackerViewObject { codigo = "CFG000000004", nome = "Config CFG000000004", type = 4 }, false);
+            await Parcel(0, "CFG000000005");
+            var page = await Open(paid: true);
+            var push = page.FindByName<Switch>("PushOnly");
+            push.IsToggled = true;
+            await TestApp.Until(() => new[] { "CFG000000004", "CFG000000005" }.All(c => ReplacementServers.Alerts(upid).Any(a => (string)a["codigo"] == c)));
+            push.IsToggled = false;
+            await TestApp.Until(() => !ReplacementServers.Alerts(upid).Any());
+            await Close();
+            await AppSettings.DelEncomenda(0, "CFG000000004", false);
+            await AppSettings.DelEncomenda(0, "CFG000000005", false);
+        }
+
+        [Fact]
         public async Task ThemePickerSwitchesTheColoursAndIsSaved()
         {
             var page = await Open();
