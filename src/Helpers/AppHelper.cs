@@ -186,9 +186,9 @@ namespace RennoTo.Helpers
                     if (ret != o.nome || (tll.Count > 1 && tll[1] != o.Info))
                     {
                         o.nome = ret.Replace("'", "").Replace("\n", "").Replace("\r", "");
-                        o.Info = tll != null && tll.Count == 2 ? tll[1] : null;
+                        o.Info = tll != null && tll.Count == 2 ? tll[1] : o.Info;
                         await AppSettings.AddEncomenda(0, o);
-                        await AskSaveOneDrive(o.status != 7 ? 0 : 2, page); // Pendentes
+                        await AskSaveOneDrive(0, page); // Pendentes
                     }
                 }
             }

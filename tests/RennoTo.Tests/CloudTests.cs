@@ -251,5 +251,35 @@ namespace RennoTo.Tests
                 await Forget("CLD000000003");
             }
         }
+
+        [Fact]
+        public async Task RenamingADeliveredParcelSendsTheEmTransitoListToOneDrive()
+        {
+            var page = TestApp.Tab<OneDrivePage>("Sincronizar");
+            try
+            {
+                await Tap(page, "loginBtn", "Fazer o Login", "Ok");
+                await TestApp.Until(() => App.ServiceInstance.CheckAuthenticate() && Shell.Current.CurrentPage == page);
+                AppSettings.set("cbEnviarOneDrive", true);
+                AppSettings.set("AtivarDialog", false);
+                ReplacementServers.AddShipment("CLD000000004", 4, "jadlog");
+                ReplacementServers.AddEvent("CLD000000004", "Objeto entregue ao destinatário", "Curitiba/PR", DateTime.Now.AddHours(-2));
+                var o = new TrackerViewObject { codigo = "CLD000000004", nome = "Nuvem CLD000000004", type = 4 };
+                o.objetos = new List<StatusObject> { new StatusObject("Objeto entregue ao destinatário", DateTime.Now.AddHours(-2).ToString("dd/MM/yyyy HH:mm")) };
+                await AppSettings.AddEncomenda(0, o, false);
+                var details = await Details(0, "CLD000000004");
+                Assert.Equal(7, ((TrackerViewObject)details.BindingContext).status);
+                Dialogs.Answers.Enqueue("Caixa entregue");
+                ((IMenuItemController)details.ToolbarItems.First(t => t.Text == "Renomear")).Activate();
+                await TestApp.Until(() => OneDriveFile("pendentes.json").ContinueWith(t => t.IsCompletedSuccessfully && t.Result.Contains("CAIXA ENTREGUE")).Result);
+                await Shell.Current.Navigation.PopAsync(false);
+            }
+            finally
+            {
+                AppSettings.set("cbEnviarOneDrive", false);
+                await App.ServiceInstance.Logout();
+                await Forget("CLD000000004");
+            }
+        }
     }
 }

@@ -125,6 +125,22 @@ namespace RennoTo.Tests
         }
 
         [Fact]
+        public async Task RenameInTheSystemPromptKeepsTheParcelsNote()
+        {
+            var saved = await Saved(0, "DET000000012", 4, "Emissão em Curitiba");
+            saved.Info = "Presente da Ana";
+            await AppSettings.AddEncomenda(0, saved, false);
+            AppSettings.set("AtivarDialog", false);
+            var page = await Tap(0, "DET000000012");
+            Dialogs.Answers.Enqueue("Caixa nova");
+            Toolbar(page, "Renomear");
+            await TestApp.Until(() => Texts(page).Contains("CAIXA NOVA"));
+            Assert.Equal("Presente da Ana", (await AppSettings.GetEncomenda(0, "DET000000012")).Info);
+            await Leave(page);
+            await AppSettings.DelEncomenda(0, "DET000000012", false);
+        }
+
+        [Fact]
         public async Task RenameRefusesANameShorterThanThreeCharacters()
         {
             await Saved(0, "DET000000003", 4, "Emissão em Curitiba");
