@@ -831,7 +831,7 @@ namespace RennoTo.Helpers
 
         public static async Task<string> EncError(TrackerViewObject toall, bool showMsg = false, BasePage page = null)
         {
-            if (toall == null || page == null)
+            if (toall == null || page == null && showMsg)
                 return "";
             string ret = "";
             switch (toall.updatestatus)
@@ -1467,7 +1467,7 @@ namespace RennoTo.Helpers
             request.Method = "POST";
             request.ContentType = "application/json; charset=utf-8";
             string cont = status + (string.IsNullOrEmpty(local) ? "" : "\n" + local);
-            string req = "{\"app_id\": \"YOUR_ONESIGNAL_APP_ID\", \"headings\": {\"en\": \"" + title.ToUpper() + "\"}, \"contents\": {\"en\": \"" + cont.ToUpper() + "\"}, \"data\": {\"codigo\": \"" + codigo + "\"}, \"ttl\": \"86400\", \"priority\": \"10\", \"thread_id\": \"" + codigo + "\", \"android_group\": \"" + codigo + "\", \"ios_badgeCount\":1, \"ios_badgeType\":\"Increase\", \"existing_android_channel_id\": \"RennoToHigh01\", \"include_player_ids\": [\"" + userid + "\"]}";
+            string req = HelperClass.JsonEncode(new { app_id = "YOUR_ONESIGNAL_APP_ID", headings = new { en = title.ToUpper() }, contents = new { en = cont.ToUpper() }, data = new { codigo }, ttl = "86400", priority = "10", thread_id = codigo, android_group = codigo, ios_badgeCount = 1, ios_badgeType = "Increase", existing_android_channel_id = "RennoToHigh01", include_player_ids = new[] { userid } });
             byte[] byteArray = Encoding.UTF8.GetBytes(req);
             string result = null;
             try

@@ -72,9 +72,9 @@ namespace RennoTo.Helpers
 
 		public async Task<string> Translate(string str)
 		{
-			// The text is not JSON-escaped here, so a quote or backslash in str produces an
-			// invalid array and the request falls back to returning str unchanged.
-			string strA = WebUtility.UrlEncode("[\""+ str + "\"]");
+			// The text is sent as a one-item JSON array, so quotes, backslashes and newlines are
+			// escaped.
+			string strA = WebUtility.UrlEncode(HelperClass.JsonEncode(new[] { str }));
 
 			string url = "https://api.microsofttranslator.com/V2/Ajax.svc/TranslateArray"
 						+ "?appId=YOUR_TRANSLATOR_APP_ID&from=&texts="
