@@ -134,13 +134,14 @@ namespace RennoTo.Droid
                 else
                 {
                     string ch_id = ChannelHighID;
-                    builder = new Notification.Builder(ctx, ch_id);
+                    builder = new Notification.Builder(ctx);
 
                     resultIntent = new Intent(ctx, typeof(MainActivity));
                     try
                     {
                         resultIntent.PutExtra("MSGID", id);
                         resultIntent.PutExtra("ID", codigo);
+                        resultIntent.PutExtra("MSG", txt);
                         resultIntent.PutExtra("TITLE", title);
                         resultIntent.SetAction(codigo);
                     }

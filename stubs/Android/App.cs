@@ -158,6 +158,10 @@ namespace Android.App
         {
             readonly Notification notification = new Notification();
 
+            public Builder(Context context)
+            {
+            }
+
             public Builder(Context context, string channelId)
             {
                 notification.ChannelId = channelId;
