@@ -29,16 +29,12 @@ namespace RennoTo
         {
             try
             {
-                // After one load the ad unit and view reference are cleared, so a second call does
-                // nothing.
+                // The view reference is kept, so a later Destroy still reaches the renderer.
                 if (_adView != null)
                 {
                     var renderer = _adView as AdViewRenderer;
                     if (renderer != null)
                         renderer.LoadAd();
-
-                    adUnit = null;
-                    _adView = null;
                 }
             }
             catch

@@ -31,9 +31,9 @@ namespace RennoTo
         public int GetHashCode(TrackerViewObject obj)
         {
 
-            // Hash uses codigo plus Tracker case-sensitively, so two objects Equals calls equal
-            // may still hash apart.
-            return (obj.codigo + obj.Tracker).GetHashCode();
+            // Hash uses the same fields as Equals, codigo ignoring case and type, so equal objects
+            // hash alike.
+            return HashCode.Combine(StringComparer.OrdinalIgnoreCase.GetHashCode(obj.codigo ?? ""), obj.type);
         }
         #endregion
     }

@@ -455,11 +455,11 @@ namespace RennoTo
                         // load, so earlier results are recomputed against the new strings.
                         StatusInt.Clear();
                         AppSettings.set("StatusInt", StatusInt);
-                        // The raw text is saved before parsing, so it becomes the fallback for
-                        // later loads even if parsing fails here.
-                        AppSettings.set("LastStringStatus", res);
+                        // The raw text becomes the fallback for later loads only once it has
+                        // been parsed.
                         if (SetStatus(res))
                         {
+                            AppSettings.set("LastStringStatus", res);
                             AppSettings.set("LastRemoteStatusGet", DateTime.Now);
                         }
                     }
@@ -722,8 +722,9 @@ namespace RennoTo
                 catch
                 {
                 }
-                // When nothing survives the filter, the old settings copy is left untouched.
-                if (_remotePlugins.Any())
+                // When nothing decodes or survives the filter, the old settings copy is left
+                // untouched.
+                if (Rplugins != null && Rplugins.Any() && _remotePlugins.Any())
                 {
                     RemotePlugins = _remotePlugins;
                     AppSettings.set("RemotePlugins", _remotePlugins);

@@ -64,6 +64,7 @@ namespace RennoTo
                         result.TrackingInformationResponse.shipments != null &&
                         result.TrackingInformationResponse.shipments.Any() &&
                         result.TrackingInformationResponse.shipments[0].items != null &&
+                        result.TrackingInformationResponse.shipments[0].items.Any() &&
                         result.TrackingInformationResponse.shipments[0].items[0].events != null)
                     {
 
@@ -75,7 +76,7 @@ namespace RennoTo
 
                             var status = r.eventDescription.Trim();
 
-                            var country = r.location.country;
+                            var country = r.location?.country;
 
                             var so = new StatusObject(status, date, country, "", 0d, 0d);
 

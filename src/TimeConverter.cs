@@ -24,8 +24,7 @@ namespace RennoTo
                 {
                     case "Boolean": return false;
                     case "String": return (""); 
-                    // The runtime name for int is Int32, so integer targets fall through to null.
-                    case "Integer": return 0;
+                    case "Int32": return 0;
                     case "Double": return 0.0;
                     default: return null;
 
@@ -166,8 +165,8 @@ namespace RennoTo
                     {
 
                         // The date shown follows the list's current sort order, last or first
-                        // event.
-                        DateTime dit = HelperClass.ConvertDateD(RemoteItemsPage.SortOrder ? item.lastDate : item.firstDate);
+                        // event; a finished item (status 7) always uses its last event.
+                        DateTime dit = HelperClass.ConvertDateD(RemoteItemsPage.SortOrder || item.status == 7 ? item.lastDate : item.firstDate);
                         if (item.status != 7)
                         {
                             TimeSpan u = DateTime.Now - dit;

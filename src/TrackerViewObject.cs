@@ -734,10 +734,7 @@ namespace RennoTo
                         try
                         {
                             string cCountry = HelperClass.CheckCorreiosCode(_codigo) ? codigo.Substring(_codigo.Length - 2, 2) : !string.IsNullOrEmpty(NextCodigo) ? NextCodigo.Substring(NextCodigo.Length - 2, 2) : "";
-                            if (string.IsNullOrEmpty(_countryName))
-                            {
-                                _countryName = new FormatObject().getPaisName(_codigo.Substring(_codigo.Length - 2, 2).ToLower());
-                            }
+                            _countryName = new FormatObject().getPaisName(_codigo.Substring(_codigo.Length - 2, 2).ToLower());
                             country = "country_" + cCountry.ToLower() + ".png";
                             SetProperty(ref _country, country);
                         }
@@ -883,7 +880,7 @@ namespace RennoTo
         private double _idaysago { get; set; }
         /// <summary>
         /// Minutes, despite the name, since the reference date. The newest event is used when
-        /// sorting by recency or when status is 7, otherwise the oldest. The previous value is
+        /// sorting by recency or when status is 7 or 8, otherwise the oldest. The previous value is
         /// returned when there are no rows or parsing fails.
         /// </summary>
         public double idaysago
@@ -895,7 +892,7 @@ namespace RennoTo
                     if (_objetos != null && _objetos.Count > 0)
                     {
                         string dt_obj = lastDate;
-                        if (status != 7 && !RemoteItemsPage.SortOrder)
+                        if (status != 7 && status != 8 && !RemoteItemsPage.SortOrder)
                         {
                             dt_obj = firstDate;
                         }

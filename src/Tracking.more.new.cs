@@ -263,7 +263,7 @@ namespace RennoTo
                         // In this shape, origin events come first. Each field prefers the Date,
                         // StatusDescription or Details value and falls back to the
                         // checkpoint_date, tracking_detail or location value.
-                        foreach (var orig in root2.data.origin_info.trackinfo)
+                        foreach (var orig in root2.data.origin_info?.trackinfo ?? new List<Trackinfo>())
                         {
                             var title = (!String.IsNullOrEmpty(orig.StatusDescription) ? orig.StatusDescription : orig.tracking_detail);
                             // Date is used as sent. checkpoint_date is converted from "yyyy-MM-dd
@@ -285,7 +285,7 @@ namespace RennoTo
                         }
 
 
-                        foreach (var dest in root2.data.destination_info.trackinfo)
+                        foreach (var dest in root2.data.destination_info?.trackinfo ?? new List<Trackinfo>())
                         {
                             var title = dest.tracking_detail;
                             var dateS = Helpers.HelperClass.ConvertDate(dest.checkpoint_date, "yyyy-MM-dd HH:mm:ss", null, "dd/MM/yyyy HH:mm");
