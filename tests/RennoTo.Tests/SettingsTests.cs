@@ -166,24 +166,26 @@ namespace RennoTo.Tests
         }
 
         [Fact]
-        public async Task PushOnlyTurnsTheNotificationsOnAndStaysOn()
+        public async Task PushOnlyTurnsTheNotificationsOnAndRegistersEveryPendingParcel()
         {
             var upid = AppSettings.get("PushUserID", "");
             AppSettings.set("cbAtivarNotificacoes", false);
-            await Parcel(0, "CFG000000004");
-            var page = await Open();
+            await AppSettings.AddEncomenda(0, new TrackerViewObject { codigo = "CFG000000004", nome = "Config CFG000000004", type = 4 }, false);
+            await Parcel(0, "CFG000000005");
+            var page = await Open(paid: true);
             var push = Touch<Switch>(page, "PushOnly");
             push.IsToggled = true;
             await TestApp.Answer("OK", "OTIMIZAÇÃO DE BATERIA");
             Assert.True(page.FindByName<Switch>("cbAtivarNotificacoes").IsToggled);
             Assert.True(push.IsToggled);
-            await TestApp.Until(() => ReplacementServers.Alerts(upid).Any(a => (string)a["codigo"] == "CFG000000004"));
+            await TestApp.Until(() => new[] { "CFG000000004", "CFG000000005" }.All(c => ReplacementServers.Alerts(upid).Any(a => (string)a["codigo"] == c)));
             Assert.True(AppSettings.get("PushNotificationsOnly", false));
 
             push.IsToggled = false;
             await TestApp.Until(() => !ReplacementServers.Alerts(upid).Any());
             await Close();
             await AppSettings.DelEncomenda(0, "CFG000000004", false);
+            await AppSettings.DelEncomenda(0, "CFG000000005", false);
         }
 
         [Fact]
