@@ -243,31 +243,15 @@ namespace RennoTo.Tests
                 await TestApp.Until(() => Shell.Current.CurrentPage is ItemsEntreguePage);
                 Assert.DoesNotContain("CLD000000003", await OneDriveFile("finalizadas.json"));
                 Assert.Contains("CLD000000003", await OneDriveFile("pendentes.json"));
-            }
-            finally
-            {
-                AppSettings.set("cbEnviarOneDrive", false);
-                await App.ServiceInstance.Logout();
-                await Forget("CLD000000003");
-            }
-        }
 
-        [Fact]
-        public async Task RenamingADeliveredParcelSendsTheEmTransitoListToOneDrive()
-        {
-            var page = TestApp.Tab<OneDrivePage>("Sincronizar");
-            try
-            {
-                await Tap(page, "loginBtn", "Fazer o Login", "Ok");
-                await TestApp.Until(() => App.ServiceInstance.CheckAuthenticate() && Shell.Current.CurrentPage == page);
-                AppSettings.set("cbEnviarOneDrive", true);
-                AppSettings.set("AtivarDialog", false);
+                // A delivered parcel still in Em trânsito, renamed: Em trânsito is sent.
                 ReplacementServers.AddShipment("CLD000000004", 4, "jadlog");
                 ReplacementServers.AddEvent("CLD000000004", "Objeto entregue ao destinatário", "Curitiba/PR", DateTime.Now.AddHours(-2));
                 var o = new TrackerViewObject { codigo = "CLD000000004", nome = "Nuvem CLD000000004", type = 4 };
                 o.objetos = new List<StatusObject> { new StatusObject("Objeto entregue ao destinatário", DateTime.Now.AddHours(-2).ToString("dd/MM/yyyy HH:mm")) };
                 await AppSettings.AddEncomenda(0, o, false);
-                var details = await Details(0, "CLD000000004");
+                AppSettings.set("AtivarDialog", false);
+                details = await Details(0, "CLD000000004");
                 Assert.Equal(7, ((TrackerViewObject)details.BindingContext).status);
                 Dialogs.Answers.Enqueue("Caixa entregue");
                 ((IMenuItemController)details.ToolbarItems.First(t => t.Text == "Renomear")).Activate();
@@ -278,7 +262,7 @@ namespace RennoTo.Tests
             {
                 AppSettings.set("cbEnviarOneDrive", false);
                 await App.ServiceInstance.Logout();
-                await Forget("CLD000000004");
+                await Forget("CLD000000003", "CLD000000004");
             }
         }
     }
