@@ -41,8 +41,7 @@ namespace RennoTo
         public bool IgnoreCorreiosCheck { get; set; }
         public int OS { get; set; }
         /// <summary>
-        /// The shown code does not initialize this list, so it is null until the caller assigns
-        /// one.
+        /// This list is not initialized, so it is null until the caller assigns one.
         /// </summary>
         public List<EncDataReq> encdatareq {get;set;}
     }
@@ -118,7 +117,7 @@ namespace RennoTo
         /// </summary>
         internal TransportadoraObjV3 clone()
         {
-            var retr = new TransportadoraObjV3 {
+            return new TransportadoraObjV3 {
                 Nome = this.Nome, Ask = this.Ask, Ask2 = this.Ask2, Ask3 = this.Ask3, AskFormat = this.AskFormat,
                 Ask2Format = this.Ask2Format, Ask3Format = this.Ask3Format, Icon = this.Icon, Info = this.Info,
                 Cookie = this.Cookie, CKWID = this.CKWID, TRWID = this.TRWID, CDWID = this.CDWID,
@@ -126,7 +125,6 @@ namespace RennoTo
                 MINVER = this.MINVER, MAXVER = this.MAXVER, VERSION = this.VERSION, CanTranslate = this.CanTranslate,
                 SUCCESS = this.SUCCESS, UpdateLocalOnly = this.UpdateLocalOnly
             };
-            return retr;
         }
     }
     /// <summary>

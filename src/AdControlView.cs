@@ -7,7 +7,7 @@ namespace RennoTo
     {
         public string adUnit;
 
-        internal object _adView { get; set; }
+        internal object _renderer { get; set; }
 
         public AdControlView(string adUnit)
         {
@@ -30,9 +30,9 @@ namespace RennoTo
             try
             {
                 // The view reference is kept, so a later Destroy still reaches the renderer.
-                if (_adView != null)
+                if (_renderer != null)
                 {
-                    var renderer = _adView as AdViewRenderer;
+                    var renderer = _renderer as AdViewRenderer;
                     if (renderer != null)
                         renderer.LoadAd();
                 }
@@ -55,16 +55,16 @@ namespace RennoTo
         {
             try
             {
-                if (_adView != null)
+                if (_renderer != null)
                 {
-                    var renderer = _adView as AdViewRenderer;
+                    var renderer = _renderer as AdViewRenderer;
                     if (renderer != null)
                         renderer.Destroy();
 
                     // Clearing both fields makes Destroy idempotent; a repeat call finds a null
                     // view and returns.
                     adUnit = null;
-                    _adView = null;
+                    _renderer = null;
                 }
             }
             catch

@@ -128,7 +128,7 @@ namespace RennoTo
             {
                 try
                 {
-                    var element = e.NewElement as AdControlView;
+                    var element = e.NewElement;
                     if (element != null && !string.IsNullOrEmpty(element.adUnit))
                     {
                         this.adUnitId = element.adUnit;
@@ -139,7 +139,7 @@ namespace RennoTo
 
                         // Back-reference lets the shared element reach this renderer, for example
                         // to call LoadAd.
-                        element._adView = this;
+                        element._renderer = this;
                     }
                 }
                 catch (Exception ex)
@@ -162,8 +162,7 @@ namespace RennoTo
         {
             try
             {
-                var request = new AdRequest.Builder().Build();
-                return request;
+                return new AdRequest.Builder().Build();
             }
             catch { return null; }
         }
@@ -179,9 +178,9 @@ namespace RennoTo
                 var metrics = this.Resources.DisplayMetrics;
                 float width = metrics.WidthPixels;
                 float density = metrics.Density;
-                int adSize = (int)((width / density) / div);
+                int adWidth = (int)((width / density) / div);
 
-                return AdSize.GetCurrentOrientationAnchoredAdaptiveBannerAdSize(this.context, adSize);
+                return AdSize.GetCurrentOrientationAnchoredAdaptiveBannerAdSize(this.context, adWidth);
             }
             catch { return AdSize.LargeBanner; }
         }

@@ -803,8 +803,8 @@ namespace RennoTo
                         {
                             count2++;
                             var jsonData = HelperClass.JsonEncode(lista);
-                            var dldelok = await new Services.DownloadString().ClientDownloadWeb(jsonData, "adl", 9000);
-                            ret = dldelok == "true";
+                            var reply = await new Services.DownloadString().ClientDownloadWeb(jsonData, "adl", 9000);
+                            ret = reply == "true";
                             if (!ret)
                             {
                                 if (!HelperClass.cancelAll.IsCancellationRequested)
@@ -819,24 +819,24 @@ namespace RennoTo
                     {
                         HelperClass.Log("EncList List Emptyd");
                         var jsonData = HelperClass.JsonEncode(new ChangeEncReq() { upid = pushId, Enabled = false, version = 16 });
-                        var dldelok = await new Services.DownloadString().ClientDownloadWeb(jsonData, "chg", 6000, "https://app.parceltracker.example");
-                        ret = dldelok == "true";
+                        var reply = await new Services.DownloadString().ClientDownloadWeb(jsonData, "chg", 6000, "https://app.parceltracker.example");
+                        ret = reply == "true";
 
                         jsonData = HelperClass.JsonEncode(new ChangeEncReq() { upid = pushId, Enabled = false, version = 16 });
-                        dldelok = await new Services.DownloadString().ClientDownloadWeb(jsonData, "chg", 6000, "https://premium.parceltracker.example");
-                        ret = dldelok == "true";
+                        reply = await new Services.DownloadString().ClientDownloadWeb(jsonData, "chg", 6000, "https://premium.parceltracker.example");
+                        ret = reply == "true";
                     }
                 }
                 else
                 {
                     HelperClass.Log("EncList Push Disabled");
                     var jsonData = HelperClass.JsonEncode(new ChangeEncReq() { upid = pushId, Enabled = false, version = 16 });
-                    var dldelok = await new Services.DownloadString().ClientDownloadWeb(jsonData, "chg", 6000, "https://app.parceltracker.example");
-                    ret = dldelok == "true";
+                    var reply = await new Services.DownloadString().ClientDownloadWeb(jsonData, "chg", 6000, "https://app.parceltracker.example");
+                    ret = reply == "true";
 
                     jsonData = HelperClass.JsonEncode(new ChangeEncReq() { upid = pushId, Enabled = false, version = 16 });
-                    dldelok = await new Services.DownloadString().ClientDownloadWeb(jsonData, "chg", 6000, "https://premium.parceltracker.example");
-                    ret = dldelok == "true";
+                    reply = await new Services.DownloadString().ClientDownloadWeb(jsonData, "chg", 6000, "https://premium.parceltracker.example");
+                    ret = reply == "true";
                 }
             }
             catch (Exception ex)
@@ -919,7 +919,7 @@ namespace RennoTo
                                     item.objetos = item.objetos;
                                     // Type 500 is stored as 50 on load. This happens only on the
                                     // first successful read, not after a retry.
-                                    if (item.type == 500) item.type = 50;
+                                    if (item.type == 500) item.type = Constants.INTERNACIONAL;
                                     lista.Add(item);
                                 }
                                 else
@@ -1071,8 +1071,7 @@ namespace RennoTo
                     }
                     else
                     {
-                        var obj = HelperClass.JsonDecode(content.Replace(",\"Origem\":null,\"Destino\":null", string.Empty), new TrackerViewObject());
-                        return obj;
+                        return HelperClass.JsonDecode(content.Replace(",\"Origem\":null,\"Destino\":null", string.Empty), new TrackerViewObject());
                     }
                 }
                 else

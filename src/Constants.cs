@@ -183,7 +183,7 @@ namespace RennoTo
         /// </summary>
         internal const int WISH = 56;
         /// <summary>
-        /// Distinct from TOTALEXPRESSURL2 (78 is this one's neighbour at 90), TOTALEXPRESSWEB
+        /// Distinct from TOTALEXPRESSURL2 (78), TOTALEXPRESSWEB
         /// (15001) and TOTALEXPRESS_CODIGO_WEB (15015).
         /// </summary>
         internal const int TOTALEXPRESSURL = 57;

@@ -21,7 +21,7 @@ namespace RennoTo
             {
                 // BackgroundTintList exists only from API 21; older devices tint the underline
                 // drawable with a colour filter instead, both using the theme's LightTextColor.
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
                 {
                     Control.BackgroundTintList =
                         Android.Content.Res.ColorStateList.ValueOf(AppTheme.LookupColor("LightTextColor").ToAndroid());

@@ -89,7 +89,7 @@ namespace RennoTo
                     }
                     else
                     {
-                        s = (StatusObject)toall.objetos[0];
+                        s = toall.objetos[0];
 
                         s.situacao = !forceOk ? "Aguardando cadastro no sistema ou primeira movimentação" : "Item pre-advice received";
                         s.origem = forceOk ? "Brazil" : "";
@@ -116,7 +116,7 @@ namespace RennoTo
 
                     // Type 56 overrides the waiting text with the order-generated text and always
                     // uses updatestatus 1, whatever forceOk is.
-                    if (toall.type == 56)
+                    if (toall.type == Constants.WISH)
                     {
                         s.Situacao = "Wishpost order generated";
                         // Both the Situacao and situacao members are set so they hold the same

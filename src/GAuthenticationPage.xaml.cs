@@ -27,9 +27,9 @@ namespace RennoTo
                 // Takes the text between "redirect_uri=" (13 characters) and "&scope=" and passes
                 // it unchanged to the token exchange. A url without these markers may throw here,
                 // which is logged and leaves the web view without a source.
-                var posi1 = url.IndexOf("redirect_uri=") + 13;
-                var posi2 = url.IndexOf("&scope=") - posi1;
-                redir = url.Substring(posi1, posi2);
+                var start = url.IndexOf("redirect_uri=") + 13;
+                var length = url.IndexOf("&scope=") - start;
+                redir = url.Substring(start, length);
 
                 Web.Source = new Uri(url);
             }

@@ -34,11 +34,11 @@ namespace RennoTo
         /// Construction never throws; errors are only logged. The loaded state is checked first, so
         /// loading only fills empty lists.
         /// </summary>
-        public PluginList(object sou)
+        public PluginList(object source)
         {
             try
             {
-                source = sou;
+                this.source = source;
                 if (!IsLoaded())
                 {
                     LoadFromLocal();
@@ -294,17 +294,16 @@ namespace RennoTo
                 if (AppDomain.CurrentDomain.GetAssemblies() != null)
                 {
                     var searchForType = typeof(ILPlugin);
-                    var test2 = "RennoTo";
+                    var rootNamespace = "RennoTo";
                     // The first search takes every class implementing ILPlugin in this assembly's
                     // namespaces, with no enabled or premium filter.
-                    var list = System.Reflection.Assembly.GetExecutingAssembly().GetTypes().Where(a => a.IsClass && a.Namespace != null && a.Namespace.Contains(test2)).Where(p => searchForType.IsAssignableFrom(p));
+                    var list = System.Reflection.Assembly.GetExecutingAssembly().GetTypes().Where(a => a.IsClass && a.Namespace != null && a.Namespace.Contains(rootNamespace)).Where(p => searchForType.IsAssignableFrom(p));
                     if (list != null && list.Any())
                     {
                         AllLocalPlugins.Clear();
                         foreach (var type in list)
                         {
-                            var obj = (ILPlugin)Activator.CreateInstance(type);
-                            AllLocalPlugins.Add(obj);
+                            AllLocalPlugins.Add((ILPlugin)Activator.CreateInstance(type));
                         }
                     }
                 }
@@ -315,15 +314,15 @@ namespace RennoTo
                     // The fallback scans loaded assemblies whose names contain "Rastreador" and
                     // skips those with "Hidden" or "Private". It keeps only enabled carriers the
                     // user's tier allows.
-                    var allPluginTypes = (from assembly in AppDomain.CurrentDomain.GetAssemblies().Where(assembly => assembly.FullName.Contains("Rastreador") && !assembly.FullName.Contains("Hidden") && !assembly.FullName.Contains("Private"))
-                                          from type in assembly.GetTypes()
-                                          where !type.IsInterface && !type.IsAbstract && (searchForType.IsAssignableFrom(type)) select type).Select(x => (ILPlugin)Activator.CreateInstance(x));
+                    var allPlugins = (from assembly in AppDomain.CurrentDomain.GetAssemblies().Where(assembly => assembly.FullName.Contains("Rastreador") && !assembly.FullName.Contains("Hidden") && !assembly.FullName.Contains("Private"))
+                                      from type in assembly.GetTypes()
+                                      where !type.IsInterface && !type.IsAbstract && (searchForType.IsAssignableFrom(type)) select type).Select(x => (ILPlugin)Activator.CreateInstance(x));
 
                     // The query is lazy, so Any and the foreach each create new instances.
-                    if (allPluginTypes.Any())
+                    if (allPlugins.Any())
                     {
                         AllLocalPlugins.Clear();
-                        foreach (var type in allPluginTypes)
+                        foreach (var type in allPlugins)
                         {
                             if (type.Enabled)
                             {
@@ -492,14 +491,14 @@ namespace RennoTo
         /// This rebuilds the colour, icon and string tables from status JSON and saves them. It
         /// returns true only when the JSON has entries and every entry was added.
         /// </summary>
-        private bool SetStatus(string status)
+        private bool SetStatus(string json)
         {
             bool result = false;
-            if (!string.IsNullOrEmpty(status))
+            if (!string.IsNullOrEmpty(json))
             {
                 // The existing tables are kept when the text decodes to nothing or to an empty
                 // list.
-                StatusJson = HelperClass.JsonDecode(status, new TrackerStatusList());
+                StatusJson = HelperClass.JsonDecode(json, new TrackerStatusList());
 
                 if (StatusJson != null && StatusJson.Status != null && StatusJson.Status.Any())
                 {
@@ -708,7 +707,7 @@ namespace RennoTo
                                 {
                                     // Id 1000 is dropped from the list, but it still takes the
                                     // continue, so it is not logged as ignored.
-                                    if (plugin.Id != 1000)
+                                    if (plugin.Id != Constants.AUTODETECT)
                                     {
                                         _remotePlugins.Add(plugin);
                                     }
@@ -757,7 +756,7 @@ namespace RennoTo
             int os = 2;
             var req = new MasterRequest()
             {
-                operation = 0,
+                operation = RequestOperation.GETPLUGINS,
                 PREMIUM = !AppHelper.IsTrial,
                 upid = pushId,
                 version = 16,
@@ -831,7 +830,7 @@ namespace RennoTo
 
                 // This picks out the built-in carrier with Id 9 whose name contains "SSW"
                 // (case-insensitive). It is used when the server renames Id 9.
-                var sswOldPlugin = AllLocalPlugins.Where(r => r.Id == 9 && r.Name.Contains("SSW", StringComparison.InvariantCultureIgnoreCase));
+                var sswOldPlugin = AllLocalPlugins.Where(r => r.Id == Constants.SSW && r.Name.Contains("SSW", StringComparison.InvariantCultureIgnoreCase));
                 ILPlugin sswOldPlug = sswOldPlugin.Any() ? sswOldPlugin.ToList()[0] : null;
 
                 foreach (var item in RemotePlugins)
@@ -845,7 +844,7 @@ namespace RennoTo
 
                     if (localList != null && localList.Any())     // is local
                     {
-                        if (item.Id == 9)
+                        if (item.Id == Constants.SSW)
                         {
                             // This branch runs only when the server's Id 9 name differs from the
                             // built-in one and doesn't contain "SSW". It adds a second Id 9 entry;
@@ -970,7 +969,7 @@ namespace RennoTo
                 {
                     tempAdd.Add(new SearchReply()
                     {
-                        Id = 5001,
+                        Id = Constants.MERCADOENVIOS,
                         Nome = "Mercado Envios (Mercado Livre)",
                         Icon = "",
                         Success = defsuccess,
@@ -1102,7 +1101,7 @@ namespace RennoTo
             catch
             {
             }
-            if (Id == 5001)
+            if (Id == Constants.MERCADOENVIOS)
             {
                 return "Mercado Envios (Mercado Livre)";
             }

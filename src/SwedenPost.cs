@@ -99,7 +99,7 @@ namespace RennoTo
                             // 95 minutes. The jitter spreads out refreshes of many parcels.
                             toall.LastNetUpdate = DateTime.Now.AddMinutes(new Random().Next(70, 120));
                             toall.url = "https://www.postnord.se/en/our-tools/track-and-trace?shipmentId=" + toall.codigo.ToUpper();
-                            toall.type = 50;
+                            toall.type = Constants.INTERNACIONAL;
                             return 1;
                         }
                         else

@@ -66,7 +66,7 @@ namespace RennoTo
                         // throughout this converter.
                         if (item.status != 7)
                         {
-                            string hour = FormatObject.getUpdateMsg(f, DateTime.Now) + HelperClass.GetWordDays(f, DateTime.Now);
+                            string hour = FormatObject.getUpdateMsg(f, DateTime.Now) + HelperClass.GetWorkDays(f, DateTime.Now);
                             paraminput = (item.status != 0 ? "há " + hour : "Aguardando Cadastro");
                         }
                         else //finalizado
@@ -79,7 +79,7 @@ namespace RennoTo
                     {
                         if (item.status != 7)
                         {
-                            string hour = FormatObject.getUpdateMsg(f, DateTime.Now) + HelperClass.GetWordDays(f, DateTime.Now);
+                            string hour = FormatObject.getUpdateMsg(f, DateTime.Now) + HelperClass.GetWorkDays(f, DateTime.Now);
                             paraminput = (item.status != 0 ? "Enviado há " + hour : "Aguardando Cadastro");
                         }
                         else //finalizado
@@ -124,7 +124,7 @@ namespace RennoTo
                         else if (item.status == 7 || item.status == 8)
                         {
                             DateTime l = HelperClass.ConvertDateD(item.lastDate);
-                            paraminput = "Entregue em " + FormatObject.getUpdateMsgBasic(f, l) + HelperClass.GetWordDays(f, l);
+                            paraminput = "Entregue em " + FormatObject.getUpdateMsgBasic(f, l) + HelperClass.GetWorkDays(f, l);
 
                         }
                         else
@@ -182,7 +182,7 @@ namespace RennoTo
                             u = DateTime.Now - dit;
                             // The day wording is added only under 60 days.
                             if (u.Days < 60)
-                                hour += HelperClass.GetWordDays(dit, DateTime.Now);
+                                hour += HelperClass.GetWorkDays(dit, DateTime.Now);
 
                             paraminput = item.type_name;
                             string dt = (item.status == 0 ? "" : "há " + hour);
@@ -194,7 +194,7 @@ namespace RennoTo
                         }
                         else //finalizado
                         {
-                            paraminput = "Entregue em " + FormatObject.getUpdateMsgBasic(f, dit) + HelperClass.GetWordDays(f, dit);
+                            paraminput = "Entregue em " + FormatObject.getUpdateMsgBasic(f, dit) + HelperClass.GetWorkDays(f, dit);
                             return paraminput.ToUpper();
                         }
                     }
@@ -241,14 +241,14 @@ namespace RennoTo
                         DateTime d = HelperClass.ConvertDateD(item.lastDate);
                         if (item.status != 7)
                         {
-                            string when = FormatObject.getUpdateMsgBasic(d, DateTime.Now) + HelperClass.GetWordDays(d, DateTime.Now);
+                            string when = FormatObject.getUpdateMsgBasic(d, DateTime.Now) + HelperClass.GetWorkDays(d, DateTime.Now);
                             // A moments-ago result gives an empty string rather than an update
                             // line.
                             paraminput = !when.Contains("alguns instantes") ? (item.status != 0 ? "Atualizado " + when : "Adicionado " + when) : string.Empty;
                         }
                         else //finalizado
                         {
-                            paraminput = "Entregue em " + FormatObject.getUpdateMsgBasic(f, d) + HelperClass.GetWordDays(f, d);
+                            paraminput = "Entregue em " + FormatObject.getUpdateMsgBasic(f, d) + HelperClass.GetWorkDays(f, d);
                         }
                         return paraminput;
                     }
@@ -263,7 +263,7 @@ namespace RennoTo
 
                         // Tracker is shown only when a cookie exists and it is short, has no '='
                         // and is not numeric; type 115 is excluded.
-                        if (!string.IsNullOrEmpty(item.cookie) && !string.IsNullOrEmpty(item.Tracker) && item.Tracker.Length < 30 && !item.Tracker.Contains("=") && !HelperClass.IsNumber(item.Tracker) && item.type != 115)
+                        if (!string.IsNullOrEmpty(item.cookie) && !string.IsNullOrEmpty(item.Tracker) && item.Tracker.Length < 30 && !item.Tracker.Contains("=") && !HelperClass.IsNumber(item.Tracker) && item.type != Constants.SHOPEEBR)
                             paraminput += (" [" + item.Tracker + "]");
 
                         // A failing name lookup for the next carrier only skips the suffix.
@@ -279,19 +279,19 @@ namespace RennoTo
                 }
 
 
-                var itemy = value as StatusObject;
-                if (itemy != null)
+                var evento = value as StatusObject;
+                if (evento != null)
                 {
 
                     if (param == "DATAHORALINE")
                     {
-                        return itemy.odate.ToString("d MMM") + "\n" + itemy.odate.ToString("HH:mm");
+                        return evento.odate.ToString("d MMM") + "\n" + evento.odate.ToString("HH:mm");
                     }
                     if (param == "ORIGEMDESTINO")
                     {
                            // Both places give origin over destination; otherwise whichever one is
                            // present, or empty.
-                           return (!string.IsNullOrEmpty(itemy.origem) && !string.IsNullOrEmpty(itemy.destino)) ? itemy.origem + "\n" + itemy.destino : (string.IsNullOrEmpty(itemy.origem) && string.IsNullOrEmpty(itemy.destino)) ? "" : !string.IsNullOrEmpty(itemy.origem) ? itemy.origem : itemy.destino;
+                           return (!string.IsNullOrEmpty(evento.origem) && !string.IsNullOrEmpty(evento.destino)) ? evento.origem + "\n" + evento.destino : (string.IsNullOrEmpty(evento.origem) && string.IsNullOrEmpty(evento.destino)) ? "" : !string.IsNullOrEmpty(evento.origem) ? evento.origem : evento.destino;
                     }
 
                 }
@@ -360,11 +360,11 @@ namespace RennoTo
 
                         case "ENVIADO":
                             DateTime dt = HelperClass.ConvertDateD(paraminput);
-                            paraminput = FormatObject.getUpdateMsg(dt, DateTime.Now) + HelperClass.GetWordDays(dt, DateTime.Now);
+                            paraminput = FormatObject.getUpdateMsg(dt, DateTime.Now) + HelperClass.GetWorkDays(dt, DateTime.Now);
                             break;
                         case "ATUALIZADO":
                             DateTime dtl = HelperClass.ConvertDateD(paraminput);
-                            string when = FormatObject.getUpdateMsg(dtl, DateTime.Now) + HelperClass.GetWordDays(dtl, DateTime.Now);
+                            string when = FormatObject.getUpdateMsg(dtl, DateTime.Now) + HelperClass.GetWorkDays(dtl, DateTime.Now);
                             paraminput = !when.Contains("alguns instantes") ? "Atualizado há " + when : "Atualizado";
                             break;
                         case "ENTREGUE":

@@ -418,7 +418,7 @@ namespace RennoTo
                         // date is shown instead of a duration.
                         if ((lastdateformated - firstdateformated).TotalMinutes > 60)
                         {
-                            LOCAL = "Finalizado em " + FormatObject.getUpdateMsgBasic(firstdateformated, lastdateformated) + HelperClass.GetWordDays(firstdateformated, lastdateformated);
+                            LOCAL = "Finalizado em " + FormatObject.getUpdateMsgBasic(firstdateformated, lastdateformated) + HelperClass.GetWorkDays(firstdateformated, lastdateformated);
                         }
                         else
                         {
@@ -427,7 +427,7 @@ namespace RennoTo
                     }
                     if (status != 7 && status != 8)
                     {
-                        string temp = FormatObject.getUpdateMsgBasic(lastdateformated, DateTime.Now) + HelperClass.GetWordDays(lastdateformated, DateTime.Now);
+                        string temp = FormatObject.getUpdateMsgBasic(lastdateformated, DateTime.Now) + HelperClass.GetWorkDays(lastdateformated, DateTime.Now);
                         // The "alguns instantes" text means a very recent update and is hidden.
                         // Status 0 reads as just added instead of updated.
                         DETAILSDTUPDATE = !temp.Contains("alguns instantes") ? (status != 0 ? "Atualizado há " + temp : "Adicionado há " + temp) : "";
@@ -437,7 +437,7 @@ namespace RennoTo
                         string msg = "";
                         if ((lastdateformated - firstdateformated).TotalMinutes > 60)
                         {
-                            msg = "Entregue em " + FormatObject.getUpdateMsgBasic(firstdateformated, lastdateformated) + HelperClass.GetWordDays(firstdateformated, lastdateformated);
+                            msg = "Entregue em " + FormatObject.getUpdateMsgBasic(firstdateformated, lastdateformated) + HelperClass.GetWorkDays(firstdateformated, lastdateformated);
                         }
                         else
                         {
@@ -470,7 +470,7 @@ namespace RennoTo
                         // For type 0 the list is kept as given. Other types are sorted newest
                         // first and duplicates are removed using StatusCompare. If sorting fails,
                         // the unsorted list is used, so dates are always refreshed.
-                        List<StatusObject> temp = type != 0 ? new List<StatusObject>(value.OrderByDescending(o => o.odate).Distinct(new StatusCompare())) : value;
+                        List<StatusObject> temp = type != Constants.CORREIOS ? new List<StatusObject>(value.OrderByDescending(o => o.odate).Distinct(new StatusCompare())) : value;
                         SetProperty(ref _objetos, temp);
                         UpdateDates();
                     }
@@ -508,7 +508,7 @@ namespace RennoTo
                     lastDate = DateTime.Now.ToString("dd/MM/yyyy HH:mm");
                 }
                 // A type 0 item with a single row always shows the untranslated text.
-                if (type == 0 && _objetos.Count == 1)
+                if (type == Constants.CORREIOS && _objetos.Count == 1)
                 {
                     _objetos[0].isTranslate = false;
                 }
@@ -558,8 +558,8 @@ namespace RennoTo
                     if (_objetos != null && _objetos.Any())
                     {
                         // Transit time is counted from the oldest event up to now.
-                        DateTime lastDateUpdate = _objetos[_objetos.Count - 1].odate;
-                        string date = FormatObject.getUpdateMsg(lastDateUpdate, DateTime.Now) + HelperClass.GetWordDays(lastDateUpdate, DateTime.Now);
+                        DateTime firstEventDate = _objetos[_objetos.Count - 1].odate;
+                        string date = FormatObject.getUpdateMsg(firstEventDate, DateTime.Now) + HelperClass.GetWorkDays(firstEventDate, DateTime.Now);
                         if (status == 0)
                         {
                             return "Aguardando cadastro no sistema";

@@ -133,9 +133,7 @@ namespace RennoTo
 
                 toall.cookie = "TRACKINGMORE";
                 // FormatObj always gets true for isBgAgent here, whatever this call received.
-                var xpto = FormatObj(dados, toall, true);
-
-                toall.Update(xpto);
+                toall.Update(FormatObj(dados, toall, true));
 
                 Helpers.HelperClass.Log("TrackingMore Not Found #2: " + toall.cookie + " -> " + toall.codigo + " -> " + toall.NextCodigo + " -> " + toall.Tracker + " -> " + toall.premium);
 
@@ -153,7 +151,7 @@ namespace RennoTo
         /// </summary>
         public TrackerViewObject FormatObj(string dados, TrackerViewObject toall, bool isBgAgent)
         {
-            var isNewBra = false;
+            var hasChineseText = false;
             var listaObj = new List<StatusObject>();
 
             try
@@ -200,8 +198,8 @@ namespace RennoTo
 
                                     // Set once any event title contains Chinese text, and never
                                     // reset in this method.
-                                    if (!isNewBra && title != null && Helpers.HelperClass.IsChinese(title))
-                                        isNewBra = true;
+                                    if (!hasChineseText && title != null && Helpers.HelperClass.IsChinese(title))
+                                        hasChineseText = true;
 
                                     if (String.IsNullOrEmpty(toall.NextCodigo))
                                     {
@@ -223,8 +221,8 @@ namespace RennoTo
                                     var o = new StatusObject(title, dateS, detail);
                                     listaObj.Add(o);
 
-                                    if (!isNewBra && title != null && Helpers.HelperClass.IsChinese(title))
-                                        isNewBra = true;
+                                    if (!hasChineseText && title != null && Helpers.HelperClass.IsChinese(title))
+                                        hasChineseText = true;
 
                                     if (String.IsNullOrEmpty(toall.NextCodigo))
                                     {
@@ -273,8 +271,8 @@ namespace RennoTo
                             var o = new StatusObject(title, dateS, detail);
                             listaObj.Add(o);
 
-                            if (!isNewBra && title != null && Helpers.HelperClass.IsChinese(title))
-                                isNewBra = true;
+                            if (!hasChineseText && title != null && Helpers.HelperClass.IsChinese(title))
+                                hasChineseText = true;
 
                             if (String.IsNullOrEmpty(toall.NextCodigo))
                             {
@@ -293,8 +291,8 @@ namespace RennoTo
                             var o = new StatusObject(title, dateS, detail);
                             listaObj.Add(o);
 
-                            if (!isNewBra && title != null && Helpers.HelperClass.IsChinese(title))
-                                isNewBra = true;
+                            if (!hasChineseText && title != null && Helpers.HelperClass.IsChinese(title))
+                                hasChineseText = true;
 
                             if (String.IsNullOrEmpty(toall.NextCodigo))
                             {
@@ -369,8 +367,7 @@ namespace RennoTo
                         var _data = await response.Content.ReadAsByteArrayAsync();
                         // The body is always decoded as UTF-8, whatever charset the response
                         // declares.
-                        var html = System.Text.Encoding.GetEncoding("utf-8").GetString(_data, 0, _data.Length);
-                        ret = html;
+                        ret = System.Text.Encoding.GetEncoding("utf-8").GetString(_data, 0, _data.Length);
 
                     }
                 }
@@ -423,8 +420,7 @@ namespace RennoTo
                                 response.EnsureSuccessStatusCode();
 
                             var _data = await response.Content.ReadAsByteArrayAsync();
-                            var html = System.Text.Encoding.GetEncoding("utf-8").GetString(_data, 0, _data.Length);
-                            ret = html;
+                            ret = System.Text.Encoding.GetEncoding("utf-8").GetString(_data, 0, _data.Length);
 
                         }
                     }
@@ -467,8 +463,7 @@ namespace RennoTo
                             response.EnsureSuccessStatusCode();
 
                         var _data = await response.Content.ReadAsByteArrayAsync();
-                        var html = System.Text.Encoding.GetEncoding("utf-8").GetString(_data, 0, _data.Length);
-                        ret = html;
+                        ret = System.Text.Encoding.GetEncoding("utf-8").GetString(_data, 0, _data.Length);
 
                     }
                 }

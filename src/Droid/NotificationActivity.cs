@@ -55,7 +55,7 @@ namespace RennoTo.Droid
                 var alarmUri = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
 
                 // Create channels if they don't exist
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     var existingHigh = notificationManager.GetNotificationChannel(ChannelHighID);
                     if (existingHigh == null)
@@ -98,7 +98,7 @@ namespace RennoTo.Droid
                 // With -100 the channels are still created but nothing is posted.
                 if (count == -100) return;
 
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     string ch_id = ChannelHighID;
                     builder = new Notification.Builder(ctx, ch_id);
@@ -160,7 +160,7 @@ namespace RennoTo.Droid
                            .SetDefaults(NotificationDefaults.All);
                 }
 
-                if ((int)Build.VERSION.SdkInt >= 21)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 {
                     builder.SetVisibility(NotificationVisibility.Public);
                 }

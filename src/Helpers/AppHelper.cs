@@ -32,10 +32,10 @@ namespace RennoTo.Helpers
             {
                 try
                 {
-                    var myKind = MainActivity.Instance.WindowManager.DefaultDisplay;
+                    var display = MainActivity.Instance.WindowManager.DefaultDisplay;
 
                     var displayMetrix = new Android.Util.DisplayMetrics();
-                    myKind.GetMetrics(displayMetrix);
+                    display.GetMetrics(displayMetrix);
 
                     var widthInInches = displayMetrix.WidthPixels / (double)displayMetrix.DensityDpi;
                     var heightInInches = displayMetrix.HeightPixels / (double)displayMetrix.DensityDpi;
@@ -169,11 +169,11 @@ namespace RennoTo.Helpers
             try
             {
                 string ret = "";
-                List<string> tll = null;
+                List<string> answers = null;
                 while (ret == "")
                 {
-                    tll = await AppHelper.InputBox(page, o.nome, "Renomear encomenda   ", o.Info);
-                    ret = tll != null && tll.Any() ? tll[0] : (tll == null || !tll.Any() ? null : "");
+                    answers = await AppHelper.InputBox(page, o.nome, "Renomear encomenda   ", o.Info);
+                    ret = answers != null && answers.Any() ? answers[0] : (answers == null || !answers.Any() ? null : "");
                     if (ret == null || ((!ret.Contains("\n")) && (ret.Length <= 70) && (ret.Length >= 3)))
                         break;
                     else
@@ -183,10 +183,10 @@ namespace RennoTo.Helpers
 
                 if (!string.IsNullOrEmpty(ret))
                 {
-                    if (ret != o.nome || (tll.Count > 1 && tll[1] != o.Info))
+                    if (ret != o.nome || (answers.Count > 1 && answers[1] != o.Info))
                     {
                         o.nome = ret.Replace("'", "").Replace("\n", "").Replace("\r", "");
-                        o.Info = tll != null && tll.Count == 2 ? tll[1] : o.Info;
+                        o.Info = answers != null && answers.Count == 2 ? answers[1] : o.Info;
                         await AppSettings.AddEncomenda(0, o);
                         await AskSaveOneDrive(0, page); // Pendentes
                     }
@@ -240,7 +240,7 @@ namespace RennoTo.Helpers
             return false;
         }
 
-        public static async Task BarCodeView(Xamarin.Forms.Page page, MySearchBar ret)
+        public static async Task BarCodeView(Xamarin.Forms.Page page, MySearchBar searchBar)
         {
             try
             {
@@ -294,10 +294,10 @@ namespace RennoTo.Helpers
                                 }
                                 else if (!string.IsNullOrEmpty(result.Text) && !result.Text.Contains(" "))
                                 {
-                                    ret.Text = result.Text;
+                                    searchBar.Text = result.Text;
                                     if (page.GetType() == typeof(AutoPage))
                                     {
-                                        (AutoPage._addPage as AutoPage).SearchCommand.Execute(ret.Text);
+                                        AutoPage._addPage.SearchCommand.Execute(searchBar.Text);
                                     }
                                 }
                             });
@@ -311,7 +311,7 @@ namespace RennoTo.Helpers
             }
         }
 
-        public static async Task BarCodeView(Xamarin.Forms.Page page, Entry ret, Rg.Plugins.Popup.Pages.PopupPage popup = null)
+        public static async Task BarCodeView(Xamarin.Forms.Page page, Entry entry, Rg.Plugins.Popup.Pages.PopupPage popup = null)
         {
             try
             {
@@ -328,7 +328,7 @@ namespace RennoTo.Helpers
                     await popup.Navigation.PopPopupAsync(false);
                 await page.Navigation.PushAsync(scanPage, PushAnimate);
                 Xamarin.Forms.Shell.SetTabBarIsVisible(scanPage, false);
-                (scanPage as Page).Disappearing += ScanPage_Disappearing;
+                scanPage.Disappearing += ScanPage_Disappearing;
                 if (popup != null)
                     scanPage.BindingContext = popup;
                 scanPage.OnScanResult += async (result) =>
@@ -338,10 +338,10 @@ namespace RennoTo.Helpers
                         scanPage.IsScanning = false;
                         await MainThread.InvokeOnMainThreadAsync(async () =>
                         {
-                            (scanPage as Page).Disappearing -= ScanPage_Disappearing;
+                            scanPage.Disappearing -= ScanPage_Disappearing;
                             try
                             {
-                                ret.Text = result.Text;
+                                entry.Text = result.Text;
                                 if (popup != null)
                                 {
                                     scanPage.BindingContext = null;
@@ -438,16 +438,16 @@ namespace RennoTo.Helpers
             bool ret = false;
             try
             {
-                ret = await ShowDN(title, msg, btnOK, btnCancelar, page);
+                ret = await ShowMsgPopup(title, msg, btnOK, btnCancelar, page);
             }
             catch (TaskCanceledException)
             {
-                ret = await ShowDN(title, msg, btnOK, btnCancelar, page);
+                ret = await ShowMsgPopup(title, msg, btnOK, btnCancelar, page);
             }
             return ret;
         }
 
-        private static async Task<bool> ShowDN(string title, string msg, string btnOK = "OK", string btnCancelar = null, Xamarin.Forms.Page page = null)
+        private static async Task<bool> ShowMsgPopup(string title, string msg, string btnOK = "OK", string btnCancelar = null, Xamarin.Forms.Page page = null)
         {
             bool ret = false;
             await MainThread.InvokeOnMainThreadAsync(async () =>
@@ -484,7 +484,7 @@ namespace RennoTo.Helpers
                 }
                 catch (Exception ex)
                 {
-                    HelperClass.Log("ShowDN Exception: " + ex.Message);
+                    HelperClass.Log("ShowMsgPopup Exception: " + ex.Message);
                 }
             });
             return ret;
@@ -643,7 +643,7 @@ namespace RennoTo.Helpers
             }
         }
 
-        private static int GetColunms(int n)
+        private static int GetColumns(int n)
         {
             if (!isMobile)
                 return 2;
@@ -652,7 +652,7 @@ namespace RennoTo.Helpers
 
         public static GridItemsLayout GetGridItemsLayout(int n) => new GridItemsLayout(ItemsLayoutOrientation.Vertical)
         {
-            Span = GetColunms(n),
+            Span = GetColumns(n),
             HorizontalItemSpacing = 6,
             VerticalItemSpacing = 6
         };
@@ -905,7 +905,7 @@ namespace RennoTo.Helpers
             bool cameraPermission = true;
             try
             {
-                if ((int)Build.VERSION.SdkInt >= 23) //Android 6.0
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M) //Android 6.0
                 {
                     cameraPermission = MainActivity.Instance.CheckSelfPermission(Android.Manifest.Permission.Camera) == Android.Content.PM.Permission.Granted;
                     if (!cameraPermission)
@@ -1077,7 +1077,7 @@ namespace RennoTo.Helpers
                         }
                         break;
                     case "config":
-                        var x = new ConfigPage();
+                        new ConfigPage();
                         break;
                     case "about":
                         await navigation.PushAsync(new AboutPage(), PushAnimate);
@@ -1105,14 +1105,14 @@ namespace RennoTo.Helpers
                     if (await ShowDialog(RemoteItemsPage.remoteItemsPage, "Erro", "Não foi possível enviar o e-mail neste momento.\n\nDeseja copiar as informações do App para que você possa enviar manualmente para o e-mail do Desenvolvedor?", "SIM, COPIAR", "NÂO"))
                         try
                         {
-                            var a1 = AppSettings.GetLog();
+                            var log = AppSettings.GetLog();
                             await Clipboard.SetTextAsync("E-mail do suporte: suporte@app-suporte.example" + "\n\nApp version: " + HelperClass.GetFullVersion() + "\n" +
                                 " * ************************" +
                                 "\nNão trabalhamos para nenhuma Loja ou transportadora." +
                                 "\n\nEscreva entre os asteriscos sua dúvida ou problema com o App, com o máximo de detalhes possível.\nSe possível, adicione capturas de tela com o erro, se for o caso." +
                                 "\n*************************\n\r\n\r\n\r\n\n\r\n*************************\n\rPREMIUM VERSION: " + !IsTrial + "\nBatery Saver Active: " + Battery.EnergySaverStatus +
                                 "\nDevice Model: " + DeviceInfo.Manufacturer + " " + DeviceInfo.Model + " - " + DeviceInfo.Name + "\nOS Version: " + DeviceInfo.Version.Major + " (" + DeviceInfo.VersionString + ") [" + DeviceInfo.Idiom + "]\n" +
-                                "\n\n" + a1
+                                "\n\n" + log
                                 );
                             await Xamarin.Essentials.Email.ComposeAsync(new EmailMessage()
                             {
@@ -1149,8 +1149,7 @@ namespace RennoTo.Helpers
             }
             catch
             {
-                var a1 = AppSettings.GetLog();
-                message.Body = body.Replace("%LOGS%", a1);
+                message.Body = body.Replace("%LOGS%", AppSettings.GetLog());
             }
             await Xamarin.Essentials.Email.ComposeAsync(message);
         }

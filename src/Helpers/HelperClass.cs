@@ -194,7 +194,7 @@ namespace RennoTo.Helpers
         /// <summary>
         /// The working days between two dates, as " (N dias úteis)", or nothing under one.
         /// </summary>
-        public static string GetWordDays(DateTime from, DateTime to)
+        public static string GetWorkDays(DateTime from, DateTime to)
         {
             int days = 0;
             for (var d = from.Date.AddDays(1); d <= to.Date; d = d.AddDays(1))
@@ -211,7 +211,7 @@ namespace RennoTo.Helpers
         }
 
         /// <summary>
-        /// No analytics service is named in the app, so events and views go to the log.
+        /// Events and views are written to the log.
         /// </summary>
         public static void SendEvent(string category, string action, string label)
         {

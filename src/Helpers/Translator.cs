@@ -154,9 +154,7 @@ namespace RennoTo.Helpers
 							try
 							{
 								byte[] buffer = await response.Content.ReadAsByteArrayAsync();
-								string json = Encoding.GetEncoding("utf-8").GetString(buffer, 0, buffer.Length);
-								
-								ret = json;
+								ret = Encoding.GetEncoding("utf-8").GetString(buffer, 0, buffer.Length);
 								response.Dispose(); httpClient.Dispose(); response = null; request = null;
 							}
 							catch (Exception ex)

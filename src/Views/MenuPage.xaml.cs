@@ -31,7 +31,7 @@ namespace RennoTo.Views
                 {
                     Title = "Versão Premium",
                     IconSource = IconFont.Star,
-                    IDf = "buy"
+                    PageId = "buy"
                 });
             }
 
@@ -39,7 +39,7 @@ namespace RennoTo.Views
             {
                 Title = "Reportar Problemas e Sugestões",
                 IconSource = IconFont.At,
-                IDf = "email"
+                PageId = "email"
             });
 
             Models.Add(new MenuModel()
@@ -79,7 +79,7 @@ namespace RennoTo.Views
             {
                 Title = "Sobre o App",
                 IconSource = IconFont.ExclamationCircle,
-                IDf = "about"
+                PageId = "about"
             });
 
             listView.ItemsSource = Models;
@@ -106,15 +106,15 @@ namespace RennoTo.Views
                         menu.IsPresented = false;
                     }
 
-                    // Url takes priority over IDf: an entry with both opens the link. An entry
+                    // Url takes priority over PageId: an entry with both opens the link. An entry
                     // with neither only closes the menu.
                     if (selecteditem.Url != null)
                     {
                         await AppHelper.OpenPage(selecteditem.Url.AbsoluteUri);
                     }
-                    else if (selecteditem.IDf != null)
+                    else if (selecteditem.PageId != null)
                     {
-                        await AppHelper.OpenPage(selecteditem.IDf);
+                        await AppHelper.OpenPage(selecteditem.PageId);
                     }
 
                     // Clearing the selection lets the same entry be chosen again; without it,

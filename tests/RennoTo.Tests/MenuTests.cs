@@ -158,7 +158,7 @@ namespace RennoTo.Tests
             try
             {
                 var ad = page.FindByName<Grid>("adMob").Children.OfType<AdControlView>().Single();
-                var banner = ((AdViewRenderer)ad._adView).Control;
+                var banner = ((AdViewRenderer)ad._renderer).Control;
                 Assert.Equal((320, 50), (banner.AdSize.Width, banner.AdSize.Height));
                 Assert.Equal(ad.adUnit, banner.AdUnitId);
 
@@ -178,7 +178,7 @@ namespace RennoTo.Tests
             TestApp.Tab<RemoteItemsPage>("Em trânsito");
             footer.Children.Clear();
             TestApp.Tab<AutoPage>("Adicionar");
-            await TestApp.Until(() => footer.Children.OfType<AdControlView>().SingleOrDefault()?._adView is AdViewRenderer);
+            await TestApp.Until(() => footer.Children.OfType<AdControlView>().SingleOrDefault()?._renderer is AdViewRenderer);
             TestApp.Tab<RemoteItemsPage>("Em trânsito");
         }
 
