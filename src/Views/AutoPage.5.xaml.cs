@@ -27,12 +27,10 @@ namespace RennoTo.Views
                     ce = new CheckEncomendas(App.PL);
 
                 await HelperClass.MakeNetworkHandler();
-                var status = string.IsNullOrEmpty(codView.Text) ? "" : codView.Text;
+                var texto = string.IsNullOrEmpty(codView.Text) ? "" : codView.Text;
                 
                 // Verifica Enviar Código de Rastreio para Analise
-                var temp = status.Trim();
-
-                string codigoView = temp;
+                string codigoView = texto.Trim();
                 int searchByTypeCounter = 0;
 
                 if (string.IsNullOrEmpty(codigoView) || (!codigoView.ToLower().StartsWith("http") && (codigoView.Any(char.IsDigit) && codigoView.Contains(" "))))
@@ -61,8 +59,8 @@ namespace RennoTo.Views
                         // Solicita Autorização para enviar dados ao servidor (primeiro login)
                         if (AppSettings.get("RastreiosSearchV2", true))
                         {
-                            var find = await AppHelper.ShowDialog(this, "Informações", "O App Rastreador de Encomendas poderá enviar o código de rastreio para pesquisa em nosso servidor (https://tracking-api.example). Isso é necessário para ajudar a identificar a transportadora com base no padrão do código de rastreio informado, e não será salvo em nosso servidor. O código é transmitido de forma segura e rápida apenas para a pesquisa. \n\nA pesquisa automática apenas funcionará se o código de rastreio puder ser analisado em nosso servidor.", "Concordo", "Não concordo");
-                            if (!find)
+                            var concordou = await AppHelper.ShowDialog(this, "Informações", "O App Rastreador de Encomendas poderá enviar o código de rastreio para pesquisa em nosso servidor (https://tracking-api.example). Isso é necessário para ajudar a identificar a transportadora com base no padrão do código de rastreio informado, e não será salvo em nosso servidor. O código é transmitido de forma segura e rápida apenas para a pesquisa. \n\nA pesquisa automática apenas funcionará se o código de rastreio puder ser analisado em nosso servidor.", "Concordo", "Não concordo");
+                            if (!concordou)
                             {
                                 await AppHelper.ShowDialog(this, "Não autorizado", "A pesquisa automática não pôde ser executada, pois o usuário não concordou com o envio do código de rastreio para análise em nosso servidor.", "OK");
                                 return;
@@ -182,7 +180,7 @@ namespace RennoTo.Views
                                             // shipment. This id list is repeated in the fallback
                                             // query, novosRelacionados and the selection guard
                                             // near the end; all four must stay the same.
-                                            if (tracker.Id == 50 || tracker.Id == 58 || tracker.Id == 54 || tracker.Id == 7 || tracker.Id == 13 || tracker.Id == 83 || tracker.Id == 23)
+                                            if (tracker.Id == Constants.INTERNACIONAL || tracker.Id == Constants.PX4 || tracker.Id == Constants.CAINIAO || tracker.Id == Constants.DHL || tracker.Id == Constants.UPS || tracker.Id == Constants.USPS || tracker.Id == Constants.FEDEX)
                                             {
                                                 bypassCorreiosPesquisa = true;
                                                 continue;
@@ -212,8 +210,8 @@ namespace RennoTo.Views
                                         {
                                             // AtualizaTodas sets updatestatus on the same objects
                                             // in novosQueSaoValidos, and the loop below reads that
-                                            // status. The returned nov is not used.
-                                            var nov = await ce.AtualizaTodas(novosQueSaoValidos);
+                                            // status. The returned list is not used.
+                                            await ce.AtualizaTodas(novosQueSaoValidos);
                                             // Pesquisa complementar pois a pesquisa contém mais de uma transportadora possível
                                             foreach (var n1Track in novosQueSaoValidos)
                                             {
@@ -238,7 +236,7 @@ namespace RennoTo.Views
                                         {
                                             //Primeiro localiza pelos universais, CLM, PJA, Loggi
                                             var respOrder = respD.OrderBy(x => x.Id).ThenByDescending(x => x.Success)
-                                                .Where(cd => cd.Id == 50 || cd.Id == 54 || cd.Id == 7 || cd.Id == 23 || cd.Id == 13 || cd.Id == 83 || cd.Id == 58).OrderByDescending(p => p.Success);
+                                                .Where(cd => cd.Id == Constants.INTERNACIONAL || cd.Id == Constants.CAINIAO || cd.Id == Constants.DHL || cd.Id == Constants.FEDEX || cd.Id == Constants.UPS || cd.Id == Constants.USPS || cd.Id == Constants.PX4).OrderByDescending(p => p.Success);
 
                                             var intentLocal = 0;
                                             foreach (var tracker in respOrder)
@@ -271,9 +269,9 @@ namespace RennoTo.Views
                                                 // Type 54 is never queried. It is forced to status 2
                                                 // so it enters the list and its contact message is
                                                 // shown.
-                                                if (n1Track.type != 54)
+                                                if (n1Track.type != Constants.CAINIAO)
                                                 {
-                                                    var item = await ce.Atualiza(n1Track);
+                                                    await ce.Atualiza(n1Track);
                                                 } else
                                                 {
                                                     n1Track.updatestatus = 2; // Forçar a reentrada para mensagem "ENTRAR EM CONTATO"
@@ -375,18 +373,18 @@ namespace RennoTo.Views
                 if (operacoes.Any())
                 {
                     // Exibir somente as não atualizáveis
-                    var lft = new ObservableRangeCollection<TrackerViewObject>();
+                    var paraAtualizar = new ObservableRangeCollection<TrackerViewObject>();
                     bool encontradoEncomenda = false;
 
                     if (!HelperClass.IsCnpj(codigoView) && !HelperClass.IsCpf(codigoView))
                     {        
                         // Exibe os dados na tela
-                        var novosRelacionados = operacoes.Where(cd => cd.type != 50 && cd.type != 23 && cd.type != 54 && cd.type != 7 && cd.type != 58 && cd.type != 13 && cd.type != 83).ToList();
+                        var novosRelacionados = operacoes.Where(cd => cd.type != Constants.INTERNACIONAL && cd.type != Constants.FEDEX && cd.type != Constants.CAINIAO && cd.type != Constants.DHL && cd.type != Constants.PX4 && cd.type != Constants.UPS && cd.type != Constants.USPS).ToList();
 
                         if (novosRelacionados.Any())
                         {
-                            lft.ReplaceRange(novosRelacionados);
-                            await ce.AtualizaTodas(lft);
+                            paraAtualizar.ReplaceRange(novosRelacionados);
+                            await ce.AtualizaTodas(paraAtualizar);
 
                             // Ajusta para a primeira opção
                             var enc = (from r in novosRelacionados
@@ -420,7 +418,7 @@ namespace RennoTo.Views
                                 }
                             }
                         }
-                        lft = null;
+                        paraAtualizar = null;
 
                         if (encontradoEncomenda)
                             return;
@@ -437,59 +435,59 @@ namespace RennoTo.Views
                     // Grid control
                     listViewEncomendas.ScrollTo(0, -1, ScrollToPosition.MakeVisible, true);
 
-                    var lola = new ObservableRangeCollection<TrackerViewObject>();
+                    var verificados = new ObservableRangeCollection<TrackerViewObject>();
                     // For non-numeric input the candidates are limited to status 1 or 2 entries
                     // from operacoes. Numeric input, including CPF/CNPJ, works from lista.
                     if( !HelperClass.IsNumber(codigoView) )
                     {
-                        foreach (var all in operacoes)
+                        foreach (var operacao in operacoes)
                         {
-                            if (all.updatestatus == 1 || all.updatestatus == 2)
-                                lola.Add(all);
+                            if (operacao.updatestatus == 1 || operacao.updatestatus == 2)
+                                verificados.Add(operacao);
                         }
                     }
 
-                    // hh can be lista itself, so Clear and Add here change the displayed
+                    // candidatos can be lista itself, so Clear and Add here change the displayed
                     // collection directly.
-                    var hh = lola.Any() ? lola : lista;
-                    var gg = hh.Where(t => t.type == 0 || t.type == 54).ToList();
+                    var candidatos = verificados.Any() ? verificados : lista;
+                    var correiosOuCainiao = candidatos.Where(t => t.type == Constants.CORREIOS || t.type == Constants.CAINIAO).ToList();
                     // A single confirmed type 0 or type 54 entry replaces all other candidates.
-                    if (gg.Count == 1 && gg[0].objetos != null && gg[0].objetos.Any() && gg[0].updatestatus == 1)
+                    if (correiosOuCainiao.Count == 1 && correiosOuCainiao[0].objetos != null && correiosOuCainiao[0].objetos.Any() && correiosOuCainiao[0].updatestatus == 1)
                     {
-                        hh.Clear();
-                        hh.Add(gg[0]);
+                        candidatos.Clear();
+                        candidatos.Add(correiosOuCainiao[0]);
                     }
 
-                    if (hh.Any())
+                    if (candidatos.Any())
                     {
                         var toLoad = new System.Collections.Generic.List<TrackerViewObject>();
                         if (!HelperClass.IsCnpj(codigoView) && !HelperClass.IsCpf(codigoView))
                         {
-                            var tba = hh.Where(w => w.updatestatus == 1);
-                            var tba2 = hh.Where(w => w.updatestatus == 2);
-                            if (tba.Any())
+                            var encontrados = candidatos.Where(w => w.updatestatus == 1);
+                            var naoEncontrados = candidatos.Where(w => w.updatestatus == 2);
+                            if (encontrados.Any())
                             {
-                                toLoad.AddRange(tba);
+                                toLoad.AddRange(encontrados);
                                 // Status 2 entries join the status 1 results only when a type 0
                                 // entry is among them and no status 1 entry is type 0.
-                                if (tba2.Any())
+                                if (naoEncontrados.Any())
                                 {
-                                    var f1 = tba2.Where(c => c.type == 0);
-                                    var exc = toLoad.Where(c => c.type == 0);
-                                    if (f1.Any() && !exc.Any())
+                                    var correiosNaoEncontrados = naoEncontrados.Where(c => c.type == Constants.CORREIOS);
+                                    var correiosEncontrados = toLoad.Where(c => c.type == Constants.CORREIOS);
+                                    if (correiosNaoEncontrados.Any() && !correiosEncontrados.Any())
                                     {
-                                        toLoad.AddRange(tba2);
+                                        toLoad.AddRange(naoEncontrados);
                                     }
                                 }
                             }
                             else
                             {
                                 // Se não tiver nos "updatestatus == 1" 
-                                toLoad.AddRange(tba2);
+                                toLoad.AddRange(naoEncontrados);
                             }
 
                             if (!toLoad.Any())
-                                toLoad.AddRange(hh);
+                                toLoad.AddRange(candidatos);
 
                             lista.ReplaceRange(toLoad.ToList().OrderBy(p => p.idaysago).ToList());
                         }
@@ -506,11 +504,11 @@ namespace RennoTo.Views
 
                                 if (!AppSettings.EncomendaExists(toLoad[0].codigo))
                                 {
-                                    var temp2 = toLoad[0];
+                                    var resultado = toLoad[0];
                                     // Fallback carriers are never auto-selected, even when they
                                     // are the only result.
-                                    if (temp2.type != 50 && temp2.type != 23 && temp2.type != 54 && temp2.type != 7 && temp2.type != 58 && temp2.type != 13 && temp2.type != 83)
-                                        listViewEncomendas.SelectedItem = temp2;
+                                    if (resultado.type != Constants.INTERNACIONAL && resultado.type != Constants.FEDEX && resultado.type != Constants.CAINIAO && resultado.type != Constants.DHL && resultado.type != Constants.PX4 && resultado.type != Constants.UPS && resultado.type != Constants.USPS)
+                                        listViewEncomendas.SelectedItem = resultado;
                                 }
                             }
                         } else

@@ -42,7 +42,7 @@ namespace RennoTo.Views
             if (!await AppHelper.CheckBuyStatus(this)) { return; }
 			bool isOK = true;
 			try { 
-			if ((int)Build.VERSION.SdkInt >= 23)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
 			{
 				// Runtime permission checks exist only from API 23; older versions grant the
 				// camera at install time.

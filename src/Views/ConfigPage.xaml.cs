@@ -105,7 +105,7 @@ namespace RennoTo.Views
                     // the High and Low channel ids.
                     intent.SetAction(Settings.ActionChannelNotificationSettings);
                     intent.PutExtra(Settings.ExtraAppPackage, Android.App.Application.Context.ApplicationInfo.PackageName);
-                    intent.PutExtra(Settings.ExtraChannelId, AppSettings.get("VibrarNotificar", true) ? "RennoToHigh01" : "RennoToLow01");
+                    intent.PutExtra(Settings.ExtraChannelId, AppSettings.get("VibrarNotificar", true) ? NotificationActivity.ChannelHighID : NotificationActivity.ChannelLowID);
                 }
 #pragma warning disable XA0118 // Default value not valid for this build target
                 else if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
@@ -326,7 +326,7 @@ namespace RennoTo.Views
                         intent.SetData(Android.Net.Uri.Parse("package:" + MainActivity.Instance.PackageName));
                         // The request code is an arbitrary fixed value. The result is not read
                         // here; the state is polled later through CheckBatteryAndroidStatus.
-                        MainActivity.Instance.StartActivityForResult(intent, 64565666);
+                        MainActivity.Instance.StartActivityForResult(intent, Constants.MY_IGNORE_OPTIMIZATION_REQUEST);
                         isCheckingBat = msgf;
                     }
                     else
@@ -361,8 +361,8 @@ namespace RennoTo.Views
                 if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
 #pragma warning restore XA0118 // Default value not valid for this build target
                 {
-                    var powerManager = (PowerManager)MainActivity.Instance.GetSystemService("power");
-                    bool isIgnoringOptimizations = powerManager.IsIgnoringBatteryOptimizations(((Context)MainActivity.Instance).PackageName);
+                    var powerManager = (PowerManager)MainActivity.Instance.GetSystemService(Context.PowerService);
+                    bool isIgnoringOptimizations = powerManager.IsIgnoringBatteryOptimizations(MainActivity.Instance.PackageName);
                     if (!isIgnoringOptimizations)
                     {
                         retorno = false;

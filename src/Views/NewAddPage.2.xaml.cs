@@ -10,7 +10,7 @@ namespace RennoTo.Views
 {
     public partial class NewAddPage : BasePage
     {
-        int Transportadora = 1000;
+        int Transportadora = Constants.AUTODETECT;
         string codetype = "";
         string ask2Type = "";
         string ask3Type = "";
@@ -157,7 +157,7 @@ namespace RennoTo.Views
             // The flag is cleared before the dialog is awaited, so the notice appears only once
             // even if the user leaves while it is open. It is shown only when Transportadora is
             // 1000.
-            if(AppSettings.get("ShowInfoAuto-V2", true) && Transportadora== 1000 )
+            if(AppSettings.get("ShowInfoAuto-V2", true) && Transportadora== Constants.AUTODETECT )
             {
                 AppSettings.set("ShowInfoAuto-V2", false);
                 await AppHelper.ShowDialog(this, "Sobre a Detecção Automática (BETA)", "A Detecção Automática está em fase experimental. Usando este método, você poderá pesquisar usando um código de rastreio ou um CPF/CNPJ (para transportadoras suportadas).\n\nAlgumas transportadoras como a Transfolha, TotalExpress, Primor e Patrus não são detectadas neste método por questões técnicas.\n\nMétodo Experimental. Em caso de dúvidas ou problemas, use o menu Reportar para obter ajuda.", "OK", null);
@@ -205,7 +205,7 @@ namespace RennoTo.Views
             try
             {
                 //Check build version for Android
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
                 {
                     accessPermission = Droid.MainActivity.Instance.CheckSelfPermission(Android.Manifest.Permission.Camera) == Android.Content.PM.Permission.Granted;
 

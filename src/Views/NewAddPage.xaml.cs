@@ -152,7 +152,7 @@ namespace RennoTo.Views
             // run without a description.
             if (one) { if ((!HelperClass.IsCpf(cod) && !HelperClass.IsCnpj(cod)) || !string.IsNullOrEmpty(doc3)) { if (string.IsNullOrEmpty(desc) || desc.Contains("\n") || desc.Length > 90 || desc.Length < 3) { await AppHelper.ShowDialog(this, "Erro", "A descrição precisa ter entre 3 e 90 caracteres.", "Ok"); return false; } } }
             // Transportadora 0 accepts only the 13-character pattern, for example AA123456789BR.
-            if (Transportadora == 0 && !HelperClass.CheckCorreiosCode(cod))
+            if (Transportadora == Constants.CORREIOS && !HelperClass.CheckCorreiosCode(cod))
             {
                 await AppHelper.ShowDialog(this, "Erro", "Entre com um código de rastreio válido de 13 dígitos: 2 letras indicando o tipo de pacote, 9 números e 2 letras do país de origem. Ex: AA123456789BR.", "Ok");
                 return false;
@@ -225,9 +225,9 @@ namespace RennoTo.Views
                 // "100PARCELS", then an offline carrier guess. Each step runs only if the previous
                 // one did not get updatestatus 1. Carriers "cainiao" and "brazil-correios" are not
                 // used from the offline guess.
-                if (Transportadora == 50)
+                if (Transportadora == Constants.INTERNACIONAL)
                 {
-                    resultadoObj = new TrackerViewObject() { codigo = cod, nome = "Internacional", type = 50, situacao = "Aguardando cadastro no sistema", cookie = "1TRACKAPP" };
+                    resultadoObj = new TrackerViewObject() { codigo = cod, nome = "Internacional", type = Constants.INTERNACIONAL, situacao = "Aguardando cadastro no sistema", cookie = "1TRACKAPP" };
                     resultadoObj.objetos = new List<StatusObject>() { new StatusObject("Toque aqui para Verificar", DateTime.Now.ToString("dd/MM/yyyy HH:mm"), "", "", 0, 0) };
                     await Show("Pesquisando\n" + resultadoObj.type_name);
                     await new CheckEncomendas(App.PL).Atualiza(resultadoObj, false);
@@ -241,7 +241,7 @@ namespace RennoTo.Views
                             var carrier = await TrackingMore.GetCarrierOffline(cod);
                             if (!string.IsNullOrEmpty(carrier) && carrier != "cainiao" && carrier != "brazil-correios")
                             {
-                                resultadoObj = new TrackerViewObject() { codigo = cod, nome = "Internacional", type = 50, situacao = "Aguardando cadastro no sistema", Tracker = carrier };
+                                resultadoObj = new TrackerViewObject() { codigo = cod, nome = "Internacional", type = Constants.INTERNACIONAL, situacao = "Aguardando cadastro no sistema", Tracker = carrier };
                                 resultadoObj.objetos = new List<StatusObject>() { new StatusObject("Toque aqui para Verificar", DateTime.Now.ToString("dd/MM/yyyy HH:mm"), "", "", 0, 0) };
                                 await Show("Pesquisando\n" + resultadoObj.type_name);
                                 await new CheckEncomendas(App.PL).Atualiza(resultadoObj, false);
@@ -258,13 +258,13 @@ namespace RennoTo.Views
                     // A code in the Correios pattern is tried as type 0 first, except for types
                     // 54, 1 and 5000. If that lookup succeeds, Transportadora and cod switch to
                     // the detected carrier and code.
-                    if (HelperClass.CheckCorreiosCode(cod) && Transportadora != 54 && Transportadora != 1 && Transportadora != 5000) //tenta descobrir se é Correios
+                    if (HelperClass.CheckCorreiosCode(cod) && Transportadora != Constants.CAINIAO && Transportadora != Constants.DIRECTLOG && Transportadora != Constants.LOGGI) //tenta descobrir se é Correios
                     {
                         await HelperClass.MakeNetworkHandler();
                         // An empty description falls back to the carrier name so the saved parcel
                         // still has a name.
                         if (string.IsNullOrEmpty(desc)) desc = App.PL.GetName(Transportadora);
-                        resultadoObj = new TrackerViewObject() { codigo = cod, nome = desc, type = 0, situacao = "Aguardando Cadastro no sistema" };
+                        resultadoObj = new TrackerViewObject() { codigo = cod, nome = desc, type = Constants.CORREIOS, situacao = "Aguardando Cadastro no sistema" };
                         lista = await new CheckEncomendas(App.PL).Atualiza(resultadoObj, false);
                         if (resultadoObj.updatestatus == 1)
                         {
@@ -302,7 +302,7 @@ namespace RennoTo.Views
                         // A picker is shown when there are several matches, for a CPF/CNPJ search,
                         // or for type 1000. Entries with no events are refreshed first by their
                         // own plugin, local before remote.
-                        if (lista.Count > 1 || HelperClass.IsCnpj(cod) || HelperClass.IsCpf(cod) || Transportadora == 1000)
+                        if (lista.Count > 1 || HelperClass.IsCnpj(cod) || HelperClass.IsCpf(cod) || Transportadora == Constants.AUTODETECT)
                         {
                             foreach (var i in lista)
                             {
@@ -324,7 +324,7 @@ namespace RennoTo.Views
                             {
                                 // Entries of type 1000 and entries still without events are left
                                 // out of the picker.
-                                if (i.objetos != null && i.objetos.Any() && i.type != 1000)
+                                if (i.objetos != null && i.objetos.Any() && i.type != Constants.AUTODETECT)
                                 {
                                     if (string.IsNullOrEmpty(i.nome)) i.nome = i.type_name;
                                     lista2.Add(i);
@@ -434,7 +434,7 @@ namespace RennoTo.Views
                 string desc = descView.Text;
                 // Codes are upper-cased only for Transportadora 0, 54 and 50. For other carriers
                 // the case is kept, because a code may be a URL or a case-sensitive value.
-                string doc = Cookie != null ? Cookie : docView.Text, cod = string.IsNullOrEmpty(codView.Text) ? "" : Transportadora == 0 || Transportadora == 54 || Transportadora == 50 ? codView.Text.ToUpper().Trim() : codView.Text.Trim();
+                string doc = Cookie != null ? Cookie : docView.Text, cod = string.IsNullOrEmpty(codView.Text) ? "" : Transportadora == Constants.CORREIOS || Transportadora == Constants.CAINIAO || Transportadora == Constants.INTERNACIONAL ? codView.Text.ToUpper().Trim() : codView.Text.Trim();
                 string info = descInfo.Text, doc3 = Tracker != null ? Tracker : docView3.Text;
                 string[] cods = string.IsNullOrEmpty(cod) ? new string[] { } : cod.Split(char.Parse(";"), StringSplitOptions.RemoveEmptyEntries), descs = string.IsNullOrEmpty(desc) ? new string[] { } : desc.Split(char.Parse(";"), StringSplitOptions.RemoveEmptyEntries), infos = string.IsNullOrEmpty(info) ? new string[] { } : info.Split(char.Parse(";"), StringSplitOptions.RemoveEmptyEntries);
                 // Batch mode needs no extra documents, at least two codes and at least two

@@ -275,7 +275,7 @@ namespace RennoTo.Views
                             {
                                 // Id 5001 has no add page and only switches to tab 4 when that
                                 // page exists.
-                                if(item.Id == 5001 && RemoteItemsPage.remoteItemsPage != null)
+                                if(item.Id == Constants.MERCADOENVIOS && RemoteItemsPage.remoteItemsPage != null)
                                     AppHelper.ChangePage(4);
                             }
 
