@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using RennoTo.Views;
 using Rg.Plugins.Popup.Services;
@@ -195,7 +196,10 @@ namespace RennoTo.Tests
             await TestApp.Until(() => !RemoteItemsPage.loading);
             await RemoteItemsPage.ReloadItems(force: true, update: false);
             await ViaWeb();
-            Toolbar(TestApp.Tab<ItemsEntreguePage>("Finalizadas"), "Pesquisar");
+            var finalizadas = TestApp.Tab<ItemsEntreguePage>("Finalizadas");
+            // The search reloads Finalizadas only when the tab's own reload, started by showing it, has ended.
+            await TestApp.Until(() => !(bool)typeof(ItemsEntreguePage).GetField("loading", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+            Toolbar(finalizadas, "Pesquisar");
             await TestApp.Until(() => Shell.Current.CurrentPage is SearchPage);
             var page = (SearchPage)Shell.Current.CurrentPage;
             Assert.Equal(new[] { "LSS000000001", "LSS000000003", "LSS000000002" }, await Search(page, "lss0"));
