@@ -460,7 +460,7 @@ namespace RennoTo.Helpers
                         await (page as BasePage).Hide();
                     MsgPopup popUp = new MsgPopup(title, msg, btnOK, btnCancelar);
                     InputAlertDialogBase<string> popup = new InputAlertDialogBase<string>(popUp);
-                    popUp.SaveButtonEventHandler += (object sender, EventArgs obj) =>
+                    popUp.OkButtonEventHandler += (object sender, EventArgs obj) =>
                     {
                         ret = true;
                         popup.PageClosedTaskCompletionSource.SetResult("true");
@@ -795,9 +795,9 @@ namespace RennoTo.Helpers
                     }
                     return;
                 }
-                else if (MainPage.mainPage2 != null)
+                else if (MainPage.mainPage != null)
                 {
-                    MainPage.mainPage2.CurrentPage = MainPage.mainPage2.Children[p];
+                    MainPage.mainPage.CurrentPage = MainPage.mainPage.Children[p];
                     if (p == 4 && OneDrivePage.oneDrivePage != null)
                         await OneDrivePage.oneDrivePage.StartSyncML(true);
                 }
@@ -811,17 +811,17 @@ namespace RennoTo.Helpers
             {
                 if (AppShell.appShell != null)
                     return 0;
-                else if (MainPage.mainPage2 != null)
+                else if (MainPage.mainPage != null)
                 {
-                    if (MainPage.mainPage2.CurrentPage.ToString().Contains("Remote"))
+                    if (MainPage.mainPage.CurrentPage.ToString().Contains("Remote"))
                         return 0; //Pendentes
-                    else if (MainPage.mainPage2.CurrentPage.ToString().Contains("WebTracking"))
+                    else if (MainPage.mainPage.CurrentPage.ToString().Contains("WebTracking"))
                         return 1; //Web
-                    else if (MainPage.mainPage2.CurrentPage.ToString().Contains("AutoPage"))
+                    else if (MainPage.mainPage.CurrentPage.ToString().Contains("AutoPage"))
                         return 2; //PickApp
-                    else if (MainPage.mainPage2.CurrentPage.ToString().Contains("EntreguePage"))
+                    else if (MainPage.mainPage.CurrentPage.ToString().Contains("EntreguePage"))
                         return 3; //Finalizadas
-                    else if (MainPage.mainPage2.CurrentPage.ToString().Contains("OneDrivePage"))
+                    else if (MainPage.mainPage.CurrentPage.ToString().Contains("OneDrivePage"))
                         return 4; //Sinc
                 }
             }

@@ -54,12 +54,12 @@ namespace RennoTo.Views
             _service = App.ServiceInstance;
             // The task is discarded because a constructor cannot await.
             _ = Show("Carregando");
-            var test = _service.GetStartUri();
+            var startUri = _service.GetStartUri();
             // Both handlers are attached before Source is set so that the first navigation is
             // caught.
             Web.Navigating += Web_Navigating;
             Web.Navigated += OnNavigated;
-            Web.Source = test;
+            Web.Source = startUri;
         }
 
         protected override void OnAppearing()

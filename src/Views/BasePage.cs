@@ -12,7 +12,7 @@ namespace RennoTo.Views
     /// </summary>
     public class BasePage : ContentPage
     {
-        MyProgressBar ProgressBarId { get; set; }
+        MyProgressBar ProgressBarPopup { get; set; }
         public BasePage()
         {
             // A single space rather than an empty title, so the navigation bar still renders a
@@ -22,7 +22,7 @@ namespace RennoTo.Views
             NavigationPage.SetHasBackButton(this, true);
             NavigationPage.SetBackButtonTitle(this, "Voltar");
 
-            ProgressBarId = new MyProgressBar(this);
+            ProgressBarPopup = new MyProgressBar(this);
         }
 
         #region ProgressBar
@@ -42,7 +42,7 @@ namespace RennoTo.Views
         /// </summary>
         public virtual void Destroy()
         {
-            ProgressBarId = null;
+            ProgressBarPopup = null;
         }
 
         /// <summary>
@@ -56,17 +56,17 @@ namespace RennoTo.Views
                 // Popup pushes and text updates touch the UI, so they run on the main thread.
                 await MainThread.InvokeOnMainThreadAsync(async () =>
                 {
-                    if (ProgressBarId != null)
+                    if (ProgressBarPopup != null)
                     {
-                        if (!ProgressBarId.IsShowed())
+                        if (!ProgressBarPopup.IsShowed())
                         {
-                            ProgressBarId.SetText(s);
+                            ProgressBarPopup.SetText(s);
 
-                            await Navigation.PushPopupAsync(ProgressBarId, false);
+                            await Navigation.PushPopupAsync(ProgressBarPopup, false);
                         }
                         else
                         {
-                            ProgressBarId.SetText(s);
+                            ProgressBarPopup.SetText(s);
                         }
                     }
                 });
@@ -83,12 +83,12 @@ namespace RennoTo.Views
             {
                 await MainThread.InvokeOnMainThreadAsync(async () =>
                 {
-                    if (ProgressBarId != null)
+                    if (ProgressBarPopup != null)
                     {
                         try
                         {
-                            if (ProgressBarId.IsShowed())
-                                await ProgressBarId.Hide(this);
+                            if (ProgressBarPopup.IsShowed())
+                                await ProgressBarPopup.Hide(this);
                         }
                         catch
                         {  }

@@ -78,7 +78,7 @@ namespace RennoTo.Views
 
             refreshView = new RefreshView { RefreshColor = Color.DarkGray };
             refreshView.SetDynamicResource(VisualElement.BackgroundColorProperty, "pageBackgroundColor");
-            refreshView.Refreshing += Handle_Refreshing2;
+            refreshView.Refreshing += Handle_Refreshing;
 
             MainScroll = new ScrollView();
 

@@ -476,7 +476,7 @@ namespace RennoTo.Views
             }
             catch { SetRefreshing(false); refreshView.Opacity = 1d; }
         }
-        async void Handle_Refreshing2(object sender, EventArgs e)
+        async void Handle_Refreshing(object sender, EventArgs e)
         {
             await Refresh();
         }
@@ -489,7 +489,7 @@ namespace RennoTo.Views
                 {
                     if (ItemsListView.SelectedItem != null && e.CurrentSelection != null && e.CurrentSelection.Count == 1)
                     {
-                        if (e.CurrentSelection[0] is StatusObject status)
+                        if (e.CurrentSelection[0] is StatusObject evento)
                         {
                             // Selection is turned off while the link is resolved so a second tap
                             // cannot select again. It is turned back on after a short pause.
@@ -497,17 +497,17 @@ namespace RennoTo.Views
                             string url = null;
                             // The link is taken first from the status text, then the destination,
                             // then the origin, stopping at the first one found.
-                            if (!String.IsNullOrEmpty(status.situacao))
+                            if (!String.IsNullOrEmpty(evento.situacao))
                             {
-                                url = HelperClass.GetLink(status.situacao);
+                                url = HelperClass.GetLink(evento.situacao);
                             }
-                            if (String.IsNullOrEmpty(url) && !String.IsNullOrEmpty(status.destino))
+                            if (String.IsNullOrEmpty(url) && !String.IsNullOrEmpty(evento.destino))
                             {
-                                url = HelperClass.GetLink(status.destino);
+                                url = HelperClass.GetLink(evento.destino);
                             }
-                            if (String.IsNullOrEmpty(url) && !String.IsNullOrEmpty(status.origem))
+                            if (String.IsNullOrEmpty(url) && !String.IsNullOrEmpty(evento.origem))
                             {
-                                url = HelperClass.GetLink(status.origem);
+                                url = HelperClass.GetLink(evento.origem);
                             }
                             await HelperClass.Sleep(100);
                             // Both selection properties are cleared before selection is turned

@@ -1,4 +1,4 @@
-#pragma warning disable CS0436 // Туре conflicts with imported type
+#pragma warning disable CS0436 // Type conflicts with imported type
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -169,7 +169,7 @@ namespace RennoTo.Views
                     top.VerticalOptions = LayoutOptions.Center;
                     top.Margin = new Thickness(10, 10, 10, 10);
 
-                    var label = new Label { Text = "NENHUMA ENCOMENDA FINALIZADA", HorizontalTextAlignment = TextAlignment.Center, FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center, TextColor = (Color)AppTheme.LookupColor("LightTextColor"), FontSize = 15 };
+                    var label = new Label { Text = "NENHUMA ENCOMENDA FINALIZADA", HorizontalTextAlignment = TextAlignment.Center, FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center, TextColor = AppTheme.LookupColor("LightTextColor"), FontSize = 15 };
                     top.Children.Add(label, 0, 1);
 
                     return top;

@@ -8,6 +8,6 @@ namespace RennoTo.Views
     /// </summary>
     public class MainPage : TabbedPage
     {
-        public static MainPage mainPage2;
+        public static MainPage mainPage;
     }
 }

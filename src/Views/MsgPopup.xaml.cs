@@ -8,7 +8,7 @@ namespace RennoTo.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MsgPopup : ContentView
     {
-        internal EventHandler SaveButtonEventHandler { get; set; }
+        internal EventHandler OkButtonEventHandler { get; set; }
         internal EventHandler CancelButtonEventHandler { get; set; }
         
         public Frame GetFrameMaster()
@@ -75,7 +75,7 @@ namespace RennoTo.Views
             try
             {
                 frameMaster.SizeChanged -= MsgPopup_SizeChanged;
-                SaveButtonEventHandler?.Invoke(this, e);
+                OkButtonEventHandler?.Invoke(this, e);
             }
             catch (Exception ex)
             {

@@ -28,7 +28,7 @@ namespace RennoTo.Views
         public static RemoteItemsPage remoteItemsPage;
         public static bool loading = false;
         public static bool loaded = false;
-        private static readonly object LockCfg = new object();
+        private static readonly object toOpenLock = new object();
 
         public ICommand DeleteCommand
         {
@@ -62,7 +62,7 @@ namespace RennoTo.Views
         {
             try
             {
-                lock (LockCfg)
+                lock (toOpenLock)
                 {
                     if (codigo == null)
                         return;
@@ -254,12 +254,12 @@ namespace RennoTo.Views
         {
             if (AppSettings.get("TryAutoCheck", false))
             {
-                int dias = 360;
+                int minutos = 360;
 
-                // Compares elapsed minutes, so with dias at 360 the automatic search runs at most
+                // Compares elapsed minutes, so with minutos at 360 the automatic search runs at most
                 // once every 360 minutes; the time is saved before searching so a failing search
                 // still waits the full interval.
-                if ((DateTime.Now - AppSettings.get<DateTime>("LastAutoCheck")).TotalMinutes >= dias)
+                if ((DateTime.Now - AppSettings.get<DateTime>("LastAutoCheck")).TotalMinutes >= minutos)
                 {
                     AppSettings.set<DateTime>("LastAutoCheck", DateTime.Now);
 
@@ -541,7 +541,7 @@ namespace RennoTo.Views
                 // The && clauses bind tighter than ||, so the type, status and "Via" tests apply
                 // only to the first alternative; any item whose code, with dots, dashes and
                 // slashes stripped, is a CPF or CNPJ is picked regardless of type or status.
-                var items = (GetItems()).Where(p => p.type == 0 && p.updatestatus != 1 && p.updatestatus != 0 && !String.IsNullOrEmpty(p.Descricao) && p.Descricao.Contains("Via") || HelperClass.IsCnpj(p.codigo.Replace(".", string.Empty).Replace("-", string.Empty).Replace("/", string.Empty)) || HelperClass.IsCpf(p.codigo.Replace(".", string.Empty).Replace("-", string.Empty).Replace("/", string.Empty))).ToList();
+                var items = (GetItems()).Where(p => p.type == Constants.CORREIOS && p.updatestatus != 1 && p.updatestatus != 0 && !String.IsNullOrEmpty(p.Descricao) && p.Descricao.Contains("Via") || HelperClass.IsCnpj(p.codigo.Replace(".", string.Empty).Replace("-", string.Empty).Replace("/", string.Empty)) || HelperClass.IsCpf(p.codigo.Replace(".", string.Empty).Replace("-", string.Empty).Replace("/", string.Empty))).ToList();
 
                 // Retries run only when between one and four items qualify; five or more skips the
                 // whole pass, so a large batch of failures never triggers a long run of network
@@ -558,7 +558,7 @@ namespace RennoTo.Views
                         // updatestatus 1.
                         if ((ob.codigo.Contains(".")) && (ob.codigo != code) && (HelperClass.IsCnpj(code) || HelperClass.IsCpf(code)))
                         {
-                            if (ob.type == 42 || ob.type == 9 || ob.type == 33)
+                            if (ob.type == Constants.SEQUOIATEXLOG || ob.type == Constants.SSW || ob.type == Constants.GFL)
                             {
                                 TrackerViewObject nt = ob.clone();
 
@@ -599,7 +599,7 @@ namespace RennoTo.Views
                             }
 
                         }
-                        else if (ob.idaysago > 10080d && ob.type == 0)
+                        else if (ob.idaysago > 10080d && ob.type == Constants.CORREIOS)
                         {
                             // The lookup runs on a clone so the shown item changes only if the
                             // result has events and passes IsWaitingPost; otherwise the stored
@@ -614,7 +614,7 @@ namespace RennoTo.Views
                                 // Any item with a description is switched to type 50 and gets its
                                 // cookie from the first provider name found in the description,
                                 // checked in this order.
-                                nt.type = 50;
+                                nt.type = Constants.INTERNACIONAL;
 
                                 if (nt.Descricao.Contains("Cainiao") || nt.cookie == "CAINIAOSITE2" || nt.cookie == "CAINIAOSITE")
                                 {

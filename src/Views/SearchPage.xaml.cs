@@ -53,7 +53,7 @@ namespace RennoTo.Views
                         HorizontalTextAlignment = TextAlignment.Center,
                         FontAttributes = FontAttributes.Bold,
                         VerticalTextAlignment = TextAlignment.Center,
-                        TextColor = (Color) AppTheme.LookupColor("LightTextColor"),
+                        TextColor = AppTheme.LookupColor("LightTextColor"),
                         FontSize = 15
                     };
 
@@ -92,7 +92,7 @@ namespace RennoTo.Views
                     // exists in the saved list, otherwise 1.
                     if (obj.type < 15000)
                     {
-                        EncomendaDetailsPage page = new EncomendaDetailsPage(AppSettings.EncomendaExists(obj.codigo) ? 0 : 1, obj);
+                        new EncomendaDetailsPage(AppSettings.EncomendaExists(obj.codigo) ? 0 : 1, obj);
                     }
                     else
                     {

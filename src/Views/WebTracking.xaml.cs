@@ -46,7 +46,7 @@ public partial class WebTracking : BasePage
     }
 
     /// <summary>
-    /// Category 2 is the web-tracked set. The total is read again for the layout and the badge, so
+    /// List 2 is the web-tracked set. The total is read again for the layout and the badge, so
     /// the badge shows the stored count even when loading fails.
     /// </summary>
     public async Task Reload()
@@ -90,7 +90,7 @@ public partial class WebTracking : BasePage
                             HorizontalTextAlignment = TextAlignment.Center,
                             FontAttributes = FontAttributes.Bold,
                             VerticalTextAlignment = TextAlignment.Center,
-                            TextColor = (Color)AppTheme.LookupColor("LightTextColor"),
+                            TextColor = AppTheme.LookupColor("LightTextColor"),
                             FontSize = 15
                         };
                         var imageBtn = new ImageButton
