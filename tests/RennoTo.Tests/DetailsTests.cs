@@ -195,7 +195,8 @@ namespace RennoTo.Tests
             await Saved(0, "DET000000005", 4, "Emissão em Curitiba");
             var page = await Tap(0, "DET000000005");
             Toolbar(page, "Remover");
-            await TestApp.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is SnackBar);
+            // A snackbar another test left open is not this removal's.
+            await TestApp.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is SnackBar bar && bar.FindByName<Button>("actionButton").BindingContext is TrackerViewObject o && o.codigo == "DET000000005");
             Assert.IsType<RemoteItemsPage>(Shell.Current.CurrentPage);
             Assert.False(AppSettings.EncomendaExists("DET000000005", 0));
             Assert.DoesNotContain(RemoteItemsPage.GetItems(), i => i.codigo == "DET000000005");
