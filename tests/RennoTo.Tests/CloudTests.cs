@@ -71,7 +71,7 @@ namespace RennoTo.Tests
             page.FindByName<RefreshView>("refreshView").IsRefreshing = true;
             await TestApp.Until(() => items.Any(i => i.codigo == code));
             page.FindByName<CollectionView>("ItemsListView").SelectedItem = items.Single(i => i.codigo == code);
-            await TestApp.Until(() => Shell.Current.CurrentPage is EncomendaDetailsPage);
+            await TestApp.Until(() => Shell.Current.CurrentPage is EncomendaDetailsPage d && TestApp.All(d).OfType<RefreshView>().Any(r => r.Opacity == 1));
             return (EncomendaDetailsPage)Shell.Current.CurrentPage;
         }
 

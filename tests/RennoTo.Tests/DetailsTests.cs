@@ -47,7 +47,7 @@ namespace RennoTo.Tests
             var view = page.FindByName<CollectionView>("ItemsListView");
             view.SelectedItem = null;
             view.SelectedItem = items.Single(i => i.codigo == code);
-            await TestApp.Until(() => Shell.Current.CurrentPage is EncomendaDetailsPage d && d.BindingContext is TrackerViewObject o && o.codigo == code);
+            await TestApp.Until(() => Shell.Current.CurrentPage is EncomendaDetailsPage d && d.BindingContext is TrackerViewObject o && o.codigo == code && Field<RefreshView>(d, "refreshView").Opacity == 1);
             return (EncomendaDetailsPage)Shell.Current.CurrentPage;
         }
 

@@ -190,7 +190,7 @@ namespace RennoTo.Tests
             Notifications.Single(n => n.Tag == "TRK0000000041").ContentIntent.Send();
             await refresh;
 
-            await TestApp.Until(() => Shell.Current.CurrentPage is EncomendaDetailsPage p && ((TrackerViewObject)p.BindingContext).codigo == "TRK0000000041");
+            await TestApp.Until(() => Shell.Current.CurrentPage is EncomendaDetailsPage p && ((TrackerViewObject)p.BindingContext).codigo == "TRK0000000041" && TestApp.All(p).OfType<RefreshView>().Any(r => r.Opacity == 1));
             await Shell.Current.Navigation.PopAsync(false);
             await Forget("TRK0000000041", "TRK0000000042");
         }
